@@ -1,0 +1,51 @@
+using Rhino.Commands;
+using Command = Rhino.Commands.Command;
+using Result = Rhino.Commands.Result;
+
+namespace ZALVAREN.Commands
+{
+  /// <summary>
+  /// Chooses the kind of material or boundary condition to add and runs the matching add command.
+  /// </summary>
+  public class AddMaterial : Command
+  {
+    public override string EnglishName => Name;
+    public static string Name => "ZALVARENAddMaterial";
+    protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
+
+    protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
+    {
+      return Run(doc, mode);
+    }
+
+    public static Result Run(Rhino.RhinoDoc doc, RunMode mode)
+    {
+      string[] options = { "Electrode", "Dielectric", "Floating" };
+      int index = 0;
+
+      var rc = ZALVAREN.UI.CommandLine.Option("Add material/boundary condition to the electrostatic model", options, 0, out index);
+      if (!rc.ToBool()) return Log.Result(rc);
+
+      switch (index)
+      {
+      case 0:  // Electrode
+        // The sub-command's result is ignored; the result of the option prompt is returned
+        // instead.
+        AddElectrode.Run(doc, mode);
+        break;
+      case 1:  // Dielectric
+        AddDielectric.Run(doc, mode);
+        break;
+      case 2:  // Floatings
+        AddFloating.Run(doc, mode);
+        break;
+      // An unexpected index is logged and returned as Failure.
+      default:
+        rc = Result.Failure;
+        Log.Result(rc);
+        break;
+      }
+      return rc;
+    }
+  }
+}

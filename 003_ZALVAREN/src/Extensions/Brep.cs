@@ -1,0 +1,15 @@
+namespace ZALVAREN.Extensions
+{
+    public static class Brep
+    {
+        /// <summary>
+        /// Returns null when the brep carries no BrepUserData.
+        /// </summary>
+        public static EBrep EBrep(this global::Rhino.Geometry.Brep brep)
+        {
+            if (!brep.UserData.HasZALVARENBrep())
+                return null;
+            return brep.UserData.ZALVARENBrep().EBrep;
+        }
+    }
+}
