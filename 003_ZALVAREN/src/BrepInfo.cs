@@ -445,7 +445,7 @@ namespace ZALVAREN
         }
     }
 
-    struct UserData<USERDATA_T> where USERDATA_T : UserData
+    struct UserData<USERDATA_T> where USERDATA_T : Rhino.DocObjects.Custom.UserData
     {
         public static bool Set(RhinoObject obj, USERDATA_T userData)
         {

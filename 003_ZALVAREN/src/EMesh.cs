@@ -2,6 +2,7 @@ using Eto.Forms;
 using Rhino;
 using Rhino.FileIO;
 using Rhino.Geometry;
+using ZALVAREN.Extensions;
 
 namespace ZALVAREN
 {
@@ -69,7 +70,7 @@ namespace ZALVAREN
         /// </summary>
         public bool SetHOMesh(EMeshParameters.MeshOrder meshOrder, HOMesh HOMesh)
         {
-            if (meshOrder == EMeshParameters.MeshOrder.Linear || meshOrder == EMeshParameters.MeshOrder.None)
+            if (meshOrder == EMeshParameters.MeshOrder.Linear || meshOrder == EMeshParameters.MeshOrder.Unknown)
             {
                 Log.Error($"Mesh order is {meshOrder}, cannot set higher order mesh!");
                 return false;
@@ -97,7 +98,7 @@ namespace ZALVAREN
         public bool IsHigherOrder()
         {
             bool isHigherOrder = false;
-            if (MeshingParameters.MeshingOrder != EMeshParameters.MeshOrder.None && MeshingParameters.MeshingOrder != EMeshParameters.MeshOrder.Linear)
+            if (MeshingParameters.MeshingOrder != EMeshParameters.MeshOrder.Unknown && MeshingParameters.MeshingOrder != EMeshParameters.MeshOrder.Linear)
             {
                 if (HOEdges is not null && HOElements is not null && HOVertices is not null)
                 {

@@ -2,6 +2,7 @@ using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
 using Rhino.FileIO;
+using ZALVAREN.Extensions;
 
 namespace ZALVAREN
 {

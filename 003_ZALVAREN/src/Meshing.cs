@@ -159,7 +159,7 @@ namespace ZALVAREN
                     bool newMesh = true;
                     // The conduit shows the current mesh while the question is asked and is
                     // disabled afterwards whatever the answer.
-                    UI.CommandLine.DialogYesNo("Brep already contains a mesh. Replace?", out newMesh);
+                    UI.CommandLine.DialogYesNo("Brep already contains a mesh. Replace?", "Yes", "No", true, out newMesh);
 
                     // Disable and redraw fast
                     req.Enabled = false;

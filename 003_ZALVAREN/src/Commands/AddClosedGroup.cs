@@ -9,6 +9,8 @@ using ZALVAREN.Extensions;
 using ZALVAREN.Label;
 using ZALVAREN.UI;
 using static ZALVAREN.Utilities;
+using Color = System.Drawing.Color;
+using static ZALVAREN.Commands.Utilities;
 
 namespace ZALVAREN.Commands
 {
@@ -20,7 +22,7 @@ namespace ZALVAREN.Commands
     {
         public override string EnglishName => Name;
         public static string Name => "ZALVARENAddClosedGroup";
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
 
         protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
             => Run(doc, mode);

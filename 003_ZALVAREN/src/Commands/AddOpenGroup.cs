@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using ZALVAREN.Extensions;
 using ZALVAREN.UI;
 using static ZALVAREN.Utilities;
+using static ZALVAREN.Commands.Utilities;
 
 namespace ZALVAREN.Commands
 {
@@ -17,7 +18,7 @@ namespace ZALVAREN.Commands
     {
         public override string EnglishName => Name;
         public static string Name => "ZALVARENAddOpenGroup";
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
 
         protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
             => Run(doc, mode);

@@ -69,7 +69,7 @@ public class
     {
         ZALVARENPlugin.ZALVARENPlugin p = ZALVARENPlugin.ZALVARENPlugin.Instance;
 
-        _ = p.Data.AnalysisTask.Analyze(p.Data.AnalysisData, p.Data.GridData, p.Data.GlueLineData , p.Data.EvalData);
+        p.Data.AnalysisTask.Analyze(p.Data.AnalysisData, p.Data.GridData, p.Data.GlueLineData , p.Data.EvalData);
         TaskStatus s = TaskStatus.Running;
         while (s == TaskStatus.Running)
         {

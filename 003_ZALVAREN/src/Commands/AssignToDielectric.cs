@@ -24,7 +24,7 @@ namespace ZALVAREN.Commands
     {
         public override string EnglishName => Name;
         public static string Name => "ZALVARENAssignToDielectric";
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
         protected override Result RunCommand(RhinoDoc doc, RunMode mode) => Run(doc, mode);
 
         public static Result Run(RhinoDoc doc, RunMode mode)
@@ -40,7 +40,7 @@ namespace ZALVAREN.Commands
             List<int> regionIds = new();
             List<ObjRef> objRefsValid = new();
 
-            var rc = Utilities.SelectRegions("Select ZALVAREN surfaces to add to dielectric", zalvarenPlugin.Data.AnalysisData, out objRefs, out regionIds, out objRefsValid);
+            var rc = ZALVAREN.Utilities.SelectRegions("Select ZALVAREN surfaces to add to dielectric", zalvarenPlugin.Data.AnalysisData, out objRefs, out regionIds, out objRefsValid);
             if (!rc.ToBool()) return Log.Result(rc);
 
             foreach (var objRef in objRefsValid)

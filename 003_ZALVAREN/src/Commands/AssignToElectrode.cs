@@ -7,6 +7,7 @@ using Rhino.DocObjects;
 using ZALVAREN;
 using ZALVAREN.UI;
 using ZALVARENPlugin;
+using ZALVAREN.Extensions;
 
 namespace ZALVAREN.Commands
 {
@@ -18,7 +19,7 @@ namespace ZALVAREN.Commands
     {
         public override string EnglishName => Name;
         public static string Name => "ZALVARENAssignToElectrode";
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
         protected override Result RunCommand(RhinoDoc doc, RunMode mode) => Run(doc, mode);
 
         public static Result Run(RhinoDoc doc, RunMode mode)
@@ -36,7 +37,7 @@ namespace ZALVAREN.Commands
             List<int> regionIds = new();
             List<ObjRef> objRefsValid = new();
 
-            var rc = Utilities.SelectRegions("Select ZALVAREN surfaces to add to an electrode", zalvarenPlugin.Data.AnalysisData, out objRefs, out regionIds, out objRefsValid);
+            var rc = ZALVAREN.Utilities.SelectRegions("Select ZALVAREN surfaces to add to an electrode", zalvarenPlugin.Data.AnalysisData, out objRefs, out regionIds, out objRefsValid);
             if (!rc.ToBool()) return Log.Result(rc);
             // SelectRegions may succeed while none of the picked objects carry a region id;
             // nothing could be assigned then.

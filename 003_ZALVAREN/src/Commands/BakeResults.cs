@@ -15,6 +15,7 @@ using ZALVAREN.Post;
 using ZALVAREN.ResultDataYaml;
 using ZALVAREN.UserData;
 using ZALVAREN.UI;
+using Mesh = Rhino.Geometry.Mesh;
 
 namespace ZALVAREN.Commands
 {
@@ -25,7 +26,7 @@ namespace ZALVAREN.Commands
   {
     public override string EnglishName => Name;
     public static string Name { get { return "ZALVARENBakeResults"; } }
-    protected override string CommandContextHelpUrl { get { return Help.LocalHTML(Name); } }
+    protected override string CommandContextHelpUrl { get { return ZALVAREN.Help.LocalHTML(Name); } }
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
       ZALVARENPlugin.ZALVARENPlugin fl = ZALVARENPlugin.ZALVARENPlugin.Instance;
@@ -33,7 +34,7 @@ namespace ZALVAREN.Commands
       GridData eval = fl.Data.EvalData;
       AnalysisData analysis = fl.Data.AnalysisData;
       ResultData resultData = fl.Data.ResultData;
-      Settings.Results settings = fl.Data.Settings.results;
+      ZALVAREN.Settings.Results settings = fl.Data.Settings.results;
 
       Results results = resultData.results;
       if (results == null || results.field == null || fl.Data.GridData == null)

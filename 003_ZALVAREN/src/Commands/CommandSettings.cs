@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using ZALVAREN.AnalysisDataYaml;
 using ZALVAREN.Conduits;
 using ZALVAREN.Extensions;
-using ZALVAREN.Helpers;
 using CommandLine = ZALVAREN.UI.CommandLine;
 using Option = ZALVAREN.UI.Option;
 using static ZALVAREN.UI.CommandLine;
@@ -396,7 +395,7 @@ namespace ZALVAREN.Commands
             if (!System.IO.Path.HasExtension(postProc.outBasename) || extension != "vtk")
                 file = System.IO.Path.ChangeExtension(file, ".vtk");
 
-            Option option2 = Option.OptionPath("Filename", file, path, "VTK-Files (*.vtk)|*.vtk|All files (*.*)|*.*", "Filename for solver output files", forSave: true);
+            Option option2 = Option.OptionPath("Filename", file, path, "VTK-Files (*.vtk)|*.vtk|All files (*.*)|*.*", "Filename for solver output files", saveDialog: true);
 
             options.Add(option1);
             options.Add(option2);

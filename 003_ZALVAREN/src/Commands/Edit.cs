@@ -1,6 +1,7 @@
 using Rhino.Commands;
 using Command = Rhino.Commands.Command;
 using Result = Rhino.Commands.Result;
+using ZALVAREN.Extensions;
 
 namespace ZALVAREN.Commands
 {

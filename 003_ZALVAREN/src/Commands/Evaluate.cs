@@ -42,7 +42,7 @@ public class
     {
         ZALVARENPlugin.ZALVARENPlugin p = ZALVARENPlugin.ZALVARENPlugin.Instance;
 
-        _ = p.Data.AnalysisTask.Evaluate(p.Data.AnalysisData, p.Data.ResultData, p.Data.GridData, p.Data.EvalData);
+        p.Data.AnalysisTask.Evaluate(p.Data.AnalysisData, p.Data.ResultData, p.Data.GridData, p.Data.EvalData);
         TaskStatus s = TaskStatus.Running;
         while (s == TaskStatus.Running)
         {

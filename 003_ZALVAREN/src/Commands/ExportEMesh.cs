@@ -263,7 +263,7 @@ namespace ZALVAREN.Commands
                 // Only vertices that have a target brep and a type other than None are linked.
                 // They are grouped by the neighbouring brep so that each region pair produces one
                 // glue line.
-                var G = enhancedVertices.Where(v => v.HasTargetEBrep()).Where(v => (v.Type != EVertexType.None)).GroupBy(v => v.GetTargetEBrep(doc));
+                var G = enhancedVertices.Where(v => v.HasTargetEBrep()).Where(v => (v.Type != EVertex.ProjectionType.Unknown)).GroupBy(v => v.GetTargetEBrep(doc));
                 Log.Trace("Enhanced vertices: \n" + string.Join("\n      ", enhancedVertices), 0);
                 foreach (var group in G)
                 {

@@ -13,7 +13,7 @@ namespace ZALVAREN.Commands
   {
     public override string EnglishName => Name;
     public static string Name { get { return "ZALVARENExportResultsToVTK"; } }
-    protected override string CommandContextHelpUrl { get { return Help.LocalHTML(Name); } }
+    protected override string CommandContextHelpUrl { get { return ZALVAREN.Help.LocalHTML(Name); } }
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
       Log.Info("Exports the mesh and results to a VTK file");

@@ -13,6 +13,7 @@ using ZALVAREN.ResultDataYaml;
 using System.Linq;
 using ZALVAREN.Conduits;
 using ZALVAREN.AnalysisDataYaml;
+using Mesh = Rhino.Geometry.Mesh;
 
 namespace ZALVAREN.Commands
 {
@@ -24,7 +25,7 @@ namespace ZALVAREN.Commands
   {
     public override string EnglishName => Name;
     public static string Name { get { return "ZALVARENImportResults"; } }
-    protected override string CommandContextHelpUrl { get { return Help.LocalHTML(Name); } }
+    protected override string CommandContextHelpUrl { get { return ZALVAREN.Help.LocalHTML(Name); } }
     protected override Result RunCommand(RhinoDoc doc, RunMode mode) { return Import(doc, mode); }
 
     public static Result Import(RhinoDoc doc, RunMode mode)
@@ -183,7 +184,7 @@ namespace ZALVAREN.Commands
       if (results == null || results.field == null || fl.Data.GridData == null)
         return Log.Error("No ZALVAREN volume results found");
 
-      Settings.Results sets = fl.Data.Settings.results;
+      ZALVAREN.Settings.Results sets = fl.Data.Settings.results;
       var markerRelValues = sets.marker;
 
       var values = resultData.Data();

@@ -7,7 +7,7 @@ using System.Linq;
 using ZALVAREN.Extensions;
 using ZALVAREN.UI;
 using static ZALVAREN.Utilities;
-using ConformEdges = ZALVAREN.Commands.ConformEdges;
+using ConformEdges = ZALVAREN.ConformEdges;
 
 namespace ZALVAREN.Commands
 {
@@ -19,7 +19,7 @@ namespace ZALVAREN.Commands
     {
         public override string EnglishName => Name;
         public static string Name => "ZALVARENJoinGroups";
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
 
         protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
         {

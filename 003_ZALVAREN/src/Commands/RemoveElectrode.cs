@@ -5,6 +5,7 @@ using Rhino.Commands;
 using Rhino.Input;
 using ZALVAREN.Extensions;
 using ZALVARENPlugin;
+using ZALVAREN.UI;
 
 namespace ZALVAREN.Commands
 {

@@ -13,7 +13,7 @@ namespace ZALVAREN.Commands
     {
         public override string EnglishName => Name;
         public static string Name => "ZALVARENRemoveFloating";
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
 
         protected override Rhino.Commands.Result RunCommand(Rhino.RhinoDoc doc, Rhino.Commands.RunMode mode)
             => Run(doc, mode);
@@ -33,7 +33,7 @@ namespace ZALVAREN.Commands
             }
 
             var result = Option(
-                prompt: "Select floating conductor to remove",
+                message: "Select floating conductor to remove",
                 floatings,
                 null,
                 0,

@@ -8,6 +8,7 @@ using Rhino;
 using Rhino.DocObjects;
 using Rhino.Commands;
 using Rhino.Render;
+using ZALVAREN.Extensions;
 
 namespace ZALVAREN.Commands
 {
@@ -19,7 +20,7 @@ namespace ZALVAREN.Commands
     {
         public override string EnglishName => Name;
         public static string Name => "ZALVARENRemoveFromDielectric";
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
         protected override Result RunCommand(RhinoDoc doc, RunMode mode) => Run(doc, mode);
 
         public static Result Run(RhinoDoc doc, RunMode mode)
@@ -31,7 +32,7 @@ namespace ZALVAREN.Commands
             List<int> regionIds = new();
             List<ObjRef> objRefsValid = new();
 
-            var result = Utilities.SelectRegions("Select ZALVAREN surfaces to remove from a dielectric", analysisData, out objRefs, out regionIds, out objRefsValid);
+            var result = ZALVAREN.Utilities.SelectRegions("Select ZALVAREN surfaces to remove from a dielectric", analysisData, out objRefs, out regionIds, out objRefsValid);
             var regionIdsHash = new HashSet<int>(regionIds.ToArray());
 
             // Only dielectrics holding at least one selected region are offered; an empty result

@@ -7,6 +7,7 @@ using ZALVARENPlugin;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Commands;
+using ZALVAREN.Extensions;
 
 namespace ZALVAREN.Commands
 {
@@ -18,7 +19,7 @@ namespace ZALVAREN.Commands
     {
         public override string EnglishName => Name;
         public static string Name => "ZALVARENRemoveFromFloating";
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
         protected override Result RunCommand(RhinoDoc doc, RunMode mode) => Run(doc, mode);
 
         public static Result Run(RhinoDoc doc, RunMode mode)
@@ -30,7 +31,7 @@ namespace ZALVAREN.Commands
             List<int> regionIds = new();
             List<ObjRef> objRefsValid = new();
 
-            var result = Utilities.SelectRegions("Select ZALVAREN surfaces to remove from a floating potential", analysisData, out objRefs, out regionIds, out objRefsValid);
+            var result = ZALVAREN.Utilities.SelectRegions("Select ZALVAREN surfaces to remove from a floating potential", analysisData, out objRefs, out regionIds, out objRefsValid);
             // A set gives constant-time lookups in the filters below; duplicate picks collapse.
             var regionIdsHash = new HashSet<int>(regionIds.ToArray());
 

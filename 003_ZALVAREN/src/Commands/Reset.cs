@@ -18,7 +18,7 @@ namespace ZALVAREN.Commands
   {
     public override string EnglishName => Name;
     public static string Name { get { return "ZALVARENReset"; } }
-    protected override string CommandContextHelpUrl { get { return Help.LocalHTML(Name); } }
+    protected override string CommandContextHelpUrl { get { return ZALVAREN.Help.LocalHTML(Name); } }
     protected override Result RunCommand(RhinoDoc doc, RunMode mode) { return Run(doc, mode); }
     public static Result Run(RhinoDoc doc, RunMode mode)
     {

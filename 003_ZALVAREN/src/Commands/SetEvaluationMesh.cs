@@ -6,6 +6,7 @@ using Rhino.DocObjects;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using ZALVAREN.UI;
+using ZALVAREN.Extensions;
 
 namespace ZALVAREN.Commands
 {
@@ -17,7 +18,7 @@ namespace ZALVAREN.Commands
   {
     public override string EnglishName => Name;
     public static string Name { get { return "ZALVARENSetEvaluationMesh"; } }
-    protected override string CommandContextHelpUrl { get { return Help.LocalHTML(Name); } }
+    protected override string CommandContextHelpUrl { get { return ZALVAREN.Help.LocalHTML(Name); } }
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
       ZALVARENPlugin.ZALVARENPlugin fl = ZALVARENPlugin.ZALVARENPlugin.Instance;

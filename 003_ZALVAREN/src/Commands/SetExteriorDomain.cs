@@ -9,6 +9,7 @@ using ZALVAREN.AnalysisDataYaml;
 using ZALVARENPlugin;
 using ZALVAREN.UI;
 using static ZALVAREN.UI.CommandLine;
+using ZALVAREN.Extensions;
 
 namespace ZALVAREN.Commands
 {
@@ -118,7 +119,7 @@ namespace ZALVAREN.Commands
             }
 
             // set dielectrics
-            plugin.Data.SetDielectricRegions(id: ids[idx], surfaceIds: surfaceIds, surfaceSigns: surfaceSigns);
+            plugin.Data.SetDielectricRegions(id: ids[idx], regionIds: surfaceIds, orientations: surfaceSigns);
 
             return Log.Result(Result.Success);
         }

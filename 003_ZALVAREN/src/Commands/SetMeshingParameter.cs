@@ -11,8 +11,10 @@ using Rhino.Geometry;
 using ZALVARENPlugin;
 using ZALVAREN.UI;
 using static ZALVAREN.UI.CommandLine;
-using static ZALVAREN.Extensions.Brep;
+using static ZALVAREN.Extensions.BrepExtensions;
 using ZALVAREN.Conduits;
+using Color = System.Drawing.Color;
+using static ZALVAREN.Extensions.RhinoCommandsResult;
 
 namespace ZALVAREN.Commands
 {

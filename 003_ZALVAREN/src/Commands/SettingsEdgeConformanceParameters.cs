@@ -20,7 +20,7 @@ namespace ZALVAREN.Commands
         {
             get { return "ZALVARENSettingsEdgeConformanceParameters"; }
         }
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
             EdgeConformance edgeConformance = ZALVARENPlugin.ZALVARENPlugin.Instance.Data.EdgeConformance;

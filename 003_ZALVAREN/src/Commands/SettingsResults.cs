@@ -27,7 +27,7 @@ namespace ZALVAREN.Commands
         {
             get { return "ZALVARENSettingsResults"; }
         }
-        protected override string CommandContextHelpUrl => Help.LocalHTML(Name);
+        protected override string CommandContextHelpUrl => ZALVAREN.Help.LocalHTML(Name);
         protected override Result RunCommand(RhinoDoc doc, RunMode mode) { return Run(doc, mode); }
 
         public static Result Run(RhinoDoc doc, RunMode mode)
@@ -149,13 +149,13 @@ namespace ZALVAREN.Commands
                     // Unwelding gives every face its own vertices, so face colours do not blend
                     // across shared vertices.
                     mesh.Unweld(0.0, false);
-                    Tools.ColorizeMeshFaces(result.Range.Min, result.Range.Max, settings.colorMin, settings.colorMax, settings.colorSteps,
+                    Post.Tools.ColorizeMeshFaces(result.Range.Min, result.Range.Max, settings.colorMin, settings.colorMax, settings.colorSteps,
                         values[dataIndex], dim, ref mesh);
                 }
                 else
                 {
                     mesh = ZALVARENPlugin.ZALVARENPlugin.Instance.Data.EvalData.Mesh(doc);
-                    Tools.ColorizeMeshVertices(result.Range.Min, result.Range.Max, settings.colorMin, settings.colorMax, settings.colorSteps,
+                    Post.Tools.ColorizeMeshVertices(result.Range.Min, result.Range.Max, settings.colorMin, settings.colorMax, settings.colorSteps,
                         values[dataIndex], dim, ref mesh);
                 }
                 result.SetMesh(mesh, type.Entity());

@@ -6,6 +6,7 @@ using System.Linq;
 using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
+using Point = System.Drawing.Point;
 
 namespace ZALVAREN.Conduits
 {

@@ -1,6 +1,6 @@
 namespace ZALVAREN.Extensions
 {
-    public static class Brep
+    public static class BrepExtensions
     {
         /// <summary>
         /// Returns null when the brep carries no BrepUserData.

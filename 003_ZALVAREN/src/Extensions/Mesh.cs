@@ -2,7 +2,7 @@ using Rhino.Geometry;
 
 namespace ZALVAREN.Extensions
 {
-    public static class Mesh
+    public static class MeshExtensions
     {
         /// <summary>
         /// One-line summary for logs; topology counts merge vertices that share a location, so they

@@ -10,7 +10,7 @@ using System.Linq;
 
 using UI;
 
-using UserData;
+using global::ZALVAREN.UserData;
 
 using Guid = System.Guid;
 

@@ -395,7 +395,7 @@ public static class Tools
         {
             // The normalised value is snapped to the nearest step, giving banded colours instead
             // of a smooth gradient.
-            arg = colorSteps.ClosestTo(arg);
+            arg = Extensions.Comparer.ClosestTo(colorSteps, arg);
             Color[] cs = colors.ToArray();
             color = ZALVAREN.UI.Color.Interpolate(arg, cs);
         }
@@ -420,7 +420,7 @@ public static class Tools
         int counter = 0;
         // Face order must match elementValues, with one dofDim-sized block per face in the same
         // order.
-        foreach (Rhino.Geometry.MeshFace face in mesh.Faces)
+        foreach (global::Rhino.Geometry.MeshFace face in mesh.Faces)
         {
             var values = GetResultAtIndex(elementValues, dofDim, counter);
             double value = 0;

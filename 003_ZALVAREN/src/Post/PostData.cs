@@ -1,4 +1,3 @@
-using ZALVAREN.Settings;
 using ZALVAREN.Extensions;
 
 namespace ZALVAREN.Post

@@ -43,7 +43,7 @@ class
         element.BackgroundColor = layout.BackgroundColor;
         element.Border = Eto.Forms.BorderType.None;
         element.Font = new Font("Courier New", 10);
-        Label label = new Label();
+        Eto.Forms.Label label = new Eto.Forms.Label();
         label.Text = "ZALVAREN Object Properties";
         label.TextAlignment = TextAlignment.Left;
         label.VerticalAlignment = VerticalAlignment.Top;

@@ -1,4 +1,4 @@
-namespace ZALVAREN.Result
+namespace ZALVAREN.ResultCodes
 {
     /// <summary>
     /// Status of execution (return value) of external calculation program beeing nonzero </br>

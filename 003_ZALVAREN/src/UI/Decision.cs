@@ -89,8 +89,8 @@ public static class Decision
   private static int GetUserFeedback(Point3d sharedEdgeStart, Point3d sharedEdgeEnd,
     List<Guid> brepIds, List<string> brepLabels, string message, List<string> options, RhinoDoc doc)
   {
-    Marker.Add(doc, sharedEdgeStart, Color.Blue, "a");
-    Marker.Add(doc, sharedEdgeEnd, Color.BlueViolet, "b");
+    Marker.Add(doc, sharedEdgeStart, System.Drawing.Color.Blue, "a");
+    Marker.Add(doc, sharedEdgeEnd, System.Drawing.Color.BlueViolet, "b");
 
     int result = GetUserFeedback(brepIds, brepLabels, message, options, doc);
 
@@ -141,8 +141,8 @@ public static class Decision
     // avoid planar boundingbox.
     bb.Inflate(inflateX, inflateY, inflateZ);
 
-    Marker.Add(doc, st, Color.Blue, "a");
-    Marker.Add(doc, ed, Color.BlueViolet, "b");
+    Marker.Add(doc, st, System.Drawing.Color.Blue, "a");
+    Marker.Add(doc, ed, System.Drawing.Color.BlueViolet, "b");
     List<Guid> brepIds = new List<Guid>();
     brepIds.AddRange(eInterval.TargetBrepObjectIds);
     List<string> brepLabels = GetBrepLabels(brepIds.Count);
@@ -230,12 +230,12 @@ public static class Decision
       // resolves to a brep that has at least one face.
       Brep brep = Utilities.GetBrep(doc, brepIds[i]);
       Point3d pt = brep.Faces[0].PointAt(brep.Faces[0].Domain(0).Mid, brep.Faces[0].Domain(1).Mid);
-      Marker.Add(doc, pt, Color.Black, brepLabels[i]);
+      Marker.Add(doc, pt, System.Drawing.Color.Black, brepLabels[i]);
     }
     doc.Views.Redraw();
 
-    Marker.Add(doc, st, Color.Blue, "a");
-    Marker.Add(doc, ed, Color.BlueViolet, "b");
+    Marker.Add(doc, st, System.Drawing.Color.Blue, "a");
+    Marker.Add(doc, ed, System.Drawing.Color.BlueViolet, "b");
 
     // inflate boundingbox by 15% on each side
     BoundingBox bb = new BoundingBox(st, ed);
@@ -376,9 +376,9 @@ public static class Decision
     List<string> labels = GetBrepLabels(cIntervalData.Count);
     for (int i = 0; i < cIntervalData.Count; ++i)
     {
-      Marker.Add(doc, cIntervalData[i].st, Color.Blue, "a");
-      Marker.Add(doc, cIntervalData[i].ed, Color.BlueViolet, "b");
-      Marker.Add(doc, cIntervalData[i].mid, Color.BlueViolet, labels[i]);
+      Marker.Add(doc, cIntervalData[i].st, System.Drawing.Color.Blue, "a");
+      Marker.Add(doc, cIntervalData[i].ed, System.Drawing.Color.BlueViolet, "b");
+      Marker.Add(doc, cIntervalData[i].mid, System.Drawing.Color.BlueViolet, labels[i]);
     }
     doc.Views.Redraw();
     doc.Views.ActiveView.ActiveViewport.ZoomExtentsSelected();
@@ -447,7 +447,7 @@ public static class Decision
     List<List<Guid>> labelIds = new List<List<Guid>>(cIntervalData.Count);
     for (int i = 0; i < cIntervalData.Count; ++i)
     {
-      labelIds.Add(Marker.Add(doc, cIntervalData[i].mid, Color.Black, labels[i]));
+      labelIds.Add(Marker.Add(doc, cIntervalData[i].mid, System.Drawing.Color.Black, labels[i]));
 
     }
     doc.Views.Redraw();
@@ -465,7 +465,7 @@ public static class Decision
         // Set to 0 so that, if the user declines to exit, the loop condition still holds and
         // prompting continues.
         num = 0;
-        if (CommandLine.DialogYesNo("Do you want to exit?"))
+        if (CommandLine.DialogYesNo("Do you want to exit?", false))
         {
           num = -1;
           break;
