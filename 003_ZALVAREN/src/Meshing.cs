@@ -3,7 +3,6 @@ using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using Rhino.UI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using ZALVARENPlugin;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Commands;
-using Rhino.Render;
 using ZALVAREN.Extensions;
 
 namespace ZALVAREN.Commands
