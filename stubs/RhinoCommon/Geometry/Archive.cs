@@ -13,7 +13,7 @@ namespace Rhino.FileIO
         public BinaryArchiveException(string message) : base(message) { }
     }
 
-    public class BinaryArchiveWriter
+    public partial class BinaryArchiveWriter
     {
         readonly BinaryWriter writer;
 
@@ -141,7 +141,7 @@ namespace Rhino.FileIO
         public void Flush() => writer.Flush();
     }
 
-    public class BinaryArchiveReader
+    public partial class BinaryArchiveReader
     {
         readonly BinaryReader reader;
 
@@ -255,8 +255,7 @@ namespace Rhino.FileIO
             return g;
         }
 
-        /// <summary>Reads user data into the list. Items whose type is not loaded, or whose Read
-        /// fails, are skipped and set ReadErrorOccured.</summary>
+        /// <summary>Reads user data into the list. Items whose Read fails are dropped and set ReadErrorOccured.</summary>
         internal void ReadUserData(UserDataList list)
         {
             int n = ReadCount();
@@ -272,12 +271,10 @@ namespace Rhino.FileIO
                     ReadErrorOccured = true;
                     throw new BinaryArchiveException("Archive ends inside user data");
                 }
+                // Data of a type that is not loaded is skipped, as is data whose Write failed.
                 var data = UserData.Create(UserData.FindType(id, name));
                 if (data == null || !written)
-                {
-                    ReadErrorOccured = true;
                     continue;
-                }
                 var sub = new BinaryArchiveReader(new MemoryStream(bytes));
                 bool ok;
                 try

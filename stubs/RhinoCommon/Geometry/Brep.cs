@@ -171,6 +171,7 @@ namespace Rhino.Geometry
             for (int k = 0; k < 4; k++)
             {
                 int a = vertexIds[k], b = vertexIds[(k + 1) % 4];
+                face.sideEdges[k] = -1;
                 if (a == b)
                     continue;
                 var edge = edges.FirstOrDefault(e => (e.v0 == a && e.v1 == b) || (e.v0 == b && e.v1 == a));
@@ -181,6 +182,7 @@ namespace Rhino.Geometry
                 }
                 edge.faceIndices.Add(face.index);
                 face.edgeIndices.Add(edge.index);
+                face.sideEdges[k] = edge.index;
             }
         }
 
@@ -325,6 +327,9 @@ namespace Rhino.Geometry
         internal readonly int index;
         internal readonly int[] vertexIds;
         internal readonly List<int> edgeIndices = new List<int>();
+
+        /// <summary>The edge along each side (corner k to corner k+1), -1 for a collapsed side.</summary>
+        internal readonly int[] sideEdges = new int[4];
 
         internal BrepFace(Brep brep, int index, int[] vertexIds) : base(vertexIds.Select(i => brep.vertices[i]).ToArray())
         {

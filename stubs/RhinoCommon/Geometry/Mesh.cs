@@ -386,15 +386,77 @@ namespace Rhino.Geometry
             if (brep == null)
                 return null;
             var mp = meshingParameters ?? new MeshingParameters();
+            var counts = brep.faces.Select(f => GridCounts(f, mp)).ToArray();
+            if (!mp.JaggedSeams)
+                MatchSeams(brep, counts);
             var result = new List<Mesh>();
-            foreach (var face in brep.faces)
+            for (int i = 0; i < brep.faces.Count; i++)
             {
-                var (nu, nv) = GridCounts(face, mp);
                 var mesh = new Mesh();
-                mesh.AddGrid(face, nu, nv, 0.0);
+                mesh.AddGrid(brep.faces[i], counts[i].Item1, counts[i].Item2, 0.0);
                 result.Add(mesh);
             }
             return result.ToArray();
+        }
+
+        /// <summary>Raises grid counts until faces that share an edge divide it alike, so their
+        /// meshes meet vertex to vertex.</summary>
+        static void MatchSeams(Brep brep, (int, int)[] counts)
+        {
+            bool changed = true;
+            while (changed)
+            {
+                changed = false;
+                var edgeCount = new int[brep.edges.Count];
+                for (int i = 0; i < brep.faces.Count; i++)
+                    for (int k = 0; k < 4; k++)
+                    {
+                        int e = brep.faces[i].sideEdges[k];
+                        if (e >= 0)
+                            edgeCount[e] = Math.Max(edgeCount[e], k % 2 == 0 ? counts[i].Item1 : counts[i].Item2);
+                    }
+                for (int i = 0; i < brep.faces.Count; i++)
+                {
+                    var side = brep.faces[i].sideEdges.Select(e => e >= 0 ? edgeCount[e] : 0).ToArray();
+                    var next = (Math.Max(counts[i].Item1, Math.Max(side[0], side[2])), Math.Max(counts[i].Item2, Math.Max(side[1], side[3])));
+                    if (next != counts[i])
+                    {
+                        counts[i] = next;
+                        changed = true;
+                    }
+                }
+            }
+        }
+
+        /// <summary>Grid point (i, j) of an nu by nv grid over the face. Points on the sides are
+        /// interpolated from the lower to the higher vertex id, so faces sharing a side get the same points.</summary>
+        static Point3d GridPoint(Surface face, int i, int j, int nu, int nv)
+        {
+            var c = face.corners;
+            var ids = face is BrepFace bf ? bf.vertexIds : new[] { 0, 1, 2, 3 };
+            Point3d Lerp(int a, int b, int k, int n)
+            {
+                if (ids[a] > ids[b])
+                {
+                    (a, b) = (b, a);
+                    k = n - k;
+                }
+                if (k == 0)
+                    return c[a];
+                if (k == n)
+                    return c[b];
+                double s = (double)k / n;
+                return new Point3d((1 - s) * c[a].X + s * c[b].X, (1 - s) * c[a].Y + s * c[b].Y, (1 - s) * c[a].Z + s * c[b].Z);
+            }
+            if (j == 0)
+                return Lerp(0, 1, i, nu);
+            if (j == nv)
+                return Lerp(3, 2, i, nu);
+            if (i == 0)
+                return Lerp(0, 3, j, nv);
+            if (i == nu)
+                return Lerp(1, 2, j, nv);
+            return face.PointAtNormalized((double)i / nu, (double)j / nv);
         }
 
         static (int, int) GridCounts(Surface face, MeshingParameters mp)
@@ -452,7 +514,7 @@ namespace Rhino.Geometry
             {
                 for (int i = 0; i <= nu; i++)
                 {
-                    var p = (Point3f)face.PointAtNormalized((double)i / nu, (double)j / nv);
+                    var p = (Point3f)GridPoint(face, i, j, nu, nv);
                     int id = -1;
                     if (weldTolerance > 0.0)
                     {

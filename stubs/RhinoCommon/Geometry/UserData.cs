@@ -44,7 +44,7 @@ namespace Rhino.DocObjects.Custom
     /// parameterless constructor; archives store it by its type's Guid and full name.</summary>
     public abstract class UserData
     {
-        public Runtime.CommonObject Owner { get; internal set; }
+        internal Runtime.CommonObject Owner { get; set; }
 
         public virtual bool ShouldWrite => false;
 
