@@ -228,7 +228,13 @@ namespace Rhino.Geometry
             var copy = new Brep();
             copy.vertices.AddRange(vertices);
             foreach (var f in faces)
+            {
                 copy.AddFace(f.vertexIds);
+                copy.faces[f.index].domainU = f.domainU;
+                copy.faces[f.index].domainV = f.domainV;
+            }
+            foreach (var e in edges)
+                copy.edges[e.index].SetDomain(e.Domain);
             return copy;
         }
 
@@ -246,6 +252,8 @@ namespace Rhino.Geometry
                 archive.WriteInterval(f.domainU);
                 archive.WriteInterval(f.domainV);
             }
+            foreach (var e in edges)
+                archive.WriteInterval(e.Domain);
         }
 
         internal static Brep ReadBody(BinaryArchiveReader archive)
@@ -261,6 +269,8 @@ namespace Rhino.Geometry
                 brep.faces[i].domainU = archive.ReadInterval();
                 brep.faces[i].domainV = archive.ReadInterval();
             }
+            foreach (var e in brep.edges)
+                e.SetDomain(archive.ReadInterval());
             return brep;
         }
 
@@ -290,7 +300,13 @@ namespace Rhino.Geometry
         {
             points[0] = brep.vertices[v0];
             points[1] = brep.vertices[v1];
-            curve3d = new LineCurve(brep.vertices[v0], brep.vertices[v1]);
+            curve3d = new LineCurve(brep.vertices[v0], brep.vertices[v1]) { Domain = Domain };
+        }
+
+        internal void SetDomain(Interval domain)
+        {
+            Domain = domain;
+            curve3d.Domain = domain;
         }
 
         public Brep Brep => brep;
