@@ -171,6 +171,7 @@ namespace Rhino.Geometry
             for (int k = 0; k < 4; k++)
             {
                 int a = vertexIds[k], b = vertexIds[(k + 1) % 4];
+                face.sideEdges[k] = -1;
                 if (a == b)
                     continue;
                 var edge = edges.FirstOrDefault(e => (e.v0 == a && e.v1 == b) || (e.v0 == b && e.v1 == a));
@@ -181,6 +182,7 @@ namespace Rhino.Geometry
                 }
                 edge.faceIndices.Add(face.index);
                 face.edgeIndices.Add(edge.index);
+                face.sideEdges[k] = edge.index;
             }
         }
 
@@ -226,7 +228,13 @@ namespace Rhino.Geometry
             var copy = new Brep();
             copy.vertices.AddRange(vertices);
             foreach (var f in faces)
+            {
                 copy.AddFace(f.vertexIds);
+                copy.faces[f.index].domainU = f.domainU;
+                copy.faces[f.index].domainV = f.domainV;
+            }
+            foreach (var e in edges)
+                copy.edges[e.index].SetDomain(e.Domain);
             return copy;
         }
 
@@ -244,6 +252,8 @@ namespace Rhino.Geometry
                 archive.WriteInterval(f.domainU);
                 archive.WriteInterval(f.domainV);
             }
+            foreach (var e in edges)
+                archive.WriteInterval(e.Domain);
         }
 
         internal static Brep ReadBody(BinaryArchiveReader archive)
@@ -259,6 +269,8 @@ namespace Rhino.Geometry
                 brep.faces[i].domainU = archive.ReadInterval();
                 brep.faces[i].domainV = archive.ReadInterval();
             }
+            foreach (var e in brep.edges)
+                e.SetDomain(archive.ReadInterval());
             return brep;
         }
 
@@ -288,7 +300,13 @@ namespace Rhino.Geometry
         {
             points[0] = brep.vertices[v0];
             points[1] = brep.vertices[v1];
-            curve3d = new LineCurve(brep.vertices[v0], brep.vertices[v1]);
+            curve3d = new LineCurve(brep.vertices[v0], brep.vertices[v1]) { Domain = Domain };
+        }
+
+        internal void SetDomain(Interval domain)
+        {
+            Domain = domain;
+            curve3d.Domain = domain;
         }
 
         public Brep Brep => brep;
@@ -325,6 +343,9 @@ namespace Rhino.Geometry
         internal readonly int index;
         internal readonly int[] vertexIds;
         internal readonly List<int> edgeIndices = new List<int>();
+
+        /// <summary>The edge along each side (corner k to corner k+1), -1 for a collapsed side.</summary>
+        internal readonly int[] sideEdges = new int[4];
 
         internal BrepFace(Brep brep, int index, int[] vertexIds) : base(vertexIds.Select(i => brep.vertices[i]).ToArray())
         {
