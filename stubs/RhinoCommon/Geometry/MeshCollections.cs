@@ -316,7 +316,7 @@ namespace Rhino.Geometry.Collections
     }
 
     /// <summary>Mesh vertices merged by location.</summary>
-    public class MeshTopologyVertexList
+    public class MeshTopologyVertexList : IEnumerable<Point3f>
     {
         readonly Mesh mesh;
 
@@ -342,6 +342,14 @@ namespace Rhino.Geometry.Collections
         public int TopologyVertexIndex(int vertexIndex) => mesh.Topology.TopologyOf[vertexIndex];
 
         public int[] MeshVertexIndices(int topologyVertexIndex) => (int[])mesh.Topology.VertexGroups[topologyVertexIndex].Clone();
+
+        public IEnumerator<Point3f> GetEnumerator()
+        {
+            for (int i = 0; i < Count; i++)
+                yield return this[i];
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>Edges between topology vertices; each pair is stored with I &lt; J.</summary>
