@@ -31,7 +31,7 @@ namespace Rhino.FileIO
             {
                 write();
             }
-            catch (IOException e)
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is NotSupportedException)
             {
                 WriteErrorOccured = true;
                 throw new BinaryArchiveException(e.Message);
@@ -159,7 +159,7 @@ namespace Rhino.FileIO
             {
                 return read();
             }
-            catch (Exception e) when (e is IOException || e is FormatException)
+            catch (Exception e) when (e is IOException || e is FormatException || e is ObjectDisposedException || e is NotSupportedException)
             {
                 ReadErrorOccured = true;
                 throw new BinaryArchiveException(e.Message);

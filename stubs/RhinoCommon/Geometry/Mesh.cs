@@ -159,7 +159,8 @@ namespace Rhino.Geometry
             for (int k = 0; k < faces.Count; k++)
             {
                 var f = faces[k];
-                faces[k] = new MeshFace(map[f.A], map[f.B], map[f.C], map[f.D]);
+                int Map(int i) => i >= 0 && i < map.Length ? map[i] : -1;
+                faces[k] = new MeshFace(Map(f.A), Map(f.B), Map(f.C), Map(f.D));
             }
             Changed();
             return removed;
