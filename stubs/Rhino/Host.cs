@@ -15,6 +15,15 @@ namespace RhinoStandIn
         /// </summary>
         public static int Run(string pluginPath, TextReader script, TextWriter output)
         {
+            lock (sessionLock_)
+                return RunSession(pluginPath, script, output);
+        }
+
+        /// <summary>Sessions share the application's state, so one runs at a time.</summary>
+        static readonly object sessionLock_ = new object();
+
+        static int RunSession(string pluginPath, TextReader script, TextWriter output)
+        {
             CommandLineIO.Attach(script, output);
             EtoPlatform.Initialize();
             RhinoDoc.CreateActive();

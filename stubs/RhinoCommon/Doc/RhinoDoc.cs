@@ -90,7 +90,10 @@ namespace Rhino
             GroupTableEvent?.Invoke(Groups, new GroupTableEventArgs(this, groupIndex));
         }
 
-        /// <summary>Writes the document to path; the plug-ins whose ShouldCallWriteDocument agrees add their data.</summary>
+        /// <summary>
+        /// Writes the document to path; the plug-ins whose ShouldCallWriteDocument agrees add their data. A
+        /// geometry-only save leaves out the user data of geometry and attributes.
+        /// </summary>
         public bool WriteFile(string path, FileWriteOptions options)
         {
             using (var stream = File.Create(path))
@@ -106,7 +109,13 @@ namespace Rhino
                 foreach (var obj in objects)
                 {
                     archive.WriteGuid(obj.Id);
-                    archive.WriteGeometry(obj.Geometry);
+                    var geometry = obj.Geometry;
+                    if (options.WriteGeometryOnly)
+                    {
+                        geometry = geometry.Duplicate();
+                        geometry.UserData.Purge();
+                    }
+                    archive.WriteGeometry(geometry);
                     obj.Attributes.Write(archive, !options.WriteGeometryOnly);
                 }
                 Groups.Write(archive);

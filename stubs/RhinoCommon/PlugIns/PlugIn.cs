@@ -39,7 +39,11 @@ namespace Rhino.PlugIns
 
         public Command[] GetCommands() => commands_.ToArray();
 
-        protected virtual LoadReturnCode OnLoad(ref string errorMessage) => LoadReturnCode.Success;
+        /// <summary>Fails when an error message was already given.</summary>
+        protected virtual LoadReturnCode OnLoad(ref string errorMessage)
+        {
+            return string.IsNullOrEmpty(errorMessage) ? LoadReturnCode.Success : LoadReturnCode.ErrorShowDialog;
+        }
 
         protected virtual void OnShutdown()
         {
@@ -53,7 +57,12 @@ namespace Rhino.PlugIns
         {
         }
 
-        protected virtual bool ShouldCallWriteDocument(FileWriteOptions options) => false;
+        /// <summary>A plug-in that writes document data is asked to unless the save leaves plug-in data out.</summary>
+        protected virtual bool ShouldCallWriteDocument(FileWriteOptions options)
+        {
+            var write = GetType().GetMethod(nameof(WriteDocument), BindingFlags.Instance | BindingFlags.NonPublic);
+            return write.DeclaringType != typeof(PlugIn) && !options.WriteGeometryOnly && !options.WriteAsTemplate;
+        }
 
         protected virtual void WriteDocument(RhinoDoc doc, BinaryArchiveWriter archive, FileWriteOptions options)
         {

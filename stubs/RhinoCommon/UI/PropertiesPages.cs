@@ -8,9 +8,9 @@ namespace Rhino.UI
         public abstract string EnglishPageTitle { get; }
 
         /// <summary>The page's control, an Eto control for the host to show.</summary>
-        public virtual object PageControl => null;
+        public abstract object PageControl { get; }
 
-        public virtual string PageIconEmbeddedResourceString => string.Empty;
+        public abstract string PageIconEmbeddedResourceString { get; }
 
         public virtual bool ShouldDisplay(ObjectPropertiesPageEventArgs e) => e.ObjectCount > 0;
 
