@@ -24,7 +24,7 @@ namespace RhinoStandIn
 
         static int RunSession(string pluginPath, TextReader script, TextWriter output)
         {
-            CommandLineIO.Attach(script, output);
+            CommandLineIO.Attach(script, output, script == Console.In && !Console.IsInputRedirected);
             EtoPlatform.Initialize();
             RhinoDoc.CreateActive();
             var commands = new Dictionary<string, Command>(StringComparer.OrdinalIgnoreCase);
@@ -94,10 +94,9 @@ namespace RhinoStandIn
         {
             while (true)
             {
-                string word = CommandLineIO.NextWord();
+                string word = CommandLineIO.Ask("Command");
                 if (word == null)
                     return;
-                CommandLineIO.WriteLine($"Command: {word}");
                 if (CommandLineIO.IsEnter(word) || CommandLineIO.IsEscape(word))
                     continue;
                 var mode = word.TrimStart('_').StartsWith('-') ? RunMode.Scripted : RunMode.Interactive;

@@ -19,10 +19,14 @@ namespace Rhino.Input
 
         internal static TextWriter Output { get; private set; } = Console.Out;
 
-        internal static void Attach(TextReader input, TextWriter output)
+        /// <summary>Someone types at a terminal: a prompt is shown before its line is read, and not echoed after.</summary>
+        static bool typed_;
+
+        internal static void Attach(TextReader input, TextWriter output, bool typedAtTerminal)
         {
             input_ = input;
             Output = output;
+            typed_ = typedAtTerminal;
             words_.Clear();
         }
 
@@ -62,6 +66,15 @@ namespace Rhino.Input
         /// <summary>Shows the prompt, reads the answer and echoes it the way the command line shows it.</summary>
         internal static string Ask(string prompt)
         {
+            if (typed_ && words_.Count == 0)
+            {
+                lock (writeLock_)
+                {
+                    Output.Write($"{prompt}: ");
+                    Output.Flush();
+                }
+                return NextWord();
+            }
             string word = NextWord();
             WriteLine($"{prompt}: {(word == null ? "(end of input)" : Quote(word))}");
             return word;
