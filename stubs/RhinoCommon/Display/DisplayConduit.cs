@@ -7,7 +7,6 @@ namespace Rhino.Display
     {
         Neutral = 0,
         AlwaysInFront = 1,
-        AlwaysInBack = 2,
     }
 
     public class DisplayConduit

@@ -30,7 +30,7 @@ namespace Rhino
         /// <summary>File name of the document, empty while it was never saved or opened.</summary>
         public string Name => string.IsNullOrEmpty(Path) ? string.Empty : System.IO.Path.GetFileName(Path);
 
-        public string Path { get; private set; } = string.Empty;
+        internal string Path { get; private set; } = string.Empty;
 
         MeshingParameters currentMeshing_ = new MeshingParameters();
 
@@ -80,9 +80,9 @@ namespace Rhino
             return mp;
         }
 
-        internal void OnReplaceObject(RhinoObject oldObject, RhinoObject newObject)
+        internal void OnReplaceObject(RhinoObject oldObject)
         {
-            ReplaceRhinoObject?.Invoke(this, new RhinoReplaceObjectEventArgs(this, oldObject, newObject));
+            ReplaceRhinoObject?.Invoke(this, new RhinoReplaceObjectEventArgs(oldObject));
         }
 
         internal void OnGroupTableEvent(int groupIndex)
@@ -94,7 +94,7 @@ namespace Rhino
         /// Writes the document to path; the plug-ins whose ShouldCallWriteDocument agrees add their data. A
         /// geometry-only save leaves out the user data of geometry and attributes.
         /// </summary>
-        public bool WriteFile(string path, FileWriteOptions options)
+        internal bool WriteFile(string path, FileWriteOptions options)
         {
             using (var stream = File.Create(path))
             {

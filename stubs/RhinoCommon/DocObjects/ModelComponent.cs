@@ -7,7 +7,7 @@ namespace Rhino.DocObjects
     {
         public virtual int Index { get; set; } = -1;
 
-        public Guid Id { get; internal set; } = Guid.NewGuid();
+        internal Guid Id { get; set; } = Guid.NewGuid();
 
         public virtual string Name { get; set; } = string.Empty;
     }
@@ -16,7 +16,7 @@ namespace Rhino.DocObjects
     {
         public override string Name { get; set; } = string.Empty;
 
-        public Color Color { get; set; } = Color.Black;
+        internal Color Color { get; set; } = Color.Black;
 
         public static bool operator ==(Layer left, Layer right)
         {

@@ -8,7 +8,6 @@ namespace Rhino.DocObjects
     public enum ObjectType : uint
     {
         None = 0,
-        Point = 1,
         Curve = 4,
         Surface = 8,
         Brep = 16,
@@ -167,15 +166,11 @@ namespace Rhino.DocObjects
 
     public class RhinoReplaceObjectEventArgs : EventArgs
     {
-        internal RhinoReplaceObjectEventArgs(RhinoDoc document, RhinoObject oldRhinoObject, RhinoObject newRhinoObject)
+        internal RhinoReplaceObjectEventArgs(RhinoObject oldRhinoObject)
         {
-            Document = document;
             OldRhinoObject = oldRhinoObject;
-            NewRhinoObject = newRhinoObject;
         }
 
-        public RhinoDoc Document { get; }
         public RhinoObject OldRhinoObject { get; }
-        public RhinoObject NewRhinoObject { get; }
     }
 }

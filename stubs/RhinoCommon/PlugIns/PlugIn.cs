@@ -10,7 +10,6 @@ namespace Rhino.PlugIns
     {
         Success = 0,
         ErrorShowDialog = 1,
-        ErrorNoDialog = 2,
     }
 
     public abstract class PlugIn

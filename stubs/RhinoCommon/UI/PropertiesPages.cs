@@ -38,13 +38,8 @@ namespace Rhino.UI
         public void Add(ObjectPropertiesPage page) => Pages.Add(page);
     }
 
+    /// <summary>A page of the document properties dialog.</summary>
     public abstract class OptionsDialogPage
     {
-        protected OptionsDialogPage(string englishPageTitle)
-        {
-            EnglishPageTitle = englishPageTitle;
-        }
-
-        public string EnglishPageTitle { get; }
     }
 }

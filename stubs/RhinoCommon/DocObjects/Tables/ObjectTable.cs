@@ -29,9 +29,7 @@ namespace Rhino.DocObjects.Tables
 
         public Guid Add(GeometryBase geometry) => AddObject(geometry, null, Guid.Empty);
 
-        public Guid Add(GeometryBase geometry, ObjectAttributes attributes) => AddObject(geometry, attributes, Guid.Empty);
-
-        public Guid AddBrep(Brep brep, ObjectAttributes attributes) => AddObject(brep, attributes, Guid.Empty);
+        internal Guid AddBrep(Brep brep, ObjectAttributes attributes) => AddObject(brep, attributes, Guid.Empty);
 
         public Guid AddMesh(Mesh mesh) => AddObject(mesh, null, Guid.Empty);
 
@@ -48,7 +46,7 @@ namespace Rhino.DocObjects.Tables
         public RhinoObject Find(Guid objectId) => FindId(objectId);
 
         /// <summary>Puts new geometry in place of an object's, keeping its id and attributes, and tells the subscribers.</summary>
-        public bool Replace(Guid objectId, GeometryBase geometry)
+        internal bool Replace(Guid objectId, GeometryBase geometry)
         {
             var old = FindId(objectId);
             if (old == null || old.IsLocked || geometry == null)
@@ -57,7 +55,7 @@ namespace Rhino.DocObjects.Tables
             replacement.IsHidden = old.IsHidden;
             objects_[objects_.IndexOf(old)] = replacement;
             old.IsDeleted = true;
-            doc_.OnReplaceObject(old, replacement);
+            doc_.OnReplaceObject(old);
             return true;
         }
 

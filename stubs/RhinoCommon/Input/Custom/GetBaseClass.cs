@@ -98,7 +98,7 @@ namespace Rhino.Input.Custom
         /// <summary>The option picked by the last get, null if none was.</summary>
         public CommandLineOption Option()
         {
-            return picked_ == null ? null : new CommandLineOption(picked_.Index, picked_.Name, picked_.ListIndex);
+            return picked_ == null ? null : new CommandLineOption(picked_.Index, picked_.ListIndex);
         }
 
         public int OptionIndex() => picked_?.Index ?? -1;

@@ -68,17 +68,14 @@ namespace Rhino.Input.Custom
     /// <summary>The option picked at a prompt.</summary>
     public class CommandLineOption
     {
-        internal CommandLineOption(int index, string englishName, int currentListOptionIndex)
+        internal CommandLineOption(int index, int currentListOptionIndex)
         {
             Index = index;
-            EnglishName = englishName;
             CurrentListOptionIndex = currentListOptionIndex;
         }
 
         /// <summary>Options are numbered from 1 in the order they were added.</summary>
         public int Index { get; }
-
-        public string EnglishName { get; }
 
         public int CurrentListOptionIndex { get; }
     }
