@@ -53,6 +53,16 @@ namespace Rhino.Input
             return words_.Dequeue();
         }
 
+        /// <summary>Takes the next word if it was already typed (on the line read last) and is Esc.</summary>
+        internal static bool TakeTypedEscape()
+        {
+            if (words_.Count == 0 || !string.Equals(words_.Peek(), Escape, StringComparison.OrdinalIgnoreCase))
+                return false;
+            WriteLine($"{Escape}");
+            words_.Dequeue();
+            return true;
+        }
+
         /// <summary>Makes word the next one read.</summary>
         internal static void PutBack(string word)
         {

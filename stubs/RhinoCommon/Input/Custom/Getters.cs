@@ -54,7 +54,7 @@ namespace Rhino.Input.Custom
         }
     }
 
-    /// <summary>Waits for background work while showing a prompt.</summary>
+    /// <summary>Waits for background work while showing a prompt; an Esc typed ahead on the same line stops waiting.</summary>
     public class GetCancel : GetBaseClass
     {
         public bool ProgressReporting { get; set; }
@@ -62,6 +62,11 @@ namespace Rhino.Input.Custom
         public Result Wait<TResult>(Task<TResult> task, RhinoDoc doc)
         {
             CommandLineIO.WriteLine(PromptLine() + " ...");
+            if (!task.IsCompleted && CommandLineIO.TakeTypedEscape())
+            {
+                result_ = GetResult.Cancel;
+                return Result.Cancel;
+            }
             try
             {
                 task.Wait();
