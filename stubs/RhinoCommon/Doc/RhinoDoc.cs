@@ -32,7 +32,8 @@ namespace Rhino
 
         internal string Path { get; private set; } = string.Empty;
 
-        MeshingParameters currentMeshing_ = new MeshingParameters();
+        readonly MeshingParameters currentMeshing_ = new MeshingParameters();
+        readonly MeshingParameters analysisMeshing_ = new MeshingParameters();
 
         RhinoDoc()
         {
@@ -71,14 +72,8 @@ namespace Rhino
 
         public MeshingParameters GetCurrentMeshingParameters() => currentMeshing_;
 
-        /// <summary>Meshing for analysis display: the current settings with a finer edge limit.</summary>
-        public MeshingParameters GetAnalysisMeshingParameters()
-        {
-            var mp = new MeshingParameters();
-            mp.MaximumEdgeLength = currentMeshing_.MaximumEdgeLength > 0 ? currentMeshing_.MaximumEdgeLength / 2 : 0;
-            mp.MinimumEdgeLength = currentMeshing_.MinimumEdgeLength;
-            return mp;
-        }
+        /// <summary>The document's own settings for analysis meshes, apart from the render mesh settings.</summary>
+        public MeshingParameters GetAnalysisMeshingParameters() => analysisMeshing_;
 
         internal void OnReplaceObject(RhinoObject oldObject)
         {
