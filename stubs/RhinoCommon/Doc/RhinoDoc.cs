@@ -1,7 +1,6 @@
 // Stand-in for RhinoCommon's Rhino.RhinoDoc and DocumentEventArgs: a model with objects, layers, groups and views, saved to and opened from the stand-in's own archive format.
 using System.IO;
 using Rhino.DocObjects;
-using Rhino.DocObjects.Custom;
 using Rhino.DocObjects.Tables;
 using Rhino.FileIO;
 using Rhino.Geometry;
@@ -18,7 +17,7 @@ namespace Rhino
         public static event EventHandler<GroupTableEventArgs> GroupTableEvent;
 
         /// <summary>The document the host's commands work on.</summary>
-        public static RhinoDoc ActiveDoc { get; private set; }
+        internal static RhinoDoc ActiveDoc { get; private set; }
 
         public ObjectTable Objects { get; }
         public LayerTable Layers { get; }
@@ -132,12 +131,11 @@ namespace Rhino
         /// <summary>Closes the active document and opens path as the new active one.</summary>
         internal static RhinoDoc OpenActive(string path)
         {
-            byte[] content = File.ReadAllBytes(path);
-            var doc = CreateActive();
-            doc.Path = System.IO.Path.GetFullPath(path);
-            var archive = new BinaryArchiveReader(new MemoryStream(content));
+            var archive = new BinaryArchiveReader(new MemoryStream(File.ReadAllBytes(path)));
             if (archive.ReadString() != FileSignature || archive.ReadInt() != FileVersion)
                 throw new BinaryArchiveException($"'{path}' is not a model file of this program");
+            var doc = CreateActive();
+            doc.Path = System.IO.Path.GetFullPath(path);
             doc.ModelUnitSystem = (UnitSystem)archive.ReadInt();
             doc.ModelAbsoluteTolerance = archive.ReadDouble();
             doc.Layers.Read(archive);

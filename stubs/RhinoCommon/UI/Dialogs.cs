@@ -50,7 +50,7 @@ namespace Rhino.UI
                 string path = FileDialog.AskPath(Title, FileName, InitialDirectory);
                 if (path == null)
                     return false;
-                if (string.IsNullOrEmpty(System.IO.Path.GetExtension(path)) && !string.IsNullOrEmpty(DefaultExt))
+                if (!File.Exists(path) && string.IsNullOrEmpty(System.IO.Path.GetExtension(path)) && !string.IsNullOrEmpty(DefaultExt))
                     path += DefaultExt.StartsWith('.') ? DefaultExt : "." + DefaultExt;
                 if (File.Exists(path))
                 {
