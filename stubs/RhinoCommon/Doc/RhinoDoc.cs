@@ -1,7 +1,6 @@
 // Stand-in for RhinoCommon's Rhino.RhinoDoc and DocumentEventArgs: a model with objects, layers, groups and views, saved to and opened from the stand-in's own archive format.
 using System.IO;
 using Rhino.DocObjects;
-using Rhino.DocObjects.Custom;
 using Rhino.DocObjects.Tables;
 using Rhino.FileIO;
 using Rhino.Geometry;
@@ -18,7 +17,7 @@ namespace Rhino
         public static event EventHandler<GroupTableEventArgs> GroupTableEvent;
 
         /// <summary>The document the host's commands work on.</summary>
-        public static RhinoDoc ActiveDoc { get; private set; }
+        internal static RhinoDoc ActiveDoc { get; private set; }
 
         public ObjectTable Objects { get; }
         public LayerTable Layers { get; }
@@ -30,9 +29,10 @@ namespace Rhino
         /// <summary>File name of the document, empty while it was never saved or opened.</summary>
         public string Name => string.IsNullOrEmpty(Path) ? string.Empty : System.IO.Path.GetFileName(Path);
 
-        public string Path { get; private set; } = string.Empty;
+        internal string Path { get; private set; } = string.Empty;
 
-        MeshingParameters currentMeshing_ = new MeshingParameters();
+        readonly MeshingParameters currentMeshing_ = new MeshingParameters();
+        readonly MeshingParameters analysisMeshing_ = new MeshingParameters();
 
         RhinoDoc()
         {
@@ -71,18 +71,12 @@ namespace Rhino
 
         public MeshingParameters GetCurrentMeshingParameters() => currentMeshing_;
 
-        /// <summary>Meshing for analysis display: the current settings with a finer edge limit.</summary>
-        public MeshingParameters GetAnalysisMeshingParameters()
-        {
-            var mp = new MeshingParameters();
-            mp.MaximumEdgeLength = currentMeshing_.MaximumEdgeLength > 0 ? currentMeshing_.MaximumEdgeLength / 2 : 0;
-            mp.MinimumEdgeLength = currentMeshing_.MinimumEdgeLength;
-            return mp;
-        }
+        /// <summary>The document's own settings for analysis meshes, apart from the render mesh settings.</summary>
+        public MeshingParameters GetAnalysisMeshingParameters() => analysisMeshing_;
 
-        internal void OnReplaceObject(RhinoObject oldObject, RhinoObject newObject)
+        internal void OnReplaceObject(RhinoObject oldObject)
         {
-            ReplaceRhinoObject?.Invoke(this, new RhinoReplaceObjectEventArgs(this, oldObject, newObject));
+            ReplaceRhinoObject?.Invoke(this, new RhinoReplaceObjectEventArgs(oldObject));
         }
 
         internal void OnGroupTableEvent(int groupIndex)
@@ -90,8 +84,11 @@ namespace Rhino
             GroupTableEvent?.Invoke(Groups, new GroupTableEventArgs(this, groupIndex));
         }
 
-        /// <summary>Writes the document to path; the plug-ins whose ShouldCallWriteDocument agrees add their data.</summary>
-        public bool WriteFile(string path, FileWriteOptions options)
+        /// <summary>
+        /// Writes the document to path; the plug-ins whose ShouldCallWriteDocument agrees add their data. A
+        /// geometry-only save leaves out the user data of geometry and attributes.
+        /// </summary>
+        internal bool WriteFile(string path, FileWriteOptions options)
         {
             using (var stream = File.Create(path))
             {
@@ -106,7 +103,13 @@ namespace Rhino
                 foreach (var obj in objects)
                 {
                     archive.WriteGuid(obj.Id);
-                    archive.WriteGeometry(obj.Geometry);
+                    var geometry = obj.Geometry;
+                    if (options.WriteGeometryOnly)
+                    {
+                        geometry = geometry.Duplicate();
+                        geometry.UserData.Purge();
+                    }
+                    archive.WriteGeometry(geometry);
                     obj.Attributes.Write(archive, !options.WriteGeometryOnly);
                 }
                 Groups.Write(archive);
@@ -128,12 +131,11 @@ namespace Rhino
         /// <summary>Closes the active document and opens path as the new active one.</summary>
         internal static RhinoDoc OpenActive(string path)
         {
-            byte[] content = File.ReadAllBytes(path);
-            var doc = CreateActive();
-            doc.Path = System.IO.Path.GetFullPath(path);
-            var archive = new BinaryArchiveReader(new MemoryStream(content));
+            var archive = new BinaryArchiveReader(new MemoryStream(File.ReadAllBytes(path)));
             if (archive.ReadString() != FileSignature || archive.ReadInt() != FileVersion)
                 throw new BinaryArchiveException($"'{path}' is not a model file of this program");
+            var doc = CreateActive();
+            doc.Path = System.IO.Path.GetFullPath(path);
             doc.ModelUnitSystem = (UnitSystem)archive.ReadInt();
             doc.ModelAbsoluteTolerance = archive.ReadDouble();
             doc.Layers.Read(archive);

@@ -8,9 +8,9 @@ namespace Rhino.UI
         public abstract string EnglishPageTitle { get; }
 
         /// <summary>The page's control, an Eto control for the host to show.</summary>
-        public virtual object PageControl => null;
+        public abstract object PageControl { get; }
 
-        public virtual string PageIconEmbeddedResourceString => string.Empty;
+        public abstract string PageIconEmbeddedResourceString { get; }
 
         public virtual bool ShouldDisplay(ObjectPropertiesPageEventArgs e) => e.ObjectCount > 0;
 
@@ -38,13 +38,8 @@ namespace Rhino.UI
         public void Add(ObjectPropertiesPage page) => Pages.Add(page);
     }
 
+    /// <summary>A page of the document properties dialog.</summary>
     public abstract class OptionsDialogPage
     {
-        protected OptionsDialogPage(string englishPageTitle)
-        {
-            EnglishPageTitle = englishPageTitle;
-        }
-
-        public string EnglishPageTitle { get; }
     }
 }
