@@ -9,7 +9,7 @@ namespace AssetsTools.NET.Extra
     /// <summary>
     /// Text layout: "version PREFIX" starts the classes of the Unity versions that begin with
     /// PREFIX; "class ID NAME" starts a class; each following line is a node, two spaces of
-    /// indent per level, then its type and name, with " (aligned)" at the end when the data is
+    /// indent per level, then its type (one word) and name, with " (aligned)" at the end when the data is
     /// padded to four bytes after it. Lines starting with '#' are comments.
     /// </summary>
     public class ClassPackageFile

@@ -18,13 +18,13 @@ namespace AssetsTools.NET
     }
 
     /// <summary>
-    /// A type of an assets file: the class ID, the script index for MonoBehaviours (-1 otherwise)
+    /// A type of an assets file: the class ID, the script index for MonoBehaviours (0xFFFF otherwise)
     /// and, when the file has a type tree, the field layout in depth-first order.
     /// </summary>
     public class TypeTreeType
     {
         public int TypeId { get; set; }
-        public int ScriptTypeIndex { get; set; } = -1;
+        public ushort ScriptTypeIndex { get; set; } = 0xFFFF;
         public List<TypeTreeNode> Nodes { get; set; } = new List<TypeTreeNode>();
     }
 
