@@ -294,6 +294,8 @@ namespace Lanteza.Packer
                     scanAllBundles = true;
                 }
             }
+            // Global font JSONs apply to every scanned file, so they name no single target.
+            if (fontJsonMods.Count > 0) scanAllBundles = true;
 
             // With nothing to target, asset patching and the class package check are skipped.
             // Physical copies and DLL strings have already been applied by this point.
@@ -1110,7 +1112,7 @@ namespace Lanteza.Packer
                         // to a lookup by class ID.
                         if (typeTreeMatrix != null && targetInfo.ScriptTypeIndex >= 0 && targetInfo.ScriptTypeIndex < typeTreeMatrix.Count) 
                         {
-                            individualType = typeTreeMatrix[targetInfo.ScriptTypeIndex];
+                            individualType = assetsInst.file.Metadata.FindTypeTreeTypeByID(targetInfo.TypeId, targetInfo.ScriptTypeIndex);
                         }
                     }
                     
