@@ -14,14 +14,13 @@ namespace AssetsTools.NET.Extra
         /// </summary>
         public string path;
         public string name;
-        public BundleFileInstance parentBundle;
+        internal BundleFileInstance parentBundle;
     }
 
     public class BundleFileInstance
     {
         public AssetBundleFile file;
-        public string path;
-        public string name;
+        internal string path;
     }
 
     public class UnityVersion
@@ -74,24 +73,24 @@ namespace AssetsTools.NET.Extra
     {
         public bool UseTemplateFieldCache { get; set; }
         public IMonoBehaviourTemplateGenerator MonoTempGenerator { get; set; }
-        public ClassPackageFile ClassPackage { get; private set; }
-        public ClassDatabaseFile ClassDatabase { get; private set; }
-        public List<AssetsFileInstance> Files { get; } = new List<AssetsFileInstance>();
-        public List<BundleFileInstance> Bundles { get; } = new List<BundleFileInstance>();
+        private ClassPackageFile classPackage;
+        private ClassDatabaseFile classDatabase;
+        private readonly List<AssetsFileInstance> files = new List<AssetsFileInstance>();
+        private readonly List<BundleFileInstance> bundles = new List<BundleFileInstance>();
         private readonly Dictionary<int, AssetTypeTemplateField> templateCache = new Dictionary<int, AssetTypeTemplateField>();
 
         public ClassPackageFile LoadClassPackage(string path)
         {
-            ClassPackage = ClassPackageFile.Read(path);
-            return ClassPackage;
+            classPackage = ClassPackageFile.Read(path);
+            return classPackage;
         }
 
         public ClassDatabaseFile LoadClassDatabaseFromPackage(string version)
         {
-            if (ClassPackage == null) throw new InvalidOperationException("No class package loaded");
-            ClassDatabase = ClassPackage.GetDatabase(version);
+            if (classPackage == null) throw new InvalidOperationException("No class package loaded");
+            classDatabase = classPackage.GetDatabase(version);
             templateCache.Clear();
-            return ClassDatabase;
+            return classDatabase;
         }
 
         /// <summary>
@@ -101,11 +100,11 @@ namespace AssetsTools.NET.Extra
         public AssetsFileInstance LoadAssetsFile(string path, bool loadDeps)
         {
             string fullPath = Path.GetFullPath(path);
-            var loaded = Files.FirstOrDefault(f => f.path != null && string.Equals(f.path, fullPath, StringComparison.OrdinalIgnoreCase));
+            var loaded = files.FirstOrDefault(f => f.path != null && string.Equals(f.path, fullPath, StringComparison.OrdinalIgnoreCase));
             if (loaded != null) return loaded;
             var file = AssetsFile.Read(new AssetsFileReader(new MemoryStream(File.ReadAllBytes(fullPath))));
             var inst = new AssetsFileInstance { file = file, path = fullPath, name = Path.GetFileName(fullPath) };
-            Files.Add(inst);
+            files.Add(inst);
             if (loadDeps) LoadDependencies(inst);
             return inst;
         }
@@ -118,19 +117,19 @@ namespace AssetsTools.NET.Extra
         {
             string fullPath = Path.GetFullPath(path);
             var file = AssetBundleFile.Read(new AssetsFileReader(new MemoryStream(File.ReadAllBytes(fullPath))));
-            var inst = new BundleFileInstance { file = file, path = fullPath, name = Path.GetFileName(fullPath) };
-            Bundles.Add(inst);
+            var inst = new BundleFileInstance { file = file, path = fullPath };
+            bundles.Add(inst);
             return inst;
         }
 
         public AssetsFileInstance LoadAssetsFileFromBundle(BundleFileInstance bunInst, int index, bool loadDeps)
         {
             var entry = bunInst.file.BlockAndDirInfo.DirectoryInfos[index];
-            var loaded = Files.FirstOrDefault(f => f.parentBundle == bunInst && f.name == entry.Name);
+            var loaded = files.FirstOrDefault(f => f.parentBundle == bunInst && f.name == entry.Name);
             if (loaded != null) return loaded;
             var file = AssetsFile.Read(new AssetsFileReader(new MemoryStream(bunInst.file.GetEntryData(entry))));
             var inst = new AssetsFileInstance { file = file, name = entry.Name, parentBundle = bunInst };
-            Files.Add(inst);
+            files.Add(inst);
             if (loadDeps) LoadDependencies(inst);
             return inst;
         }
@@ -147,7 +146,7 @@ namespace AssetsTools.NET.Extra
         private AssetsFileInstance FindDependency(AssetsFileInstance inst, string external)
         {
             string name = Path.GetFileName(external);
-            var loaded = Files.FirstOrDefault(f => string.Equals(f.name, name, StringComparison.OrdinalIgnoreCase));
+            var loaded = files.FirstOrDefault(f => string.Equals(f.name, name, StringComparison.OrdinalIgnoreCase));
             if (loaded != null) return loaded;
             if (inst.parentBundle != null)
             {
@@ -194,7 +193,7 @@ namespace AssetsTools.NET.Extra
 
             bool cacheable = UseTemplateFieldCache && info.TypeId != 114;
             if (cacheable && templateCache.TryGetValue(info.TypeId, out var cached)) return cached;
-            var cls = ClassDatabase?.FindAssetClassByID(info.TypeId);
+            var cls = classDatabase?.FindAssetClassByID(info.TypeId);
             if (cls == null) throw new InvalidDataException("No layout for class " + info.TypeId);
             var template = new AssetTypeTemplateField();
             int index = 0;
@@ -227,10 +226,10 @@ namespace AssetsTools.NET.Extra
         /// </summary>
         public void UnloadAll()
         {
-            foreach (var inst in Files) inst.file.Close();
-            foreach (var inst in Bundles) inst.file.Close();
-            Files.Clear();
-            Bundles.Clear();
+            foreach (var inst in files) inst.file.Close();
+            foreach (var inst in bundles) inst.file.Close();
+            files.Clear();
+            bundles.Clear();
             templateCache.Clear();
             MonoTempGenerator?.Dispose();
         }

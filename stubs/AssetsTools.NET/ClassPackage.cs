@@ -14,7 +14,7 @@ namespace AssetsTools.NET.Extra
     /// </summary>
     public class ClassPackageFile
     {
-        public List<ClassDatabaseFile> Databases { get; } = new List<ClassDatabaseFile>();
+        internal List<ClassDatabaseFile> Databases { get; } = new List<ClassDatabaseFile>();
 
         internal static ClassPackageFile Read(string path)
         {
@@ -71,8 +71,8 @@ namespace AssetsTools.NET.Extra
 
     public class ClassDatabaseFile
     {
-        public string UnityVersion { get; set; }
-        public List<ClassDatabaseType> Classes { get; } = new List<ClassDatabaseType>();
+        internal string UnityVersion { get; set; }
+        internal List<ClassDatabaseType> Classes { get; } = new List<ClassDatabaseType>();
 
         public ClassDatabaseType FindAssetClassByID(int id)
         {
@@ -82,8 +82,8 @@ namespace AssetsTools.NET.Extra
 
     public class ClassDatabaseType
     {
-        public int ClassId { get; set; }
-        public string Name { get; set; }
+        internal int ClassId { get; set; }
+        internal string Name { get; set; }
         public List<TypeTreeNode> Nodes { get; } = new List<TypeTreeNode>();
     }
 }

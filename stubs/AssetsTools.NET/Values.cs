@@ -73,8 +73,8 @@ namespace AssetsTools.NET
     /// </summary>
     public class AssetTypeValueField
     {
-        public AssetTypeTemplateField TemplateField { get; set; }
-        public AssetTypeValue Value { get; set; }
+        public AssetTypeTemplateField TemplateField { get; internal set; }
+        public AssetTypeValue Value { get; internal set; }
         public List<AssetTypeValueField> Children { get; set; } = new List<AssetTypeValueField>();
         public bool IsDummy { get; private set; }
 
