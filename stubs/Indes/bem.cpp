@@ -178,7 +178,7 @@ namespace indes
         }
 
         // The medium: the dielectric holding a conductor region, else the first one, else vacuum.
-        double permittivity(const Settings& s, std::vector<std::string>& log)
+        double permittivity(const Settings& s, std::vector<std::string>* log)
         {
             const Body* medium = nullptr;
             for (const Body& d : s.dielectrics)
@@ -194,11 +194,11 @@ namespace indes
             if (!medium && !s.dielectrics.empty()) medium = &s.dielectrics.front();
             double epsR = medium ? medium->value : 1;
             if (!(epsR > 0)) throw Stop(Failure, "dielectric '" + medium->name + "' has epsR " + format(epsR) + ", not positive");
-            if (s.dielectrics.size() > 1)
+            if (log && s.dielectrics.size() > 1)
             {
                 std::string names;
                 for (const Body& d : s.dielectrics) names += (names.empty() ? "" : ", ") + d.name;
-                log.push_back("warning: " + std::to_string(s.dielectrics.size()) + " dielectrics (" + names +
+                log->push_back("warning: " + std::to_string(s.dielectrics.size()) + " dielectrics (" + names +
                               ") taken as one homogeneous medium with epsR " + format(epsR) + " of '" + medium->name + "'");
             }
             return Eps0 * epsR;
@@ -266,7 +266,7 @@ namespace indes
     std::vector<double> solve(const Settings& s, const Grid& g, const Run& run)
     {
         std::vector<std::string>& log = *run.log;
-        double eps = permittivity(s, log);
+        double eps = permittivity(s, nullptr);
         Mesh m = panels(g);
         std::vector<int> owner = conductorOf(s, g);
         size_t numElectrodes = s.electrodes.size();
@@ -334,7 +334,7 @@ namespace indes
     void post(const Settings& s, const Grid& g, const Grid& eval, const std::vector<double>& sigma, const Run& run, Results& r)
     {
         std::vector<std::string>& log = *run.log;
-        double eps = permittivity(s, log);
+        double eps = permittivity(s, &log);
         double k4 = 1 / (4 * Pi * eps);
         Mesh m = panels(g);
         std::vector<int> owner = conductorOf(s, g);
