@@ -400,11 +400,11 @@ namespace indes
             phiArea[c] += m.panels[k].area * r.phi[k];
             area[c] += m.panels[k].area;
         }
-        double worst = 0;
+        double worst = -1;
         for (size_t k = 0; k < ne; k++)
             if (owner[k] >= 0 && owner[k] < (int)s.electrodes.size())
                 worst = std::max(worst, std::fabs(r.phi[k] - s.electrodes[owner[k]].value));
-        log.push_back("largest deviation from the set electrode voltage: " + format(worst) + " V");
+        if (worst >= 0) log.push_back("largest deviation from the set electrode voltage: " + format(worst) + " V");
         auto fill = [&](FieldResult& f, const std::vector<Body>& list, size_t offset) {
             for (size_t i = 0; i < list.size(); i++)
             {
