@@ -173,7 +173,7 @@ namespace indes
             int dim = t.integer("dimWorld");
             int numNodes = t.integer("numNodes");
             int numEntities = t.integer("numEntities");
-            if (dim != 3) bad("grid: dimWorld " + std::to_string(dim) + " is not 3");
+            if (dim != 3 && numNodes > 0) bad("grid: dimWorld " + std::to_string(dim) + " is not 3");
             if (numNodes < 0 || numEntities < 0) bad("grid: negative counts");
             for (int i = 0; i < numNodes; i++)
             {

@@ -223,12 +223,17 @@ namespace indes
                 throw std::runtime_error("YAML: " + what + (pos < lines.size() ? " at '" + lines[pos].text + "'" : std::string()));
             }
 
-            // A scalar or flow value; a flow collection may continue on the following lines.
-            Node inlineValue(std::string text)
+            // A scalar or flow value. A flow collection may continue on the following lines, and a
+            // scalar on the lines indented deeper than its parent (folded with a blank).
+            Node inlineValue(std::string text, int parent)
             {
                 if (!text.empty() && (text[0] == '[' || text[0] == '{'))
                 {
                     while (openBrackets(text) > 0 && pos < lines.size()) text += " " + lines[pos++].text;
+                }
+                else
+                {
+                    while (pos < lines.size() && lines[pos].indent > parent) text += " " + lines[pos++].text;
                 }
                 Flow f(text);
                 Node n = f.value(false);
@@ -244,7 +249,7 @@ namespace indes
                 if (isItem(l.text)) return sequence(l.indent);
                 if (keyColon(l.text) != std::string::npos) return mapping(l.indent);
                 pos++;
-                return inlineValue(l.text);
+                return inlineValue(l.text, l.indent - 1);
             }
 
             Node sequence(int indent)
@@ -269,7 +274,7 @@ namespace indes
                     else
                     {
                         pos++;
-                        n.items.push_back(inlineValue(rest.substr(skip)));
+                        n.items.push_back(inlineValue(rest.substr(skip), indent));
                     }
                 }
                 return n;
@@ -290,7 +295,7 @@ namespace indes
                     std::string rest = trim(text.substr(colon + 1));
                     pos++;
                     Node value;
-                    if (!rest.empty()) value = inlineValue(rest);
+                    if (!rest.empty()) value = inlineValue(rest, indent);
                     else if (pos < lines.size() && lines[pos].indent > indent) value = node();
                     else if (pos < lines.size() && lines[pos].indent == indent && isItem(lines[pos].text)) value = sequence(indent);
                     n.members.emplace_back(key, value);
