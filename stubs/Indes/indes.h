@@ -17,7 +17,6 @@ namespace indes
     {
         enum Kind { Null, Scalar, Seq, Map } kind = Null;
         std::string text;
-        bool quoted = false;
         std::vector<Node> items;
         std::vector<std::pair<std::string, Node>> members;
 
@@ -25,11 +24,9 @@ namespace indes
         const Node& operator[](const std::string& key) const;
         double num() const;
         int integer() const;
-        bool flag() const;
         std::string str() const;
         std::vector<double> nums() const;
         std::vector<int> ints() const;
-        std::vector<std::string> strs() const;
     };
 
     Node parseYaml(const std::string& text);
@@ -41,7 +38,6 @@ namespace indes
         std::string name;
         int id = 0;
         std::vector<int> regionIds;
-        std::vector<int> orientations;
         double value = 0;   // epsR, voltage or charge
     };
 
@@ -98,6 +94,7 @@ namespace indes
     Settings readSettings(const std::string& text);
     Grid readGrid(const std::string& text);
     int readGlue(const std::string& text, const Grid& grid);
+    // The surface lists of a results text (voltage, chargeIn, chargeOut).
     Results readResults(const std::string& text);
     std::string writeResults(const Results& r);
 

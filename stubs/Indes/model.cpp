@@ -43,7 +43,6 @@ namespace indes
                 if (const Node* v = n.find("name")) b.name = v->str();
                 if (const Node* v = n.find("id")) b.id = v->integer();
                 if (const Node* v = n.find("regionIds")) b.regionIds = v->ints();
-                if (const Node* v = n.find("orientations")) b.orientations = v->ints();
                 b.value = valueDefault;
                 if (const Node* v = n.find(valueKey)) b.value = v->num();
                 out.push_back(b);
@@ -244,21 +243,11 @@ namespace indes
         {
             Node root = parseYaml(text);
             if (const Node* inner = root.find("results")) root = *inner;
-            if (const Node* info = root.find("info"))
-            {
-                if (const Node* s = info->find("status")) r.status = s->integer();
-            }
             if (const Node* s = root.find("surface"))
             {
-                if (const Node* v = s->find("phi")) r.phi = v->nums();
                 if (const Node* v = s->find("voltage")) r.voltage = v->nums();
                 if (const Node* v = s->find("chargeIn")) r.chargeIn = v->nums();
                 if (const Node* v = s->find("chargeOut")) r.chargeOut = v->nums();
-            }
-            if (const Node* v = root.find("volume"))
-            {
-                if (const Node* l = v->find("voltage")) r.volumeVoltage = l->nums();
-                if (const Node* l = v->find("electricField")) r.electricField = l->nums();
             }
         }
         catch (const Stop&) { throw; }

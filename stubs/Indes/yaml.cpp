@@ -81,7 +81,6 @@ namespace indes
         {
             Node n;
             n.text = text;
-            n.quoted = quoted;
             n.kind = (!quoted && (text.empty() || text == "~" || text == "null" || text == "Null" || text == "NULL")) ? Node::Null : Node::Scalar;
             return n;
         }
@@ -363,13 +362,6 @@ namespace indes
         return (int)v;
     }
 
-    bool Node::flag() const
-    {
-        if (text == "true" || text == "True" || text == "TRUE") return true;
-        if (text == "false" || text == "False" || text == "FALSE") return false;
-        missing("not a boolean: '" + text + "'");
-    }
-
     std::string Node::str() const { return kind == Scalar ? text : std::string(); }
 
     std::vector<double> Node::nums() const
@@ -387,15 +379,6 @@ namespace indes
         if (kind == Null) return v;
         if (kind != Seq) missing("expected a list of integers");
         for (const Node& n : items) v.push_back(n.integer());
-        return v;
-    }
-
-    std::vector<std::string> Node::strs() const
-    {
-        std::vector<std::string> v;
-        if (kind == Null) return v;
-        if (kind != Seq) missing("expected a list of strings");
-        for (const Node& n : items) v.push_back(n.str());
         return v;
     }
 }
