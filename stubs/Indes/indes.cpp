@@ -33,7 +33,8 @@ namespace
         in.settings = readSettings(text(settings));
         r.log.insert(r.log.end(), in.settings.log.begin(), in.settings.log.end());
         in.grid = readGrid(text(mesh));
-        in.eval = readGrid(text(eval));
+        try { in.eval = readGrid(text(eval)); }
+        catch (const Stop& ex) { throw Stop(ex.status, std::string("evaluation ") + ex.what()); }
         r.log.push_back("grid: " + std::to_string(in.grid.numNodes()) + " nodes, " + std::to_string(in.grid.numEntities()) +
                         " elements; evaluation grid: " + std::to_string(in.eval.numNodes()) + " nodes");
         return in;
@@ -92,7 +93,7 @@ namespace
             run.to = 5;
             run.report(0, "reading input");
             Inputs in = read(settings, mesh, eval, r);
-            int relations = readGlue(text(glue), in.grid);
+            int relations = readGlue(text(glue), in.grid, r.log);
             r.log.push_back("glue lines: " + std::to_string(relations) + " vertex-edge relations (constant panels need none)");
             run.from = 5;
             run.to = 60;

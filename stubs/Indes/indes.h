@@ -93,7 +93,8 @@ namespace indes
 
     Settings readSettings(const std::string& text);
     Grid readGrid(const std::string& text);
-    int readGlue(const std::string& text, const Grid& grid);
+    // Reads the glue lines and returns their number of vertex-edge relations.
+    int readGlue(const std::string& text, const Grid& grid, std::vector<std::string>& log);
     // The surface lists of a results text (voltage, chargeIn, chargeOut).
     Results readResults(const std::string& text);
     std::string writeResults(const Results& r);

@@ -69,27 +69,28 @@ namespace indes
         struct Tokens
         {
             std::istringstream in;
-            explicit Tokens(const std::string& text) : in(text) {}
+            std::string what;  // the text's name in messages
+            Tokens(const std::string& text, const char* name) : in(text), what(name) {}
             bool more() { return !(in >> std::ws).eof(); }
-            std::string next(const char* what)
+            std::string next(const char* name)
             {
                 std::string t;
-                if (!(in >> t)) bad(std::string("unexpected end of text, expected ") + what);
+                if (!(in >> t)) bad(what + ": unexpected end of text, expected " + name);
                 return t;
             }
-            int integer(const char* what)
+            int integer(const char* name)
             {
-                std::string t = next(what);
+                std::string t = next(name);
                 int v = 0;
                 auto res = std::from_chars(t.data(), t.data() + t.size(), v);
-                if (res.ec != std::errc() || res.ptr != t.data() + t.size()) bad(std::string("not an integer for ") + what + ": '" + t + "'");
+                if (res.ec != std::errc() || res.ptr != t.data() + t.size()) bad(what + ": not an integer for " + name + ": '" + t + "'");
                 return v;
             }
-            double number(const char* what)
+            double number(const char* name)
             {
-                std::string t = next(what);
+                std::string t = next(name);
                 try { return toDouble(t); }
-                catch (const std::runtime_error&) { bad(std::string("not a number for ") + what + ": '" + t + "'"); }
+                catch (const std::runtime_error&) { bad(what + ": not a number for " + name + ": '" + t + "'"); }
             }
         };
 
@@ -168,7 +169,7 @@ namespace indes
         else
         {
             // dimWorld numNodes numEntities; numNodes lines "id x y z"; numEntities lines "etype geomEntity nNodes ids...".
-            Tokens t(body);
+            Tokens t(body, "grid");
             int dim = t.integer("dimWorld");
             int numNodes = t.integer("numNodes");
             int numEntities = t.integer("numEntities");
@@ -208,13 +209,13 @@ namespace indes
         return g;
     }
 
-    int readGlue(const std::string& text, const Grid& grid)
+    int readGlue(const std::string& text, const Grid& grid, std::vector<std::string>& log)
     {
         std::string body = uncommented(text);
         if (body.find_first_not_of(" \t\r\n") == std::string::npos) return 0;
-        Tokens t(body);
+        Tokens t(body, "glue lines");
         int lines = t.integer("glue-line count");
-        int relations = 0;
+        int relations = 0, unknown = 0;
         for (int i = 0; i < lines; i++)
         {
             t.integer("PatchFrom");
@@ -223,16 +224,14 @@ namespace indes
             for (int j = 0; j < n; j++)
             {
                 for (int c = 0; c < 3; c++)
-                {
-                    int id = t.integer("glue node id");
-                    if (!grid.index.count(id)) bad("glue line " + std::to_string(i) + " names unknown node id " + std::to_string(id));
-                }
-                double s = t.number("edge coordinate");
-                if (s < 0 || s > 1) bad("glue line " + std::to_string(i) + " has edge coordinate " + format(s) + " outside 0..1");
+                    if (!grid.index.count(t.integer("glue node id"))) unknown++;
+                t.number("edge coordinate");
                 relations++;
             }
         }
         if (t.more()) bad("glue lines: text after the last glue line");
+        // Constant panels need no glue lines, so ids outside the grid are only reported.
+        if (unknown) log.push_back("warning: glue lines name " + std::to_string(unknown) + " node ids that are not in the grid");
         return relations;
     }
 
