@@ -277,9 +277,9 @@ namespace indes
             if (owner[k] >= 0 && m.panels[k].area > 0) cond.push_back((int)k);
         std::vector<int> floatVar(s.floatings.size(), -1);
         size_t n = cond.size();
-        std::vector<double> panelCount(s.floatings.size(), 0);
+        std::vector<int> panelCount(s.floatings.size(), 0);
         for (int k : cond)
-            if (owner[k] >= (int)numElectrodes) panelCount[owner[k] - numElectrodes] += 1;
+            if (owner[k] >= (int)numElectrodes) panelCount[owner[k] - numElectrodes]++;
         for (size_t f = 0; f < s.floatings.size(); f++)
         {
             if (panelCount[f] > 0) floatVar[f] = (int)n++;
