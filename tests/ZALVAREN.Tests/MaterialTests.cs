@@ -38,7 +38,7 @@ public class MaterialTests
     {
         var s = new HostSession("ZALVARENAddMaterial Floating Shield 2e-9", "Exit");
 
-        Assert.Contains("Name of floating conductor to add: Shield", s.Output);
+        Assert.Contains("Successfully added floating conductor 'Shield': id=1, charge=2E-09, surfaces=[]", s.Output);
         Assert.Equal(2e-9, Assert.Single(s.Data.Floatings).charge);
     }
 

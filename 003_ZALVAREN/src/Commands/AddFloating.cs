@@ -65,7 +65,7 @@ namespace ZALVAREN.Commands
             var valid = plugin.Data.AddFloating(helpName, id, charge);
             if (valid)
             {
-                Log.Info("Successfully added floating conductor '" + plugin.Data.AnalysisData.GetFloating(id).ToString());
+                Log.Info("Successfully added floating conductor " + plugin.Data.AnalysisData.GetFloating(id).ToString());
             }
             else
             {
