@@ -8,7 +8,7 @@ namespace LibCpp2IL.Metadata
     /// <summary>
     /// The text format: a first line "IL2CPP-METADATA" (optionally followed by a version), then one line per type,
     /// "type Namespace.Name" or "type Namespace.Name : Base.FullName", each followed by its fields, one per line,
-    /// "field Type.FullName fieldName". Blank lines and lines starting with '#' are skipped. The namespace is the
+    /// "field Type.FullName fieldName"; type names hold no spaces. Blank lines and lines starting with '#' are skipped. The namespace is the
     /// part of the type name before its last dot; a name without a dot has an empty namespace.
     /// </summary>
     public class Il2CppMetadata
