@@ -196,7 +196,8 @@ namespace Rhino.Input.Custom
                     if (CommandLineIO.IsEnter(value))
                         return true;
                 }
-                if (Parse(item, CommandLineIO.StripPrefix(value)))
+                // Only the English-name prefix is dropped: a leading - of a value is its sign.
+                if (Parse(item, value.TrimStart('_')))
                     return true;
                 CommandLineIO.WriteLine($"Invalid value '{value}' for {item.Name}");
                 value = null;
