@@ -7,13 +7,14 @@ namespace ZALVAREN.Tests;
 /// <summary>
 /// The analysis jobs on two 10 mm boxes, Top at 1 V (z 0..10) and Bottom at 0 V (z 20..30), a floating plate
 /// Shield carrying 1E-13 C beside the gap and the exterior air; M is an evaluation mesh in the gap (z = 15).
+/// Each surface gets 16 quads, or 64 where a command must find the solver still running (it then runs ~0.4 s, not ~0.03 s).
 /// </summary>
 public class AnalysisTests
 {
     const double Eps0 = 8.8541878128e-12;
     const double ShieldCharge = 1e-13;
 
-    static readonly string[] Model =
+    static string[] Model(int quads) => new[]
     {
         "Box A 0,0,0 10,10,10", "Box B 0,0,20 10,10,30", "Plane P 20,0,15 30,0,15 20,10,15",
         "MeshPlane M 0,0,15 10,0,15 0,10,15 2 2",
@@ -24,7 +25,7 @@ public class AnalysisTests
         "ZALVARENAssignToElectrode A-* _Enter Top No", "ZALVARENAssignToElectrode B-* _Enter Bottom No",
         "ZALVARENAssignToFloating P _Enter Shield No",
         "ZALVARENSetExteriorDomain Air All _Enter Outward",
-        "ZALVARENSetMeshingParameter _Enter Automatic Scripted _Enter Yes",
+        $"ZALVARENSetMeshingParameter _Enter Automatic Scripted MinInitialGridQuads={quads} _Enter Yes",
         "ZALVARENMeshAll Linear",
     };
 
@@ -36,7 +37,9 @@ public class AnalysisTests
     /// <summary>The plug-in's polling of the finished solver task wrote the results it returned.</summary>
     static readonly string Polled = Seen("Analysis completed sucessfully");
 
-    static AnalysisSession Run(params string[] lines) => new(Model.Concat(lines).Append("Exit").ToArray());
+    static AnalysisSession Run(params string[] lines) => new(Model(16).Concat(lines).Append("Exit").ToArray());
+
+    static AnalysisSession RunFine(params string[] lines) => new(Model(64).Concat(lines).Append("Exit").ToArray());
 
     [Fact]
     public void ExportEMeshWritesTheGridInMetresAndGlueLines()
@@ -58,16 +61,16 @@ public class AnalysisTests
     [Fact]
     public void AnalyzeWaitWritesSensibleResults()
     {
-        var s = Run("ZALVARENAnalyze", Started, "ZALVARENAnalyzeWait");
+        var s = RunFine("ZALVARENAnalyze", Started, "ZALVARENAnalyzeWait");
 
         Assert.Equal("Success", s.ResultOf("ZALVARENAnalyzeWait"));
         Assert.Contains("Waiting for the analysis to complete ...\n", s.Output);
         Assert.Contains("Analysis completed sucessfully", s.Output);
         var r = s.Data.ResultData.results;
         Assert.Equal(0, r.info.status);
-        Assert.All(new[] { r.surface.voltage, r.surface.chargeIn, r.surface.chargeOut }, l => Assert.Equal(208, l.Count));
-        Assert.All(r.surface.voltage.Take(96), v => Assert.Equal(1, v, 1e-9));
-        Assert.All(r.surface.voltage.Skip(96).Take(96), v => Assert.Equal(0, v, 1e-9));
+        Assert.All(new[] { r.surface.voltage, r.surface.chargeIn, r.surface.chargeOut }, l => Assert.Equal(832, l.Count));
+        Assert.All(r.surface.voltage.Take(384), v => Assert.Equal(1, v, 1e-9));
+        Assert.All(r.surface.voltage.Skip(384).Take(384), v => Assert.Equal(0, v, 1e-9));
         // A lone 10 mm cube at 1 V carries about 0.66·4πε0·a = 0.73 pC; Bottom gets part of it as negative charge.
         var electrodes = r.field.electrodes;
         Assert.Equal(new[] { "Top", "Bottom" }, electrodes.names);
@@ -81,7 +84,7 @@ public class AnalysisTests
     [Fact]
     public void AnalyzeCancelDuringAnalysisStopsTheSolver()
     {
-        var s = Run("ZALVARENAnalyze", Started, "ZALVARENAnalyzeCancel", Seen("Analysis failed"));
+        var s = RunFine("ZALVARENAnalyze", Started, "ZALVARENAnalyzeCancel", Seen("Analysis failed"));
 
         Assert.Contains("Cancel INDES analysis cancelled and stops after next step", s.Output);
         Assert.Equal("Success", s.ResultOf("ZALVARENAnalyzeCancel"));
@@ -103,7 +106,7 @@ public class AnalysisTests
     [Fact]
     public void EvaluateAfterAnalyzeAddsTheDomainResults()
     {
-        var s = Run("ZALVARENAnalyze", Started, "ZALVARENAnalyzeWait", EvaluationMesh, "ZALVARENEvaluate", Polled);
+        var s = Run("ZALVARENAnalyze", Polled, EvaluationMesh, "ZALVARENEvaluate", Polled);
 
         Assert.Equal("Success", s.ResultOf("ZALVARENEvaluate"));
         var r = s.Data.ResultData.results;
@@ -120,7 +123,7 @@ public class AnalysisTests
     [Fact]
     public void ImportResultsWaitsAndWritesEachSurfacesResults()
     {
-        var s = Run("ZALVARENAnalyze", Started, "ZALVARENImportResults");
+        var s = RunFine("ZALVARENAnalyze", Started, "ZALVARENImportResults");
 
         Assert.Equal("Success", s.ResultOf("ZALVARENImportResults"));
         string Text(string name, string key) => s.Objects.Single(o => o.Attributes.Name == name).Attributes.GetUserString("ZALVAREN " + key);
@@ -138,7 +141,7 @@ public class AnalysisTests
     [Fact]
     public void SettingsResultsShowsTheChosenResultAndColourBar()
     {
-        var s = Run(EvaluationMesh, "ZALVARENAnalyze", Started, "ZALVARENImportResults",
+        var s = Run(EvaluationMesh, "ZALVARENAnalyze", Polled, "ZALVARENImportResults",
             "ZALVARENSettingsResults Showresults=On Showcolorbar=On Resulttype Chargein Resulttype Chargeout Colorsteps=8 _Enter", "Redraw",
             "ZALVARENSettingsResults Resulttype Electricfield Resulttype Voltage Autorange=Off _Enter",
             "ZALVARENSettingsResults Resulttype Domainvoltage Min=-0.5 Max=1.5 _Enter", "Redraw");
@@ -159,7 +162,7 @@ public class AnalysisTests
     [Fact]
     public void BakeResultsAddsColouredMeshesOnTheResultLayers()
     {
-        var s = Run(EvaluationMesh, "ZALVARENAnalyze", Started, "ZALVARENImportResults",
+        var s = Run(EvaluationMesh, "ZALVARENAnalyze", Polled, "ZALVARENImportResults",
             "ZALVARENBakeResults Voltage", "ZALVARENBakeResults Domainvoltage");
 
         Assert.Equal(new[] { "Success", "Success" }, new[] { s.ResultOf("ZALVARENBakeResults"), s.ResultOf("ZALVARENBakeResults", 1) });
@@ -184,7 +187,7 @@ public class AnalysisTests
         string file = Path.Combine(Path.GetTempPath(), $"zalvaren-{Guid.NewGuid():N}.vtk");
         try
         {
-            var s = Run("ZALVARENAnalyze", Started, "ZALVARENAnalyzeWait", "ZALVARENExportResultsToVTK", file);
+            var s = Run("ZALVARENAnalyze", Polled, "ZALVARENExportResultsToVTK", file);
 
             Assert.Contains($"Created VTK-file {file}", s.Output);
             var lines = File.ReadAllLines(file);
