@@ -125,12 +125,14 @@ public class AnalysisTests
     {
         var s = RunFine("ZALVARENAnalyze", Started, "ZALVARENImportResults");
 
+        Assert.Contains("Waiting for the analysis to complete ...\n", s.Output);
         Assert.Equal("Success", s.ResultOf("ZALVARENImportResults"));
         string Text(string name, string key) => s.Objects.Single(o => o.Attributes.Name == name).Attributes.GetUserString("ZALVAREN " + key);
-        Assert.Equal(("Electrode", "1", "Top", "2", "1"), (Text("A-Top", "Type"), Text("A-Top", "ID"), Text("A-Top", "Name"), Text("A-Top", "RegionID"), Text("A-Top", "Voltage")));
+        Assert.Equal(("Electrode", "1", "Top", "2"), (Text("A-Top", "Type"), Text("A-Top", "ID"), Text("A-Top", "Name"), Text("A-Top", "RegionID")));
         Assert.Equal(("Electrode", "2", "Bottom", "7"), (Text("B-Bottom", "Type"), Text("B-Bottom", "ID"), Text("B-Bottom", "Name"), Text("B-Bottom", "RegionID")));
         Assert.Equal(("Floating", "3", "Shield", "13"), (Text("P", "Type"), Text("P", "ID"), Text("P", "Name"), Text("P", "RegionID")));
         double Number(string name, string key) => double.Parse(Text(name, key), System.Globalization.CultureInfo.InvariantCulture);
+        Assert.Equal(1, Number("A-Top", "Voltage"), 1e-9);
         Assert.True(Number("A-Left", "Charge") > 0);
         Assert.Equal(Number("A-Left", "Charge") / 2, Number("A-Left", "Energy"), 1e-20);
         Assert.True(Number("B-Right", "Charge") < 0);
