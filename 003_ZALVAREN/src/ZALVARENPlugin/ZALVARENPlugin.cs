@@ -120,6 +120,7 @@ namespace ZALVARENPlugin
             Log.Debug("Subscribe ZALVAREN events");
             RhinoDoc.ReplaceRhinoObject += OnReplaceRhinoObject;
             RhinoDoc.CloseDocument += OnCloseDocument;
+            RhinoDoc.GroupTableEvent += OnGroupTableEvent;
             return returnCode;
         }
 
@@ -145,7 +146,7 @@ namespace ZALVARENPlugin
             var groupObjectList = doc.Groups.GroupMembers(e.GroupIndex);
             foreach (var item in groupObjectList)
             {
-                var zalvarenData = item.UserData.ZALVARENBrep();
+                var zalvarenData = item.Geometry.UserData.ZALVARENBrep();
                 if (zalvarenData != null)
                 {
                     var zalvarenGroup = item.Attributes.GetUserString("ZALVAREN-Group");
