@@ -52,7 +52,7 @@ namespace ZALVAREN.Commands
       // remove brep user data from all objects
       foreach (RhinoObject o in doc.Objects)
       {
-        UserData<BrepUserData>.Remove(o);
+        o.Geometry.UserData.Remove(o.Geometry.UserData.ZALVARENBrep());
         // Removal of the user data only takes effect once the change is committed.
         o.CommitChanges();
       }
