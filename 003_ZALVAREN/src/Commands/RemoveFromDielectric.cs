@@ -81,7 +81,8 @@ namespace ZALVAREN.Commands
                 Dielectric el = dielectrics[o];
                 HashSet<int> regIds = el.regionIds.Where(ri => regionIdsHash.Contains(ri)).ToHashSet();
                 // Rebuilding the list keeps the remaining order and drops every copy of a removed
-                // id; orientations are not touched here.
+                // id, together with its orientation.
+                el.orientations = el.orientations.Where((_, k) => !regIds.Contains(el.regionIds[k])).ToList();
                 el.regionIds = el.regionIds.Where(ri => !regIds.Contains(ri)).ToList();
                 Log.Info($"Dielectric '{el}");
             }
