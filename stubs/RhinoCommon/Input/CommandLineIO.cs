@@ -7,6 +7,7 @@ namespace Rhino.Input
     /// <summary>
     /// Words are read from the host's script one at a time: a line is split at blanks, double quotes keep
     /// blanks inside a word. `_Enter` and `_Escape` are the Enter and Esc keys; the end of the script counts as Esc.
+    /// No one is left to answer a command that keeps asking past the end: it is stopped after a few prompts.
     /// </summary>
     internal static class CommandLineIO
     {
@@ -22,11 +23,15 @@ namespace Rhino.Input
         /// <summary>Someone types at a terminal: a prompt is shown before its line is read, and not echoed after.</summary>
         static bool typed_;
 
+        /// <summary>Prompts answered with the end of the script.</summary>
+        static int pastEnd_;
+
         internal static void Attach(TextReader input, TextWriter output, bool typedAtTerminal)
         {
             input_ = input;
             Output = output;
             typed_ = typedAtTerminal;
+            pastEnd_ = 0;
             words_.Clear();
         }
 
@@ -76,6 +81,7 @@ namespace Rhino.Input
         /// <summary>Shows the prompt, reads the answer and echoes it the way the command line shows it.</summary>
         internal static string Ask(string prompt)
         {
+            string word;
             if (typed_ && words_.Count == 0)
             {
                 lock (writeLock_)
@@ -83,10 +89,18 @@ namespace Rhino.Input
                     Output.Write($"{prompt}: ");
                     Output.Flush();
                 }
-                return NextWord();
+                word = NextWord();
             }
-            string word = NextWord();
-            WriteLine($"{prompt}: {(word == null ? "(end of input)" : Quote(word))}");
+            else
+            {
+                word = NextWord();
+                WriteLine($"{prompt}: {(word == null ? "(end of input)" : Quote(word))}");
+            }
+            if (word == null && ++pastEnd_ > 20)
+            {
+                pastEnd_ = 0;
+                throw new EndOfStreamException("the script ended while the command kept asking");
+            }
             return word;
         }
 
