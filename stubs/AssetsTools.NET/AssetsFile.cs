@@ -23,7 +23,7 @@ namespace AssetsTools.NET
         /// <summary>
         /// Absolute position of the data block, which asset offsets are relative to.
         /// </summary>
-        public long DataOffset { get; private set; }
+        internal long DataOffset { get; private set; }
 
         public AssetFileInfo GetAssetInfo(long pathId)
         {
@@ -134,7 +134,7 @@ namespace AssetsTools.NET
         /// <summary>
         /// File names of the other assets files that PPtr file IDs 1, 2, ... point into.
         /// </summary>
-        public List<string> Externals { get; } = new List<string>();
+        internal List<string> Externals { get; } = new List<string>();
         public List<AssetFileInfo> AssetInfos { get; } = new List<AssetFileInfo>();
 
         public TypeTreeType FindTypeTreeTypeByID(int id)
@@ -156,8 +156,8 @@ namespace AssetsTools.NET
         /// For MonoBehaviours, the script index of the asset's type; 0xFFFF otherwise.
         /// </summary>
         public ushort ScriptTypeIndex { get; set; } = 0xFFFF;
-        public long ByteOffset { get; set; }
-        public int ByteSize { get; set; }
+        internal long ByteOffset { get; set; }
+        internal int ByteSize { get; set; }
         internal byte[] NewData { get; private set; }
 
         public void SetNewData(byte[] data)

@@ -27,7 +27,7 @@ namespace AssetsTools.NET.Extra
     {
         private readonly string version;
 
-        public UnityVersion(string version)
+        internal UnityVersion(string version)
         {
             this.version = version;
         }

@@ -83,7 +83,7 @@ namespace AssetsTools.NET
     public class AssetBundleDirectoryInfo
     {
         public string Name { get; set; }
-        public long Offset { get; set; }
+        internal long Offset { get; set; }
         public long DecompressedSize { get; set; }
         internal byte[] NewData { get; private set; }
         internal AssetsFile NewFile { get; private set; }

@@ -16,12 +16,12 @@ namespace AssetsTools.NET
             set => BaseStream.Position = value;
         }
 
-        public void Align()
+        internal void Align()
         {
             BaseStream.Position = (BaseStream.Position + 3) & ~3L;
         }
 
-        public string ReadCountString()
+        internal string ReadCountString()
         {
             return Encoding.UTF8.GetString(ReadBytes(ReadInt32()));
         }
@@ -35,9 +35,9 @@ namespace AssetsTools.NET
 
         public long Position => BaseStream.Position;
 
-        public void Align(int to = 4)
+        public void Align()
         {
-            while (BaseStream.Position % to != 0) Write((byte)0);
+            while (BaseStream.Position % 4 != 0) Write((byte)0);
         }
 
         public void WriteCountString(string text)

@@ -34,7 +34,7 @@ namespace AssetsTools.NET
     {
         private object value;
 
-        public AssetTypeValue(AssetValueType valueType, object value)
+        internal AssetTypeValue(AssetValueType valueType, object value)
         {
             ValueType = valueType;
             this.value = value;

@@ -20,11 +20,10 @@ namespace LibCpp2IL
         /// machine code is not read: every type and field comes from the metadata. The text format does not vary with
         /// the Unity version.
         /// </summary>
-        public static bool LoadFromFile(string pePath, string metadataPath, int[] unityVersion)
+        public static void LoadFromFile(string pePath, string metadataPath, int[] unityVersion)
         {
             if (!File.Exists(pePath)) throw new FileNotFoundException("Game binary not found", pePath);
             TheMetadata = Il2CppMetadata.ReadFrom(metadataPath);
-            return true;
         }
     }
 }
