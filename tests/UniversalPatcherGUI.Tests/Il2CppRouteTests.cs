@@ -10,12 +10,7 @@ namespace UniversalPatcherGUI.Tests
     [Collection("Packer")]
     public class Il2CppRouteTests
     {
-        private const string Metadata = @"IL2CPP-METADATA 24
-type UnityEngine.Object
-type UnityEngine.Component : UnityEngine.Object
-type UnityEngine.Behaviour : UnityEngine.Component
-type UnityEngine.MonoBehaviour : UnityEngine.Behaviour
-type Game.DialogText : UnityEngine.MonoBehaviour
+        private const string Metadata = MetadataHeader + @"type Game.DialogText : UnityEngine.MonoBehaviour
   field System.Int32 m_size
   field System.String m_text
 ";
@@ -63,20 +58,11 @@ type Game.DialogText : UnityEngine.MonoBehaviour
         {
             using (var game = Il2CppGame())
             {
-                var file = NewFile();
-                Add(file, 7, 49, v => v["m_Script"].AsString = "eski");
-                Save(file, game.DataFile("sharedassets0.assets"));
-                game.Mod("sharedassets0.assets-7.txt", "yeni");
-                string dumper = Path.Combine(AppContext.BaseDirectory, "Il2CppDumper", "Il2CppDumper.exe");
-                File.Move(dumper, dumper + ".off");
-                try
-                {
-                    var result = game.Run();
-                    Assert.Equal(0, result.Code);
-                    Assert.Contains("'Il2CppDumper.exe' bulunamadı", result.Output);
-                }
-                finally { File.Move(dumper + ".off", dumper); }
-                Assert.Equal("yeni", Read(game.DataFile("sharedassets0.assets"), 7)["m_Script"].AsString);
+                game.TextAssetMod();
+                var result = game.RunWithout(Path.Combine(AppContext.BaseDirectory, "Il2CppDumper", "Il2CppDumper.exe"));
+                Assert.Equal(0, result.Code);
+                Assert.Contains("'Il2CppDumper.exe' bulunamadı", result.Output);
+                Assert.Equal("yeni", game.TextAssetText);
             }
         }
     }

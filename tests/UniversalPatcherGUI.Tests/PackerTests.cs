@@ -284,19 +284,11 @@ namespace UniversalPatcherGUI.Tests
         {
             using (var game = new TestGame())
             {
-                var file = NewFile();
-                Add(file, 7, 49, v => v["m_Script"].AsString = "eski");
-                Save(file, game.DataFile("sharedassets0.assets"));
-                game.Mod("sharedassets0.assets-7.txt", "yeni");
-                File.Move(Tpk, Tpk + ".off");
-                try
-                {
-                    var result = game.Run();
-                    Assert.Equal(1, result.Code);
-                    Assert.Contains("classdata.tpk", result.Output);
-                }
-                finally { File.Move(Tpk + ".off", Tpk); }
-                Assert.Equal("eski", Read(game.DataFile("sharedassets0.assets"), 7)["m_Script"].AsString);
+                game.TextAssetMod();
+                var result = game.RunWithout(Tpk);
+                Assert.Equal(1, result.Code);
+                Assert.Contains("classdata.tpk", result.Output);
+                Assert.Equal("eski", game.TextAssetText);
             }
         }
     }

@@ -12,12 +12,7 @@ namespace UniversalPatcherGUI.Tests
     /// </summary>
     public class TemplateGeneratorTests : IDisposable
     {
-        private const string Metadata = @"IL2CPP-METADATA 24
-type UnityEngine.Object
-type UnityEngine.Component : UnityEngine.Object
-type UnityEngine.Behaviour : UnityEngine.Component
-type UnityEngine.MonoBehaviour : UnityEngine.Behaviour
-type Menu.Label : UnityEngine.MonoBehaviour
+        private const string Metadata = MetadataHeader + @"type Menu.Label : UnityEngine.MonoBehaviour
   field System.Boolean m_menu
 type Game.Counter : UnityEngine.MonoBehaviour
   field System.String m_caption

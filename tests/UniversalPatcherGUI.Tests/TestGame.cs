@@ -39,6 +39,39 @@ namespace UniversalPatcherGUI.Tests
 
         public (int Code, string Output) Run() => RunPacker(Exe);
 
+        /// <summary>
+        /// Runs the Packer with a file of its output folder moved aside.
+        /// </summary>
+        public (int Code, string Output) RunWithout(string file)
+        {
+            File.Move(file, file + ".off");
+            try { return Run(); }
+            finally { File.Move(file + ".off", file); }
+        }
+
+        /// <summary>
+        /// sharedassets0.assets with TextAsset 7 saying "eski", and a text mod making it "yeni".
+        /// </summary>
+        public void TextAssetMod()
+        {
+            var file = NewFile();
+            Add(file, 7, 49, v => v["m_Script"].AsString = "eski");
+            Save(file, DataFile("sharedassets0.assets"));
+            Mod("sharedassets0.assets-7.txt", "yeni");
+        }
+
+        public string TextAssetText => Read(DataFile("sharedassets0.assets"), 7)["m_Script"].AsString;
+
+        /// <summary>
+        /// The start of an IL2CPP metadata file in the LibCpp2IL stand-in's format: Unity's classes down to MonoBehaviour.
+        /// </summary>
+        public const string MetadataHeader = @"IL2CPP-METADATA 24
+type UnityEngine.Object
+type UnityEngine.Component : UnityEngine.Object
+type UnityEngine.Behaviour : UnityEngine.Component
+type UnityEngine.MonoBehaviour : UnityEngine.Behaviour
+";
+
         public static (int Code, string Output) RunPacker(params string[] args)
         {
             var main = Type.GetType("Lanteza.Packer.Program, LantezaPacker").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
