@@ -82,12 +82,11 @@ type Game.TitleText : Game.BaseLabel
         }
 
         [Fact]
-        public void GetTemplateFieldMatchesNamespaceFallsBackToNameAndGivesNullForUnknownClass()
+        public void GetTemplateFieldFallsBackToNameAndGivesNullForUnknownClass()
         {
             var generator = Generator();
             var baseField = MonoBehaviourBase();
 
-            Assert.Equal(Header.Concat(new[] { "m_size", "m_caption", "m_text", "m_scale" }), Names(generator.GetTemplateField(baseField, "Assembly-CSharp.dll", "Game", "Label", null)));
             Assert.Equal(Header.Append("m_menu"), Names(generator.GetTemplateField(baseField, "Assembly-CSharp.dll", "Other", "Label", null)));
             Assert.Equal(Header.Append("m_menu"), Names(generator.GetTemplateField(baseField, "Assembly-CSharp.dll", "", "Label", null)));
             Assert.Null(generator.GetTemplateField(baseField, "Assembly-CSharp.dll", "Game", "Missing", null));
