@@ -135,7 +135,7 @@ namespace AssetsTools.NET
         /// File names of the other assets files that PPtr file IDs 1, 2, ... point into.
         /// </summary>
         internal List<string> Externals { get; } = new List<string>();
-        public List<AssetFileInfo> AssetInfos { get; } = new List<AssetFileInfo>();
+        internal List<AssetFileInfo> AssetInfos { get; } = new List<AssetFileInfo>();
 
         public TypeTreeType FindTypeTreeTypeByID(int id)
         {
