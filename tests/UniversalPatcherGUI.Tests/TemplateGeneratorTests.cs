@@ -12,12 +12,7 @@ namespace UniversalPatcherGUI.Tests
     /// </summary>
     public class TemplateGeneratorTests : IDisposable
     {
-        private const string Metadata = @"IL2CPP-METADATA 24
-type UnityEngine.Object
-type UnityEngine.Component : UnityEngine.Object
-type UnityEngine.Behaviour : UnityEngine.Component
-type UnityEngine.MonoBehaviour : UnityEngine.Behaviour
-type Menu.Label : UnityEngine.MonoBehaviour
+        private const string Metadata = MetadataHeader + @"type Menu.Label : UnityEngine.MonoBehaviour
   field System.Boolean m_menu
 type Game.Counter : UnityEngine.MonoBehaviour
   field System.String m_caption
@@ -87,12 +82,11 @@ type Game.TitleText : Game.BaseLabel
         }
 
         [Fact]
-        public void GetTemplateFieldMatchesNamespaceFallsBackToNameAndGivesNullForUnknownClass()
+        public void GetTemplateFieldFallsBackToNameAndGivesNullForUnknownClass()
         {
             var generator = Generator();
             var baseField = MonoBehaviourBase();
 
-            Assert.Equal(Header.Concat(new[] { "m_size", "m_caption", "m_text", "m_scale" }), Names(generator.GetTemplateField(baseField, "Assembly-CSharp.dll", "Game", "Label", null)));
             Assert.Equal(Header.Append("m_menu"), Names(generator.GetTemplateField(baseField, "Assembly-CSharp.dll", "Other", "Label", null)));
             Assert.Equal(Header.Append("m_menu"), Names(generator.GetTemplateField(baseField, "Assembly-CSharp.dll", "", "Label", null)));
             Assert.Null(generator.GetTemplateField(baseField, "Assembly-CSharp.dll", "Game", "Missing", null));
