@@ -1,6 +1,6 @@
 using Rhino.Geometry;
 using Xunit;
-using static ZALVAREN.Tests.AnalysisSession;
+using static ZALVAREN.Tests.HostSession;
 
 namespace ZALVAREN.Tests;
 
@@ -37,9 +37,9 @@ public class AnalysisTests
     /// <summary>The plug-in's polling of the finished solver task wrote the results it returned.</summary>
     static readonly string Polled = Seen("Analysis completed sucessfully");
 
-    static AnalysisSession Run(params string[] lines) => new(Model(16).Concat(lines).Append("Exit").ToArray());
+    static HostSession Run(params string[] lines) => new(Model(16).Concat(lines).Append("Exit").ToArray());
 
-    static AnalysisSession RunFine(params string[] lines) => new(Model(64).Concat(lines).Append("Exit").ToArray());
+    static HostSession RunFine(params string[] lines) => new(Model(64).Concat(lines).Append("Exit").ToArray());
 
     [Fact]
     public void ExportEMeshWritesTheGridInMetresAndGlueLines()
@@ -127,7 +127,7 @@ public class AnalysisTests
 
         Assert.Contains("Waiting for the analysis to complete ...\n", s.Output);
         Assert.Equal("Success", s.ResultOf("ZALVARENImportResults"));
-        string Text(string name, string key) => s.Objects.Single(o => o.Attributes.Name == name).Attributes.GetUserString("ZALVAREN " + key);
+        string Text(string name, string key) => s.Doc.Objects.Single(o => o.Attributes.Name == name).Attributes.GetUserString("ZALVAREN " + key);
         Assert.Equal(("Electrode", "1", "Top", "2"), (Text("A-Top", "Type"), Text("A-Top", "ID"), Text("A-Top", "Name"), Text("A-Top", "RegionID")));
         Assert.Equal(("Electrode", "2", "Bottom", "7"), (Text("B-Bottom", "Type"), Text("B-Bottom", "ID"), Text("B-Bottom", "Name"), Text("B-Bottom", "RegionID")));
         Assert.Equal(("Floating", "3", "Shield", "13"), (Text("P", "Type"), Text("P", "ID"), Text("P", "Name"), Text("P", "RegionID")));
@@ -168,7 +168,7 @@ public class AnalysisTests
             "ZALVARENBakeResults Voltage", "ZALVARENBakeResults Domainvoltage");
 
         Assert.Equal(new[] { "Success", "Success" }, new[] { s.ResultOf("ZALVARENBakeResults"), s.ResultOf("ZALVARENBakeResults", 1) });
-        var baked = s.Objects.Where(o => o.Attributes.GetUserString("ZALVAREN Result") != null).ToList();
+        var baked = s.Doc.Objects.Where(o => o.Attributes.GetUserString("ZALVAREN Result") != null).ToList();
         var surfaces = baked.Where(o => o.Attributes.GetUserString("ZALVAREN Result") == "Voltage").ToList();
         Assert.Equal(Enumerable.Range(1, 13).Select(r => r.ToString()), surfaces.Select(o => o.Attributes.GetUserString("ZALVAREN Surface ID")));
         Assert.All(surfaces, o => Assert.Equal(16 * 4, ((Mesh)o.Geometry).VertexColors.Count));
@@ -180,7 +180,7 @@ public class AnalysisTests
         Assert.Equal(9, ((Mesh)domain.Geometry).VertexColors.Count);
         Assert.Equal("domain", domain.Attributes.GetUserString("ZALVAREN Evaluation"));
         Assert.Equal(new[] { "ZALVARENResults Voltage", "ZALVARENResults Domain voltage" },
-            baked.Select(o => s.Document.Layers.FindIndex(o.Attributes.LayerIndex).Name).Distinct());
+            baked.Select(o => s.Doc.Layers.FindIndex(o.Attributes.LayerIndex).Name).Distinct());
     }
 
     [Fact]
@@ -215,7 +215,7 @@ public class AnalysisTests
         Assert.Equal("Failure", s.ResultOf("ZALVARENImportResults"));
         Assert.Equal(1, s.Data.ResultData.results.info.status);
         Assert.Contains("not positive", s.Data.ResultData.results.info.log.Last());
-        Assert.DoesNotContain(s.Objects, o => o.Attributes.GetUserString("ZALVAREN Charge") != null);
+        Assert.DoesNotContain(s.Doc.Objects, o => o.Attributes.GetUserString("ZALVAREN Charge") != null);
     }
 
     [Fact]

@@ -112,10 +112,8 @@ public class MaterialTests
     [Fact]
     public void RemoveIsRefusedWhileRegionsAreAssigned()
     {
-        var s = new HostSession("Box A 0,0,0 10,10,10",
-            "ZALVARENAddClosedGroup A-* _Enter _Enter _Enter _Enter _Enter _Enter _Enter BoxA",
-            "ZALVARENAddElectrode Top 1", "ZALVARENAssignToElectrode A-* _Enter Top No",
-            "ZALVARENRemoveElectrode Top", "Exit");
+        var s = new HostSession([.. HostSession.BoxA, "ZALVARENAddElectrode Top 1", "ZALVARENAssignToElectrode A-* _Enter Top No",
+            "ZALVARENRemoveElectrode Top", "Exit"]);
 
         Assert.Contains("Cannot remove electrode since it's still assigned to following regions: 1,2,3,4,5,6", s.Output);
         Assert.Equal("Failure", s.ResultOf("ZALVARENRemoveElectrode"));

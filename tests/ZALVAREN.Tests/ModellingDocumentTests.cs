@@ -1,5 +1,5 @@
 using Xunit;
-using static ZALVAREN.Tests.ModellingSession;
+using static ZALVAREN.Tests.HostSession;
 
 namespace ZALVAREN.Tests;
 
@@ -9,7 +9,7 @@ public class ModellingDocumentTests
     [Fact]
     public void PropertiesPageShowsZalvarenSurfacesOnly()
     {
-        var s = new ModellingSession([.. BoxA, "ZALVARENAddElectrode Top 1", "ZALVARENAssignToElectrode A-* _Enter Top No",
+        var s = new HostSession([.. BoxA, "ZALVARENAddElectrode Top 1", "ZALVARENAssignToElectrode A-* _Enter Top No",
             "MeshPlane M 20,0,0 30,0,0 20,10,0 2 2", "Properties A-Top _Enter", "Properties M _Enter", "Exit"]);
 
         Assert.Contains("Page ZALVAREN:\n  PropertiesPageControl\n    DynamicLayout\n      Label: ZALVAREN Object Properties\n      Panel\n"
@@ -23,7 +23,7 @@ public class ModellingDocumentTests
         string file = Path.Combine(Path.GetTempPath(), $"zalvaren-{Guid.NewGuid():N}.3dm");
         try
         {
-            var s = new ModellingSession([.. BoxA, "ZALVARENAddElectrode Top 2", "ZALVARENAssignToElectrode A-* _Enter Top No",
+            var s = new HostSession([.. BoxA, "ZALVARENAddElectrode Top 2", "ZALVARENAssignToElectrode A-* _Enter Top No",
                 "ZALVARENMeshAll Linear", "MeshPlane M 20,0,0 30,0,0 20,10,0 2 2", "ZALVARENSetEvaluationMesh M _Enter",
                 "ZALVARENSettingsDisplay LineThickness=3 _Enter", $"Save \"{file}\"", "ZALVARENReset _Enter", $"Open \"{file}\"", "List", "Exit"]);
 
@@ -48,7 +48,7 @@ public class ModellingDocumentTests
         string dir = Directory.CreateTempSubdirectory("zalvaren").FullName;
         try
         {
-            var s = new ModellingSession([.. BoxA, "ZALVARENAddElectrode Top 1",
+            var s = new HostSession([.. BoxA, "ZALVARENAddElectrode Top 1",
                 $"Save Template=Yes \"{dir}/t\"", $"Save GeometryOnly=Yes \"{dir}/g\"", $"Save SelectedOnly=Yes \"{dir}/s\" A-Top _Enter",
                 $"Open \"{dir}/t.3dm\"", "ZALVARENListMaterial", $"Open \"{dir}/g.3dm\"", "ZALVARENListMaterial", "List",
                 $"Open \"{dir}/s.3dm\"", "ZALVARENListMaterial", "Exit"]);
@@ -66,7 +66,7 @@ public class ModellingDocumentTests
     [Fact]
     public void ResetClearsThePluginDataAndDeletesItsObjects()
     {
-        var s = new ModellingSession([.. BoxA, "ZALVARENAddElectrode Top 1", "ZALVARENVisualizeEdgeConformance",
+        var s = new HostSession([.. BoxA, "ZALVARENAddElectrode Top 1", "ZALVARENVisualizeEdgeConformance",
             "ZALVARENReset _Enter", "List", "ZALVARENListMaterial", "Exit"]);
 
         Assert.Contains("6 objects in the untitled document:", s.Output);
@@ -79,7 +79,7 @@ public class ModellingDocumentTests
     [Fact]
     public void EditingSurfacesOrTheirGroupWarns()
     {
-        var s = new ModellingSession([.. BoxA, "Move A-Top _Enter 0,0,0 0,0,1", "Delete A-Top _Enter", "Exit"]);
+        var s = new HostSession([.. BoxA, "Move A-Top _Enter 0,0,0 0,0,1", "Delete A-Top _Enter", "Exit"]);
 
         Assert.Contains("Warning: ZALVAREN region 2 affected by geometry modification. ZALVAREN data may have become obsolete.\n"
             + "Moved 1 of 1 objects.", s.Output);

@@ -1,5 +1,5 @@
 using Xunit;
-using static ZALVAREN.Tests.ModellingSession;
+using static ZALVAREN.Tests.HostSession;
 
 namespace ZALVAREN.Tests;
 
@@ -9,7 +9,7 @@ public class ModellingTests
     [Fact]
     public void SurfaceGroupsAreRegisteredAndJoined()
     {
-        var s = new ModellingSession([
+        var s = new HostSession([
             "ZALVARENSettingsEdgeConformanceParameters Jointolerance=0.01 _Enter", .. BoxA,
             "Plane F 0,0,10 10,0,10 0,0,20", "ZALVARENAddOpenGroup F _Enter No Fin",
             "ZALVARENJoinGroups A-Top _Enter F _Enter A _Enter", "ZALVARENVisualizeEdgeConformance", "List", "Exit"]);
@@ -20,7 +20,7 @@ public class ModellingTests
         Assert.Contains("  A-Top (surface) layer 'Default' groups 'ZALVAREN-BoxA'\n    user text ZALVAREN-Group = ZALVAREN-BoxA\n"
             + "    geometry user data BrepUserData\n", s.Output);
         Assert.Contains("  F (surface) layer 'Default' groups 'ZALVAREN-Fin'\n", s.Output);
-        Assert.Equal("Success", s.Host.ResultOf("ZALVARENJoinGroups"));
+        Assert.Equal("Success", s.ResultOf("ZALVARENJoinGroups"));
         // the fin (7) now conforms to the top (2) and front (3) faces along their shared edge, and they to it
         foreach (string dot in new[] { "S7->S2", "S7->S3", "S2->S7", "S3->S7" })
             Assert.Contains($"  {dot} (text dot) layer 'ZALVARENEdgeConformance'", s.Output);
@@ -29,11 +29,11 @@ public class ModellingTests
     [Fact]
     public void ClosedGroupIsRefusedWhenTheSurfacesDoNotClose()
     {
-        var s = new ModellingSession("Box A 0,0,0 10,10,10", "Delete A-Top _Enter",
+        var s = new HostSession("Box A 0,0,0 10,10,10", "Delete A-Top _Enter",
             "ZALVARENAddClosedGroup A-* _Enter No No No No No", "List", "Exit");
 
         Assert.Contains("Canceled since the surfaces do not form a closed group. Please select again.", s.Output);
-        Assert.Equal("Cancel", s.Host.ResultOf("ZALVARENAddClosedGroup"));
+        Assert.Equal("Cancel", s.ResultOf("ZALVARENAddClosedGroup"));
         Assert.Empty(s.Data.AnalysisData.GetRegionIds());
         Assert.DoesNotContain("ZALVAREN-", s.Output[s.Output.IndexOf("Command: List")..]);
     }
@@ -41,7 +41,7 @@ public class ModellingTests
     [Fact]
     public void SurfacesAreAssignedAndRemoved()
     {
-        var s = new ModellingSession([.. BoxA,
+        var s = new HostSession([.. BoxA,
             "Box C 0,0,13 10,10,17", "ZALVARENAddClosedGroup C-* _Enter _Enter _Enter _Enter _Enter _Enter _Enter SlabC",
             "Plane D 20,0,0 30,0,0 20,10,0", "ZALVARENAddOpenGroup D _Enter No Plate",
             "ZALVARENAddElectrode Top 1", "ZALVARENAddDielectric Glass 4", "ZALVARENAddFloating Shield 0",
@@ -66,7 +66,7 @@ public class ModellingTests
     [Fact]
     public void RemovalWithNothingAssignedFails()
     {
-        var s = new ModellingSession([.. BoxA, "ZALVARENAddElectrode Top 1", "ZALVARENAddFloating Shield 0",
+        var s = new HostSession([.. BoxA, "ZALVARENAddElectrode Top 1", "ZALVARENAddFloating Shield 0",
             "ZALVARENRemoveFromElectrode A-* _Enter", "ZALVARENRemoveFromMaterial Dielectrics A-* _Enter",
             "ZALVARENRemoveFromFloating A-* _Enter", "Exit"]);
 
@@ -74,13 +74,13 @@ public class ModellingTests
         Assert.Contains("Error: Selected ZALVAREN surfaces are not part of a dielectric", s.Output);
         Assert.Contains("Error: Selected ZALVAREN surfaces are not part of a floating potential", s.Output);
         Assert.Equal(["Failure", "Failure", "Failure"],
-            new[] { "ZALVARENRemoveFromElectrode", "ZALVARENRemoveFromMaterial", "ZALVARENRemoveFromFloating" }.Select(c => s.Host.ResultOf(c)));
+            new[] { "ZALVARENRemoveFromElectrode", "ZALVARENRemoveFromMaterial", "ZALVARENRemoveFromFloating" }.Select(c => s.ResultOf(c)));
     }
 
     [Fact]
     public void SurfacesAreMeshedShownAndBaked()
     {
-        var s = new ModellingSession([.. BoxA, "Plane D 20,0,0 30,0,0 20,10,0", "ZALVARENAddOpenGroup D _Enter No Plate",
+        var s = new HostSession([.. BoxA, "Plane D 20,0,0 30,0,0 20,10,0", "ZALVARENAddOpenGroup D _Enter No Plate",
             "ZALVARENSetMeshingParameter A-Top _Enter QuadRemesh 50 0.5 Yes",
             "ZALVARENSetMeshingParameter D _Enter CombinedQuads Simple MaxEdgeLength=2 _Enter Yes",
             "ZALVARENSetMeshingParameter A-Bottom _Enter Triangles Advanced _Enter Yes",
@@ -105,7 +105,7 @@ public class ModellingTests
     [Fact]
     public void EvaluationMeshIsTakenFromAMeshObject()
     {
-        var s = new ModellingSession("MeshPlane M 5,-5,-5 5,15,-5 5,-5,15 4 4", "ZALVARENSetEvaluationMesh M _Enter", "Exit");
+        var s = new HostSession("MeshPlane M 5,-5,-5 5,15,-5 5,-5,15 4 4", "ZALVARENSetEvaluationMesh M _Enter", "Exit");
 
         Assert.Contains("Set evaluation mesh: 25 nodes, 16 elements in 1 regions", s.Output);
         Assert.Equal((25, 16), (s.Data.EvalData.numNodes, s.Data.EvalData.numEntities));
