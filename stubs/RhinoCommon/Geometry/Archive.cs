@@ -18,7 +18,7 @@ namespace Rhino.FileIO
         readonly BinaryWriter writer;
 
         /// <summary>Writes to the stream (left open).</summary>
-        public BinaryArchiveWriter(Stream stream)
+        internal BinaryArchiveWriter(Stream stream)
         {
             writer = new BinaryWriter(stream, Encoding.UTF8, leaveOpen: true);
         }
@@ -137,8 +137,6 @@ namespace Rhino.FileIO
                 Guard(() => writer.Write(bytes));
             }
         }
-
-        public void Flush() => writer.Flush();
     }
 
     public partial class BinaryArchiveReader
@@ -146,7 +144,7 @@ namespace Rhino.FileIO
         readonly BinaryReader reader;
 
         /// <summary>Reads from the stream (left open).</summary>
-        public BinaryArchiveReader(Stream stream)
+        internal BinaryArchiveReader(Stream stream)
         {
             reader = new BinaryReader(stream, Encoding.UTF8, leaveOpen: true);
         }

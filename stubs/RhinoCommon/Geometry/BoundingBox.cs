@@ -10,7 +10,7 @@ namespace Rhino.Geometry
             Max = max;
         }
 
-        public BoundingBox(IEnumerable<Point3d> points)
+        internal BoundingBox(IEnumerable<Point3d> points)
         {
             Min = new Point3d(1, 0, 0);
             Max = new Point3d(-1, 0, 0);
@@ -33,13 +33,9 @@ namespace Rhino.Geometry
         public Point3d Min { get; set; }
         public Point3d Max { get; set; }
 
-        /// <summary>An invalid box that a union replaces.</summary>
-        public static BoundingBox Empty => new BoundingBox(new Point3d(1, 0, 0), new Point3d(-1, 0, 0));
-        public static BoundingBox Unset => new BoundingBox(Point3d.Unset, Point3d.Unset);
-
         public bool IsValid => Min.IsValid && Max.IsValid && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
         public Point3d Center => new Point3d(0.5 * (Min.X + Max.X), 0.5 * (Min.Y + Max.Y), 0.5 * (Min.Z + Max.Z));
-        public Vector3d Diagonal => Max - Min;
+        internal Vector3d Diagonal => Max - Min;
 
         public void Union(BoundingBox other)
         {
@@ -54,13 +50,7 @@ namespace Rhino.Geometry
             Max = new Point3d(Math.Max(Max.X, other.Max.X), Math.Max(Max.Y, other.Max.Y), Math.Max(Max.Z, other.Max.Z));
         }
 
-        public void Union(Point3d point) => Union(new BoundingBox(point, point));
-
-        public static BoundingBox Union(BoundingBox a, BoundingBox b)
-        {
-            a.Union(b);
-            return a;
-        }
+        internal void Union(Point3d point) => Union(new BoundingBox(point, point));
 
         /// <summary>Swaps coordinates of Min and Max where Min is larger; true when the box is then valid.</summary>
         public bool MakeValid()
@@ -81,11 +71,6 @@ namespace Rhino.Geometry
             Min = new Point3d(Min.X - xAmount, Min.Y - yAmount, Min.Z - zAmount);
             Max = new Point3d(Max.X + xAmount, Max.Y + yAmount, Max.Z + zAmount);
         }
-
-        public void Inflate(double amount) => Inflate(amount, amount, amount);
-
-        public bool Contains(Point3d point) =>
-            IsValid && point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y && point.Z >= Min.Z && point.Z <= Max.Z;
 
         public override string ToString() => $"{Min} - {Max}";
     }

@@ -107,9 +107,6 @@ namespace Rhino.Geometry
                 c[i] = archive.ReadPoint3d();
             return new Surface(c) { domainU = archive.ReadInterval(), domainV = archive.ReadInterval() };
         }
-
-        /// <summary>The brep with this surface as its one face.</summary>
-        public Brep ToBrep() => Brep.CreateFromCornerPoints(corners[0], corners[1], corners[2], corners[3], 0.0);
     }
 
     /// <summary>Faces of four corners joined by straight edges; faces that share two vertices share an edge.</summary>
@@ -139,20 +136,6 @@ namespace Rhino.Geometry
                 return null;
             brep.AddFace(ids);
             return brep;
-        }
-
-        /// <summary>Joins breps into one where their vertices lie within tolerance of each other.</summary>
-        public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance)
-        {
-            var joined = new Brep();
-            foreach (var b in brepsToJoin)
-            {
-                if (b == null)
-                    continue;
-                foreach (var f in b.faces)
-                    joined.AddFace(f.vertexIds.Select(i => joined.AddVertex(b.vertices[i], tolerance)).ToArray());
-            }
-            return joined.faces.Count == 0 ? null : new[] { joined };
         }
 
         int AddVertex(Point3d p, double tolerance)
@@ -223,7 +206,7 @@ namespace Rhino.Geometry
 
         internal override GeometryBase DuplicateGeometry() => DuplicateBrep();
 
-        public Brep DuplicateBrep()
+        internal Brep DuplicateBrep()
         {
             var copy = new Brep();
             copy.vertices.AddRange(vertices);
@@ -309,9 +292,6 @@ namespace Rhino.Geometry
             curve3d.Domain = domain;
         }
 
-        public Brep Brep => brep;
-        public int EdgeIndex => index;
-
         /// <summary>The 3-D curve of the edge; each edge has its own, at the edge's index.</summary>
         public Curve EdgeCurve => curve3d;
         public int EdgeCurveIndex => index;
@@ -324,13 +304,9 @@ namespace Rhino.Geometry
             _ => EdgeAdjacency.NonManifold,
         };
 
-        public int[] AdjacentFaces() => faceIndices.ToArray();
-
         public override ComponentIndex ComponentIndex() => new ComponentIndex(ComponentIndexType.BrepEdge, index);
 
         /// <summary>Edges move with their brep only.</summary>
-        public override bool SetStartPoint(Point3d point) => false;
-        public override bool SetEndPoint(Point3d point) => false;
         internal override bool ApplyTransform(Transform xform) => false;
 
         internal override GeometryBase DuplicateGeometry() => new LineCurve(PointAtStart, PointAtEnd) { Domain = Domain };
@@ -359,9 +335,6 @@ namespace Rhino.Geometry
             for (int i = 0; i < 4; i++)
                 corners[i] = brep.vertices[vertexIds[i]];
         }
-
-        public Brep Brep => brep;
-        public int FaceIndex => index;
 
         /// <summary>The boundary of the face's parameter rectangle.</summary>
         public BrepLoop OuterLoop => new BrepLoop(this);
@@ -395,8 +368,6 @@ namespace Rhino.Geometry
             this.face = face;
         }
 
-        public BrepFace Face => face;
-
         public override BoundingBox GetBoundingBox(bool accurate)
         {
             var u = face.Domain(0);
@@ -426,9 +397,6 @@ namespace Rhino.Geometry.Collections
         {
             this.brep = brep;
         }
-
-        public int Count => brep.edges.Count;
-        public BrepEdge this[int index] => brep.edges[index];
 
         public IEnumerator<BrepEdge> GetEnumerator() => brep.edges.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

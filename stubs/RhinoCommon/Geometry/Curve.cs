@@ -27,17 +27,9 @@ namespace Rhino.Geometry
         }
 
         public int Degree => 1;
-        public int SpanCount => points.SegmentCount;
         public Point3d PointAtStart => points.Count > 0 ? points[0] : Point3d.Unset;
         public Point3d PointAtEnd => points.Count > 0 ? points[points.Count - 1] : Point3d.Unset;
         public bool IsClosed => points.IsClosed;
-
-        /// <summary>The curve's vertices as a polyline (always possible here).</summary>
-        public bool TryGetPolyline(out Polyline polyline)
-        {
-            polyline = new Polyline(points);
-            return points.Count > 1;
-        }
 
         double ToPolylineParameter(double t) =>
             domain.Length == 0.0 ? 0.0 : (t - domain.T0) / domain.Length * points.SegmentCount;
@@ -47,7 +39,7 @@ namespace Rhino.Geometry
 
         public Point3d PointAt(double t) => points.PointAt(ToPolylineParameter(t));
 
-        public virtual bool SetStartPoint(Point3d point)
+        public bool SetStartPoint(Point3d point)
         {
             if (points.Count < 2)
                 return false;
@@ -55,7 +47,7 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public virtual bool SetEndPoint(Point3d point)
+        public bool SetEndPoint(Point3d point)
         {
             if (points.Count < 2)
                 return false;
@@ -213,21 +205,17 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A straight segment; its domain runs from 0 to its length.</summary>
-    public class LineCurve : Curve
+    internal class LineCurve : Curve
     {
-        public LineCurve(Point3d from, Point3d to) : base(new[] { from, to }, new Interval(0.0, Math.Max(from.DistanceTo(to), RhinoMath.ZeroTolerance))) { }
-
-        public LineCurve(Line line) : this(line.From, line.To) { }
-
-        public Line Line => new Line(PointAtStart, PointAtEnd);
+        internal LineCurve(Point3d from, Point3d to) : base(new[] { from, to }, new Interval(0.0, Math.Max(from.DistanceTo(to), RhinoMath.ZeroTolerance))) { }
 
         internal override GeometryBase DuplicateGeometry() => new LineCurve(PointAtStart, PointAtEnd) { Domain = Domain };
     }
 
     /// <summary>A chain of segments; its domain runs from 0 to the segment count.</summary>
-    public class PolylineCurve : Curve
+    internal class PolylineCurve : Curve
     {
-        public PolylineCurve(IEnumerable<Point3d> points) : base(points, Interval.Unset)
+        internal PolylineCurve(IEnumerable<Point3d> points) : base(points, Interval.Unset)
         {
             Domain = new Interval(0.0, Math.Max(1, this.points.SegmentCount));
         }

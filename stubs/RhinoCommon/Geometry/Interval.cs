@@ -17,14 +17,13 @@ namespace Rhino.Geometry
         public double T0 { get; set; }
         public double T1 { get; set; }
 
-        public static Interval Unset => new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
-        public bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
+        internal static Interval Unset => new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
+        internal bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
         public double Min => Math.Min(T0, T1);
         public double Max => Math.Max(T0, T1);
         public double Mid => 0.5 * (T0 + T1);
         public double Length => T1 - T0;
         public bool IsIncreasing => IsValid && T0 < T1;
-        public bool IsDecreasing => IsValid && T0 > T1;
 
         /// <summary>Maps 0..1 onto T0..T1.</summary>
         public double ParameterAt(double normalizedParameter) =>
@@ -56,7 +55,7 @@ namespace Rhino.Geometry
                 Swap();
         }
 
-        public void Swap()
+        internal void Swap()
         {
             (T0, T1) = (T1, T0);
         }

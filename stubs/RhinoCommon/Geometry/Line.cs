@@ -3,22 +3,20 @@ namespace Rhino.Geometry
 {
     public struct Line : IEquatable<Line>
     {
-        public Line(Point3d from, Point3d to)
+        internal Line(Point3d from, Point3d to)
         {
             From = from;
             To = to;
         }
 
-        public Point3d From { get; set; }
-        public Point3d To { get; set; }
-        public double Length => From.DistanceTo(To);
-        public Vector3d Direction => To - From;
+        internal Point3d From { get; set; }
+        internal Point3d To { get; set; }
         public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
 
-        public Point3d PointAt(double t) => From + (To - From) * t;
+        internal Point3d PointAt(double t) => From + (To - From) * t;
 
         /// <summary>Parameter 0..1 of the point on the segment closest to testPoint.</summary>
-        public double ClosestParameter(Point3d testPoint)
+        internal double ClosestParameter(Point3d testPoint)
         {
             Vector3d d = To - From;
             double l2 = d * d;
@@ -27,9 +25,6 @@ namespace Rhino.Geometry
             double t = (testPoint - From) * d / l2;
             return Math.Max(0.0, Math.Min(1.0, t));
         }
-
-        public Point3d ClosestPoint(Point3d testPoint, bool limitToFiniteSegment) =>
-            PointAt(limitToFiniteSegment ? ClosestParameter(testPoint) : (testPoint - From) * (To - From) / Math.Max((To - From) * (To - From), double.Epsilon));
 
         public static bool operator ==(Line a, Line b) => a.From == b.From && a.To == b.To;
         public static bool operator !=(Line a, Line b) => !(a == b);
@@ -43,13 +38,12 @@ namespace Rhino.Geometry
     /// <summary>An ordered list of points joined by straight segments.</summary>
     public class Polyline : List<Point3d>
     {
-        public Polyline() { }
-        public Polyline(IEnumerable<Point3d> collection) : base(collection) { }
+        internal Polyline(IEnumerable<Point3d> collection) : base(collection) { }
 
-        public bool IsClosed => Count > 2 && this[0] == this[Count - 1];
-        public int SegmentCount => Math.Max(0, Count - 1);
+        internal bool IsClosed => Count > 2 && this[0] == this[Count - 1];
+        internal int SegmentCount => Math.Max(0, Count - 1);
 
-        public double Length
+        internal double Length
         {
             get
             {
@@ -61,7 +55,7 @@ namespace Rhino.Geometry
         }
 
         /// <summary>Parameter i + s lies on segment i at fraction s.</summary>
-        public double ClosestParameter(Point3d testPoint)
+        internal double ClosestParameter(Point3d testPoint)
         {
             if (Count == 0)
                 return RhinoMath.UnsetValue;
@@ -82,7 +76,7 @@ namespace Rhino.Geometry
             return bestT;
         }
 
-        public Point3d PointAt(double t)
+        internal Point3d PointAt(double t)
         {
             if (Count == 0)
                 return Point3d.Unset;
@@ -94,8 +88,6 @@ namespace Rhino.Geometry
         }
 
         public Point3d ClosestPoint(Point3d testPoint) => Count == 0 ? Point3d.Unset : PointAt(ClosestParameter(testPoint));
-
-        public BoundingBox BoundingBox => new BoundingBox(this);
     }
 
     public enum ComponentIndexType
@@ -114,7 +106,7 @@ namespace Rhino.Geometry
 
     public struct ComponentIndex
     {
-        public ComponentIndex(ComponentIndexType type, int index)
+        internal ComponentIndex(ComponentIndexType type, int index)
         {
             ComponentIndexType = type;
             Index = index;
@@ -123,7 +115,7 @@ namespace Rhino.Geometry
         public ComponentIndexType ComponentIndexType { get; }
         public int Index { get; }
 
-        public static ComponentIndex Unset => new ComponentIndex(ComponentIndexType.InvalidType, -1);
+        internal static ComponentIndex Unset => new ComponentIndex(ComponentIndexType.InvalidType, -1);
 
         public override string ToString() => $"{ComponentIndexType}[{Index}]";
     }

@@ -8,9 +8,9 @@ namespace Rhino.Geometry
     /// <summary>A triangle (C == D) or quad face by vertex indices.</summary>
     public struct MeshFace : IEquatable<MeshFace>
     {
-        public MeshFace(int a, int b, int c) : this(a, b, c, c) { }
+        internal MeshFace(int a, int b, int c) : this(a, b, c, c) { }
 
-        public MeshFace(int a, int b, int c, int d)
+        internal MeshFace(int a, int b, int c, int d)
         {
             A = a;
             B = b;
@@ -25,8 +25,6 @@ namespace Rhino.Geometry
 
         public bool IsQuad => C != D;
         public bool IsTriangle => C == D;
-
-        public int this[int corner] => corner switch { 0 => A, 1 => B, 2 => C, _ => D };
 
         /// <summary>The corner vertex indices, 3 or 4 of them.</summary>
         internal int[] Corners => IsQuad ? new[] { A, B, C, D } : new[] { A, B, C };
@@ -43,22 +41,18 @@ namespace Rhino.Geometry
     /// <summary>A point on a mesh and the mesh component (topology vertex, topology edge or face) it lies on.</summary>
     public class MeshPoint
     {
-        internal MeshPoint(Mesh mesh, Point3d point, ComponentIndex componentIndex, double edgeParameter, int faceIndex)
+        internal MeshPoint(Point3d point, ComponentIndex componentIndex, double edgeParameter)
         {
-            Mesh = mesh;
             Point = point;
             ComponentIndex = componentIndex;
             EdgeParameter = edgeParameter;
-            FaceIndex = faceIndex;
         }
 
-        public Mesh Mesh { get; }
         public Point3d Point { get; }
         public ComponentIndex ComponentIndex { get; }
 
         /// <summary>For a point on a topology edge I-J: 0 at I, 1 at J.</summary>
         public double EdgeParameter { get; }
-        public int FaceIndex { get; }
     }
 
     /// <summary>Vertices, faces (triangles and quads), vertex colours and the topology derived from
@@ -364,7 +358,7 @@ namespace Rhino.Geometry
             for (int k = 0; k < 3; k++)
             {
                 if (bestW[k] >= 1.0 - eps)
-                    return new MeshPoint(this, bestPoint, new ComponentIndex(ComponentIndexType.MeshTopologyVertex, topo.TopologyOf[bestIds[k]]), 0.0, bestFace);
+                    return new MeshPoint(bestPoint, new ComponentIndex(ComponentIndexType.MeshTopologyVertex, topo.TopologyOf[bestIds[k]]), 0.0);
             }
             for (int k = 0; k < 3; k++)
             {
@@ -376,9 +370,9 @@ namespace Rhino.Geometry
                     continue;
                 double fromA = bestW[(k + 1) % 3];
                 double t = topo.Edges[edge].I == ta ? fromA : 1.0 - fromA;
-                return new MeshPoint(this, bestPoint, new ComponentIndex(ComponentIndexType.MeshTopologyEdge, edge), t, bestFace);
+                return new MeshPoint(bestPoint, new ComponentIndex(ComponentIndexType.MeshTopologyEdge, edge), t);
             }
-            return new MeshPoint(this, bestPoint, new ComponentIndex(ComponentIndexType.MeshFace, bestFace), 0.0, bestFace);
+            return new MeshPoint(bestPoint, new ComponentIndex(ComponentIndexType.MeshFace, bestFace), 0.0);
         }
 
         /// <summary>One mesh per face: a grid of quads, its counts set by the meshing parameters.</summary>

@@ -46,7 +46,7 @@ namespace Rhino.Geometry.Collections
             return mesh.vertices.Count - 1;
         }
 
-        public int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
+        internal int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
 
         /// <summary>Removes vertices no face uses; returns how many went.</summary>
         public int CullUnused() => mesh.CullUnusedVertices();
@@ -80,16 +80,13 @@ namespace Rhino.Geometry.Collections
             }
         }
 
-        public MeshFace this[int index] => mesh.faces[index];
-
         public int QuadCount => mesh.faces.Count(f => f.IsQuad);
-        public int TriangleCount => mesh.faces.Count(f => f.IsTriangle);
 
         public int AddFace(int vertex1, int vertex2, int vertex3) => AddFace(new MeshFace(vertex1, vertex2, vertex3));
 
         public int AddFace(int vertex1, int vertex2, int vertex3, int vertex4) => AddFace(new MeshFace(vertex1, vertex2, vertex3, vertex4));
 
-        public int AddFace(MeshFace face)
+        internal int AddFace(MeshFace face)
         {
             mesh.faces.Add(face);
             mesh.Changed();
@@ -365,7 +362,5 @@ namespace Rhino.Geometry.Collections
         public int Count => mesh.Topology.Edges.Count;
 
         public IndexPair GetTopologyVertices(int topologyEdgeIndex) => mesh.Topology.Edges[topologyEdgeIndex];
-
-        public int[] GetConnectedFaces(int topologyEdgeIndex) => mesh.Topology.EdgeFaces[topologyEdgeIndex].ToArray();
     }
 }

@@ -13,16 +13,14 @@ namespace Rhino.Geometry
         }
 
         public Point3d(Point3d point) : this(point.X, point.Y, point.Z) { }
-        public Point3d(Point3f point) : this(point.X, point.Y, point.Z) { }
-        public Point3d(Vector3d vector) : this(vector.X, vector.Y, vector.Z) { }
 
         public double X { get; set; }
         public double Y { get; set; }
         public double Z { get; set; }
 
         public static Point3d Origin => new Point3d(0, 0, 0);
-        public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
-        public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
+        internal static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
+        internal bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
 
         public double DistanceTo(Point3d other) => (this - other).Length;
 
@@ -35,14 +33,9 @@ namespace Rhino.Geometry
         }
 
         public static implicit operator Point3d(Point3f point) => new Point3d(point.X, point.Y, point.Z);
-        public static explicit operator Point3d(Vector3d vector) => new Point3d(vector.X, vector.Y, vector.Z);
         public static Vector3d operator -(Point3d point1, Point3d point2) => new Vector3d(point1.X - point2.X, point1.Y - point2.Y, point1.Z - point2.Z);
         public static Point3d operator +(Point3d point, Vector3d vector) => new Point3d(point.X + vector.X, point.Y + vector.Y, point.Z + vector.Z);
-        public static Point3d operator -(Point3d point, Vector3d vector) => new Point3d(point.X - vector.X, point.Y - vector.Y, point.Z - vector.Z);
-        public static Point3d operator +(Point3d point1, Point3d point2) => new Point3d(point1.X + point2.X, point1.Y + point2.Y, point1.Z + point2.Z);
         public static Point3d operator *(Point3d point, double t) => new Point3d(point.X * t, point.Y * t, point.Z * t);
-        public static Point3d operator *(double t, Point3d point) => point * t;
-        public static Point3d operator /(Point3d point, double t) => new Point3d(point.X / t, point.Y / t, point.Z / t);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
 
@@ -54,7 +47,7 @@ namespace Rhino.Geometry
 
     public struct Point3f : IEquatable<Point3f>
     {
-        public Point3f(float x, float y, float z)
+        internal Point3f(float x, float y, float z)
         {
             X = x;
             Y = y;
@@ -65,7 +58,7 @@ namespace Rhino.Geometry
         public float Y { get; set; }
         public float Z { get; set; }
 
-        public double DistanceTo(Point3f other) => ((Point3d)this).DistanceTo(other);
+        internal double DistanceTo(Point3f other) => ((Point3d)this).DistanceTo(other);
 
         public static explicit operator Point3f(Point3d point) => new Point3f((float)point.X, (float)point.Y, (float)point.Z);
         public static bool operator ==(Point3f a, Point3f b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
@@ -85,8 +78,8 @@ namespace Rhino.Geometry
             Y = y;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
+        internal double X { get; set; }
+        internal double Y { get; set; }
 
         public static bool operator ==(Point2d a, Point2d b) => a.X == b.X && a.Y == b.Y;
         public static bool operator !=(Point2d a, Point2d b) => !(a == b);
@@ -99,19 +92,18 @@ namespace Rhino.Geometry
 
     public struct Vector3d : IEquatable<Vector3d>
     {
-        public Vector3d(double x, double y, double z)
+        internal Vector3d(double x, double y, double z)
         {
             X = x;
             Y = y;
             Z = z;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Z { get; set; }
+        internal double X { get; set; }
+        internal double Y { get; set; }
+        internal double Z { get; set; }
 
-        public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-        public static Vector3d Zero => new Vector3d(0, 0, 0);
+        internal double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
         /// <summary>Points the vector the other way.</summary>
         public bool Reverse()
@@ -123,7 +115,7 @@ namespace Rhino.Geometry
         }
 
         /// <summary>Scales the vector to length 1; false for a zero vector.</summary>
-        public bool Unitize()
+        internal bool Unitize()
         {
             double l = Length;
             if (l <= 0.0 || double.IsNaN(l))
@@ -134,10 +126,10 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
+        internal static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
             new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 
-        public static double VectorAngle(Vector3d a, Vector3d b)
+        internal static double VectorAngle(Vector3d a, Vector3d b)
         {
             double la = a.Length, lb = b.Length;
             if (la <= 0.0 || lb <= 0.0)
@@ -148,11 +140,7 @@ namespace Rhino.Geometry
 
         public static double operator *(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
         public static Vector3d operator *(Vector3d v, double t) => new Vector3d(v.X * t, v.Y * t, v.Z * t);
-        public static Vector3d operator *(double t, Vector3d v) => v * t;
-        public static Vector3d operator /(Vector3d v, double t) => new Vector3d(v.X / t, v.Y / t, v.Z / t);
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Vector3d operator -(Vector3d v) => new Vector3d(-v.X, -v.Y, -v.Z);
         public static bool operator ==(Vector3d a, Vector3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
 

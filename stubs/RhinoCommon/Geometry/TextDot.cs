@@ -12,7 +12,7 @@ namespace Rhino.Geometry
             Point = location;
         }
 
-        public string Text { get; set; }
+        internal string Text { get; set; }
         public string SecondaryText { get; set; }
         public int FontHeight { get; set; } = 14;
         public Point3d Point { get; set; }

@@ -4,35 +4,34 @@ namespace Rhino.Geometry
     /// <summary>A 4x4 matrix acting on homogeneous points; new Transform() is the zero matrix.</summary>
     public struct Transform : IEquatable<Transform>
     {
-        public Transform(double diagonalValue) : this()
+        internal Transform(double diagonalValue) : this()
         {
             M00 = M11 = M22 = diagonalValue;
             M33 = 1.0;
         }
 
-        public double M00 { get; set; }
-        public double M01 { get; set; }
-        public double M02 { get; set; }
-        public double M03 { get; set; }
-        public double M10 { get; set; }
-        public double M11 { get; set; }
-        public double M12 { get; set; }
-        public double M13 { get; set; }
-        public double M20 { get; set; }
-        public double M21 { get; set; }
-        public double M22 { get; set; }
-        public double M23 { get; set; }
-        public double M30 { get; set; }
-        public double M31 { get; set; }
-        public double M32 { get; set; }
-        public double M33 { get; set; }
+        internal double M00 { get; set; }
+        internal double M01 { get; set; }
+        internal double M02 { get; set; }
+        internal double M03 { get; set; }
+        internal double M10 { get; set; }
+        internal double M11 { get; set; }
+        internal double M12 { get; set; }
+        internal double M13 { get; set; }
+        internal double M20 { get; set; }
+        internal double M21 { get; set; }
+        internal double M22 { get; set; }
+        internal double M23 { get; set; }
+        internal double M30 { get; set; }
+        internal double M31 { get; set; }
+        internal double M32 { get; set; }
+        internal double M33 { get; set; }
 
-        public static Transform Identity => new Transform(1.0);
-        public static Transform ZeroTransformation => new Transform();
+        internal static Transform Identity => new Transform(1.0);
 
-        public static Transform Translation(Vector3d motion) => Translation(motion.X, motion.Y, motion.Z);
+        internal static Transform Translation(Vector3d motion) => Translation(motion.X, motion.Y, motion.Z);
 
-        public static Transform Translation(double dx, double dy, double dz)
+        internal static Transform Translation(double dx, double dy, double dz)
         {
             var t = Identity;
             t.M03 = dx;
@@ -42,7 +41,7 @@ namespace Rhino.Geometry
         }
 
         /// <summary>Uniform scale about an anchor point.</summary>
-        public static Transform Scale(Point3d anchor, double scaleFactor)
+        internal static Transform Scale(Point3d anchor, double scaleFactor)
         {
             var t = Identity;
             t.M00 = t.M11 = t.M22 = scaleFactor;
@@ -51,8 +50,6 @@ namespace Rhino.Geometry
             t.M23 = anchor.Z * (1.0 - scaleFactor);
             return t;
         }
-
-        public bool IsIdentity => this == Identity;
 
         double this[int r, int c]
         {
@@ -131,20 +128,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public static Transform operator *(Transform a, Transform b)
-        {
-            var m = new Transform();
-            for (int r = 0; r < 4; r++)
-                for (int c = 0; c < 4; c++)
-                {
-                    double s = 0.0;
-                    for (int k = 0; k < 4; k++)
-                        s += a[r, k] * b[k, c];
-                    m[r, c] = s;
-                }
-            return m;
-        }
-
         public static Point3d operator *(Transform m, Point3d p)
         {
             double x = m.M00 * p.X + m.M01 * p.Y + m.M02 * p.Z + m.M03;
@@ -155,11 +138,6 @@ namespace Rhino.Geometry
                 return new Point3d(x / w, y / w, z / w);
             return new Point3d(x, y, z);
         }
-
-        public static Vector3d operator *(Transform m, Vector3d v) =>
-            new Vector3d(m.M00 * v.X + m.M01 * v.Y + m.M02 * v.Z,
-                         m.M10 * v.X + m.M11 * v.Y + m.M12 * v.Z,
-                         m.M20 * v.X + m.M21 * v.Y + m.M22 * v.Z);
 
         public static bool operator ==(Transform a, Transform b)
         {

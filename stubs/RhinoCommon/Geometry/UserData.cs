@@ -122,8 +122,6 @@ namespace Rhino.DocObjects.Custom
             this.owner = owner;
         }
 
-        public int Count => items.Count;
-
         /// <summary>Attaches the data; false when it is null or data of its type is already attached.
         /// Data attached elsewhere moves here.</summary>
         public bool Add(UserData userdata)
@@ -147,7 +145,7 @@ namespace Rhino.DocObjects.Custom
         /// <summary>The attached data of exactly this type, or null.</summary>
         public UserData Find(Type userdataType) => items.FirstOrDefault(u => u.GetType() == userdataType);
 
-        public void Purge()
+        internal void Purge()
         {
             foreach (var u in items)
                 u.Owner = null;

@@ -170,7 +170,7 @@ namespace Rhino.Input
 
         public static LocalizeStringPair StringToCommandOptionName(string englishString, string localizedString)
         {
-            return new LocalizeStringPair(StringToCommandOptionName(englishString), StringToCommandOptionName(localizedString));
+            return new LocalizeStringPair(StringToCommandOptionName(englishString));
         }
     }
 }

@@ -5,15 +5,12 @@ namespace Rhino.UI
 {
     public class LocalizeStringPair
     {
-        public LocalizeStringPair(string english, string local)
+        internal LocalizeStringPair(string english)
         {
             English = english;
-            Local = local;
         }
 
-        public string English { get; }
-
-        public string Local { get; }
+        internal string English { get; }
     }
 
     public class SaveFileDialog
