@@ -54,9 +54,12 @@ namespace Rhino.Input.Custom
         }
     }
 
-    /// <summary>Waits for background work while showing a prompt; an Esc typed ahead on the same line stops waiting.</summary>
+    /// <summary>Waits for background work while showing a prompt; an Esc typed ahead on the same line stops waiting.
+    /// No one can press Esc later, so work still running after <see cref="LongestWait"/> is given up as Esc gives it up.</summary>
     public class GetCancel : GetBaseClass
     {
+        static readonly TimeSpan LongestWait = TimeSpan.FromMinutes(5);
+
         public bool ProgressReporting { get; set; }
 
         public Result Wait<TResult>(Task<TResult> task, RhinoDoc doc)
@@ -69,7 +72,12 @@ namespace Rhino.Input.Custom
             }
             try
             {
-                task.Wait();
+                if (!task.Wait(LongestWait))
+                {
+                    CommandLineIO.WriteLine($"{CommandLineIO.Escape} (still running after {LongestWait.TotalMinutes} minutes)");
+                    result_ = GetResult.Cancel;
+                    return Result.Cancel;
+                }
             }
             catch (AggregateException)
             {
