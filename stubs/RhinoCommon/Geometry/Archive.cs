@@ -50,20 +50,17 @@ namespace Rhino.FileIO
                 writer.Write(value);
         });
 
-        public void WriteIntArray(IEnumerable<int> value)
-        {
-            var items = value?.ToArray() ?? Array.Empty<int>();
-            WriteInt(items.Length);
-            foreach (var i in items)
-                WriteInt(i);
-        }
+        public void WriteIntArray(IEnumerable<int> value) => WriteArray(value, WriteInt);
 
-        public void WriteGuidArray(IEnumerable<Guid> value)
+        public void WriteGuidArray(IEnumerable<Guid> value) => WriteArray(value, WriteGuid);
+
+        /// <summary>The count, then each item; null is written as an empty array.</summary>
+        void WriteArray<T>(IEnumerable<T> value, Action<T> write)
         {
-            var items = value?.ToArray() ?? Array.Empty<Guid>();
+            var items = value?.ToArray() ?? Array.Empty<T>();
             WriteInt(items.Length);
-            foreach (var g in items)
-                WriteGuid(g);
+            foreach (var item in items)
+                write(item);
         }
 
         public void WritePoint3d(Point3d value)
@@ -182,21 +179,16 @@ namespace Rhino.FileIO
             return n;
         }
 
-        public int[] ReadIntArray()
-        {
-            int n = ReadCount();
-            var items = new int[n];
-            for (int i = 0; i < n; i++)
-                items[i] = ReadInt();
-            return items;
-        }
+        public int[] ReadIntArray() => ReadArray(ReadInt);
 
-        public Guid[] ReadGuidArray()
+        public Guid[] ReadGuidArray() => ReadArray(ReadGuid);
+
+        T[] ReadArray<T>(Func<T> read)
         {
             int n = ReadCount();
-            var items = new Guid[n];
+            var items = new T[n];
             for (int i = 0; i < n; i++)
-                items[i] = ReadGuid();
+                items[i] = read();
             return items;
         }
 

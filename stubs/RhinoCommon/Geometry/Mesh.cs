@@ -75,6 +75,18 @@ namespace Rhino.Geometry
 
         internal void Changed() => version++;
 
+        /// <summary>Drops the last items or adds fill items up to count; false for a negative count.</summary>
+        internal static bool Resize<T>(List<T> items, int count, T fill)
+        {
+            if (count < 0)
+                return false;
+            if (count < items.Count)
+                items.RemoveRange(count, items.Count - count);
+            while (items.Count < count)
+                items.Add(fill);
+            return true;
+        }
+
         internal MeshTopology Topology
         {
             get

@@ -19,13 +19,8 @@ namespace Rhino.Geometry.Collections
             get => mesh.vertices.Count;
             set
             {
-                if (value < 0)
-                    return;
-                if (value < mesh.vertices.Count)
-                    mesh.vertices.RemoveRange(value, mesh.vertices.Count - value);
-                while (mesh.vertices.Count < value)
-                    mesh.vertices.Add(new Point3f());
-                mesh.Changed();
+                if (Mesh.Resize(mesh.vertices, value, new Point3f()))
+                    mesh.Changed();
             }
         }
 
@@ -70,13 +65,8 @@ namespace Rhino.Geometry.Collections
             get => mesh.faces.Count;
             set
             {
-                if (value < 0)
-                    return;
-                if (value < mesh.faces.Count)
-                    mesh.faces.RemoveRange(value, mesh.faces.Count - value);
-                while (mesh.faces.Count < value)
-                    mesh.faces.Add(new MeshFace());
-                mesh.Changed();
+                if (Mesh.Resize(mesh.faces, value, new MeshFace()))
+                    mesh.Changed();
             }
         }
 
@@ -263,15 +253,7 @@ namespace Rhino.Geometry.Collections
         public int Count
         {
             get => mesh.colors.Count;
-            set
-            {
-                if (value < 0)
-                    return;
-                if (value < mesh.colors.Count)
-                    mesh.colors.RemoveRange(value, mesh.colors.Count - value);
-                while (mesh.colors.Count < value)
-                    mesh.colors.Add(Color.Black);
-            }
+            set => Mesh.Resize(mesh.colors, value, Color.Black);
         }
 
         public int Capacity

@@ -30,39 +30,30 @@ namespace Rhino.Input
         }
 
         /// <summary>Enter keeps the given number.</summary>
-        public static Result GetNumber(string prompt, bool acceptNothing, ref double outputNumber)
-        {
-            while (true)
-            {
-                string word = CommandLineIO.Ask($"{prompt} <{outputNumber.ToString(CultureInfo.InvariantCulture)}>");
-                if (CommandLineIO.IsEscape(word))
-                    return Result.Cancel;
-                if (CommandLineIO.IsEnter(word))
-                    return Result.Success;
-                if (double.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
-                {
-                    outputNumber = value;
-                    return Result.Success;
-                }
-                CommandLineIO.WriteLine("Number expected.");
-            }
-        }
+        public static Result GetNumber(string prompt, bool acceptNothing, ref double outputNumber) =>
+            GetValue(prompt, ref outputNumber, (string word, out double value) => double.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value), "Number expected.");
 
-        public static Result GetInteger(string prompt, bool acceptNothing, ref int outputNumber)
+        public static Result GetInteger(string prompt, bool acceptNothing, ref int outputNumber) =>
+            GetValue(prompt, ref outputNumber, (string word, out int value) => int.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out value), "Integer expected.");
+
+        delegate bool TryParse<T>(string word, out T value);
+
+        /// <summary>Asks until a value is typed (Enter keeps the given one); a word that does not parse is reported.</summary>
+        static Result GetValue<T>(string prompt, ref T outputValue, TryParse<T> parse, string expected) where T : IFormattable
         {
             while (true)
             {
-                string word = CommandLineIO.Ask($"{prompt} <{outputNumber}>");
+                string word = CommandLineIO.Ask($"{prompt} <{outputValue.ToString(null, CultureInfo.InvariantCulture)}>");
                 if (CommandLineIO.IsEscape(word))
                     return Result.Cancel;
                 if (CommandLineIO.IsEnter(word))
                     return Result.Success;
-                if (int.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value))
+                if (parse(word, out T value))
                 {
-                    outputNumber = value;
+                    outputValue = value;
                     return Result.Success;
                 }
-                CommandLineIO.WriteLine("Integer expected.");
+                CommandLineIO.WriteLine(expected);
             }
         }
 
