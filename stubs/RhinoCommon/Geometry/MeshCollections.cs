@@ -19,13 +19,8 @@ namespace Rhino.Geometry.Collections
             get => mesh.vertices.Count;
             set
             {
-                if (value < 0)
-                    return;
-                if (value < mesh.vertices.Count)
-                    mesh.vertices.RemoveRange(value, mesh.vertices.Count - value);
-                while (mesh.vertices.Count < value)
-                    mesh.vertices.Add(new Point3f());
-                mesh.Changed();
+                if (Mesh.Resize(mesh.vertices, value, new Point3f()))
+                    mesh.Changed();
             }
         }
 
@@ -46,7 +41,7 @@ namespace Rhino.Geometry.Collections
             return mesh.vertices.Count - 1;
         }
 
-        public int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
+        internal int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
 
         /// <summary>Removes vertices no face uses; returns how many went.</summary>
         public int CullUnused() => mesh.CullUnusedVertices();
@@ -70,26 +65,18 @@ namespace Rhino.Geometry.Collections
             get => mesh.faces.Count;
             set
             {
-                if (value < 0)
-                    return;
-                if (value < mesh.faces.Count)
-                    mesh.faces.RemoveRange(value, mesh.faces.Count - value);
-                while (mesh.faces.Count < value)
-                    mesh.faces.Add(new MeshFace());
-                mesh.Changed();
+                if (Mesh.Resize(mesh.faces, value, new MeshFace()))
+                    mesh.Changed();
             }
         }
 
-        public MeshFace this[int index] => mesh.faces[index];
-
         public int QuadCount => mesh.faces.Count(f => f.IsQuad);
-        public int TriangleCount => mesh.faces.Count(f => f.IsTriangle);
 
         public int AddFace(int vertex1, int vertex2, int vertex3) => AddFace(new MeshFace(vertex1, vertex2, vertex3));
 
         public int AddFace(int vertex1, int vertex2, int vertex3, int vertex4) => AddFace(new MeshFace(vertex1, vertex2, vertex3, vertex4));
 
-        public int AddFace(MeshFace face)
+        internal int AddFace(MeshFace face)
         {
             mesh.faces.Add(face);
             mesh.Changed();
@@ -266,15 +253,7 @@ namespace Rhino.Geometry.Collections
         public int Count
         {
             get => mesh.colors.Count;
-            set
-            {
-                if (value < 0)
-                    return;
-                if (value < mesh.colors.Count)
-                    mesh.colors.RemoveRange(value, mesh.colors.Count - value);
-                while (mesh.colors.Count < value)
-                    mesh.colors.Add(Color.Black);
-            }
+            set => Mesh.Resize(mesh.colors, value, Color.Black);
         }
 
         public int Capacity
@@ -365,7 +344,5 @@ namespace Rhino.Geometry.Collections
         public int Count => mesh.Topology.Edges.Count;
 
         public IndexPair GetTopologyVertices(int topologyEdgeIndex) => mesh.Topology.Edges[topologyEdgeIndex];
-
-        public int[] GetConnectedFaces(int topologyEdgeIndex) => mesh.Topology.EdgeFaces[topologyEdgeIndex].ToArray();
     }
 }
