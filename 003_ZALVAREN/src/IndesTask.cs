@@ -74,7 +74,7 @@ namespace ZALVAREN
         public void Cancel() 
         { 
             // Cancel analysis process
-            cts_.Cancel(); 
+            cts_?.Cancel(); 
         }
 
         /// <summary>

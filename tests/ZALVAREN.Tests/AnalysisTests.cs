@@ -95,12 +95,12 @@ public class AnalysisTests
     }
 
     [Fact]
-    public void AnalyzeCancelWithoutAnalysisFailsOnTheMissingToken()
+    public void AnalyzeCancelWithoutAnalysisCouldNotCancel()
     {
         var s = new HostSession("ZALVARENAnalyzeCancel", "Exit");
 
-        Assert.Contains("Command ZALVARENAnalyzeCancel raised System.NullReferenceException", s.Output);
-        Assert.Equal("Failure", s.ResultOf("ZALVARENAnalyzeCancel"));
+        Assert.Contains("Could not cancel INDES analysis", s.Output);
+        Assert.Equal("Success", s.ResultOf("ZALVARENAnalyzeCancel"));
     }
 
     [Fact]
@@ -145,17 +145,22 @@ public class AnalysisTests
     {
         var s = Run(EvaluationMesh, "ZALVARENAnalyze", Polled, "ZALVARENImportResults",
             "ZALVARENSettingsResults Showresults=On Showcolorbar=On Resulttype Chargein Resulttype Chargeout Colorsteps=8 _Enter", "Redraw",
-            "ZALVARENSettingsResults Resulttype Electricfield Resulttype Voltage Autorange=Off _Enter",
+            "ZALVARENSettingsResults Resulttype Electricfield Resulttype Voltage Autorange=Off Min=0 Max=2 _Enter", "Redraw",
             "ZALVARENSettingsResults Resulttype Domainvoltage Min=-0.5 Max=1.5 _Enter", "Redraw");
 
         var frames = s.Output.Split("Command: Redraw\n").Skip(1).ToArray();
         Assert.Contains("AnalysisMesh: 2 items\n  mesh false colours: 832 vertices, 208 faces, 832 vertex colours", frames[0]);
         Assert.Contains("text 'Charge (out)'", frames[0]);
         Assert.Equal(9, frames[0].Split("  rectangle ").Length - 1);
-        Assert.Contains("  mesh false colours: 9 vertices, 4 faces, 9 vertex colours", frames[1]);
-        Assert.Contains("text 'Domain voltage'", frames[1]);
-        Assert.Contains("text '-5.000e-01'", frames[1]);
-        Assert.Contains("text '1.500e+00'", frames[1]);
+        // The top band and the maximum's label beside it are ColorMax.
+        Assert.Contains("ColorBar: 16 items\n  rectangle (20,280) 30x33, #FF0000", frames[0]);
+        Assert.Matches(@"text '[-0-9.e+]+' at \(57,280\), #FF0000", frames[0]);
+        Assert.Contains("text '0.000e+00' at (57,580)", frames[1]);
+        Assert.Contains("text '2.000e+00' at (57,280)", frames[1]);
+        Assert.Contains("  mesh false colours: 9 vertices, 4 faces, 9 vertex colours", frames[2]);
+        Assert.Contains("text 'Domain voltage'", frames[2]);
+        Assert.Contains("text '-5.000e-01'", frames[2]);
+        Assert.Contains("text '1.500e+00'", frames[2]);
         var settings = s.Data.Settings.results;
         Assert.Equal((true, true, 8, Post.ResultType.DOMAINVOLTAGE), (settings.showResults, settings.showColorBar, settings.colorSteps, settings.resultType));
         Assert.Equal((false, -0.5, 1.5), (settings.range.Auto, settings.range.Min, settings.range.Max));
@@ -172,9 +177,9 @@ public class AnalysisTests
         var surfaces = baked.Where(o => o.Attributes.GetUserString("ZALVAREN Result") == "Voltage").ToList();
         Assert.Equal(Enumerable.Range(1, 13).Select(r => r.ToString()), surfaces.Select(o => o.Attributes.GetUserString("ZALVAREN Surface ID")));
         Assert.All(surfaces, o => Assert.Equal(16 * 4, ((Mesh)o.Geometry).VertexColors.Count));
-        // Colours run from blue at the lowest voltage (Bottom) to red in bands: Top, at the highest, is red-most.
+        // Colours run from blue at the lowest voltage (Bottom) to red in bands: Top, at the highest, is red.
         var top = ((Mesh)surfaces[0].Geometry).VertexColors[0];
-        Assert.True(top.R > 128 && top.B < 128);
+        Assert.Equal(System.Drawing.Color.Red.ToArgb(), top.ToArgb());
         Assert.Equal(System.Drawing.Color.Blue.ToArgb(), ((Mesh)surfaces[6].Geometry).VertexColors[0].ToArgb());
         var domain = Assert.Single(baked, o => o.Attributes.GetUserString("ZALVAREN Result") == "Domain voltage");
         Assert.Equal(9, ((Mesh)domain.Geometry).VertexColors.Count);

@@ -132,9 +132,7 @@ namespace ZALVAREN.Commands
                 // SetRange is given the selected series and its dimension, and it runs before any
                 // manual Min and Max are applied, so user values can replace it.
                 result.Range.SetRange(values[dataIndex], dim);
-                // This tests the auto-range state from when the command started, not the current
-                // option value.
-                if (!autoRangeInitial)
+                if (!autoRange.GetBool())
                 {
                     result.Range.Min = minimum.GetDouble();
                     result.Range.Max = maximum.GetDouble();

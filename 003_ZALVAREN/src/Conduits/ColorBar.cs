@@ -251,9 +251,6 @@ namespace ZALVAREN.Conduits
                 if(value_color_index >= Colors.Count())
                     value_color_index = Colors.Count() - 1;
 
-                // Reverses the index because DrawBar paints Colors[0] at the top of a vertical bar
-                // while d = 0 is at the bottom.
-                value_color_index    = Colors.Count() - 1 - value_color_index;
                 var ptext  = new Point2d(pright.X + toffset, pleft.Y);
                 dp.Draw2dText(number, Colors[value_color_index], ptext, false, fontMarker, "Arial");
             }
@@ -311,7 +308,10 @@ namespace ZALVAREN.Conduits
             for (var i = 0; i < numColors; i++)
             {
                 var rect = new Rectangle(pos, dim);
-                dp.Draw2dRectangle(rect, Colors[i], 1, Colors[i]);
+                // Cells stack downwards on a vertical bar, so it starts with the last colour and
+                // the minimum's colour sits at the bottom, where its value is labelled.
+                var color = Colors[Vertical ? numColors - 1 - i : i];
+                dp.Draw2dRectangle(rect, color, 1, color);
 
                 if (Vertical)
                 {

@@ -412,9 +412,9 @@ public static class Tools
 
     public static void ColorizeMeshFaces(double minVal, double maxVal, Color minColor, Color maxColor, int numColors, List<double> elementValues, int dofDim, ref Mesh mesh)
     {
-        // Steps run from 0 up to but not including 1; with numColors 4 they are 0, 0.25, 0.5 and
-        // 0.75.
-        var steps = Enumerable.Range(0, numColors).Select(i => (double)i / numColors).ToList();
+        // One step for each of the numColors + 1 colours, from 0 to 1; with numColors 4 they are
+        // 0, 0.25, 0.5, 0.75 and 1.
+        var steps = Enumerable.Range(0, numColors + 1).Select(i => (double)i / numColors).ToList();
         var colors = ZALVAREN.UI.Color.Steps(minColor, maxColor, numColors).ToList();
 
         int counter = 0;
@@ -434,7 +434,7 @@ public static class Tools
 
     public static void ColorizeMeshVertices(double minVal, double maxVal, Color minColor, Color maxColor, int numColors, List<double> vertexValues, int dofDim, ref Mesh mesh)
     {
-        var steps = Enumerable.Range(0, numColors).Select(i => (double)i / numColors).ToList();
+        var steps = Enumerable.Range(0, numColors + 1).Select(i => (double)i / numColors).ToList();
         var colors = ZALVAREN.UI.Color.Steps(minColor, maxColor, numColors).ToList();
         List<Color> result = new List<Color>(mesh.Vertices.Count);
         for (int i = 0; i < mesh.Vertices.Count; ++i)
