@@ -17,7 +17,7 @@ public class StartAndHelpTests
     }
 
     [Fact]
-    public void HelpInfoPrintsAboutTextAndCommandsListsAllSorted()
+    public void HelpInfoPrintsAboutTextAndCommandsListsAllSortedEachWithItsHelpSection()
     {
         var s = new HostSession("ZALVARENHelp Info", "ZALVARENHelp Commands", "ZALVARENHelp Documentation", "Exit");
 
@@ -28,6 +28,9 @@ public class StartAndHelpTests
         Assert.Equal(49, listed.Count);
         Assert.Equal(listed.OrderBy(n => n, StringComparer.CurrentCulture), listed);
         Assert.Contains("ZALVARENSettingsAnalysisBEM", listed);
+        // Each command's help link: the page beside the plug-in, at the section of its lower-cased name.
+        foreach (var url in listed.Select(n => new Uri(Help.LocalHTML(n))))
+            Assert.Contains($"id=\"{url.Fragment[1..]}\"", File.ReadAllText(url.LocalPath));
         Assert.Equal("Success", s.ResultOf("ZALVARENHelp", 2));
     }
 }
