@@ -73,19 +73,21 @@ namespace ZALVAREN.Conduits
                 }
                 else
                 {
+                    // Values hold the faces of all objects in turn, so each object reads from
+                    // after the faces of the objects before it.
+                    int offset = 0;
                     foreach (var obj in Objects)
                     {
                         var faces = (obj.Geometry as Rhino.Geometry.Mesh).Faces;
-                        // Face index i restarts at 0 for each object, so every object reads values
-                        // from the start of Values.
                         for (int i = 0; i < faces.Count; i++)
                         {
-                            var val = Tools.GetResultAtIndex(Values, ValueDim, i);
+                            var val = Tools.GetResultAtIndex(Values, ValueDim, offset + i);
                             var col = Tools.GetResultColor(Range.Min, Range.Max, Colors, ColorSteps, val[0]);
                             string text = string.Format(CultureInfo.InvariantCulture, FormatShort, val[0]);
                             var point = faces.GetFaceCenter(i);
                             display.DrawDot(point, text);
                         }
+                        offset += faces.Count;
                     }
                 }
             }
