@@ -230,7 +230,7 @@ namespace ZALVAREN.Conduits
                     BoundingBox = ro.BoundingBox; first = false;
                 }
                 else
-                    BoundingBox.Union(ro.BoundingBox);
+                    boundingBox_.Union(ro.BoundingBox);
             }
         }
 
@@ -238,7 +238,7 @@ namespace ZALVAREN.Conduits
         {
             base.CalculateBoundingBox(e);
             // Widens Rhino's view box so geometry drawn by this conduit is not clipped.
-            e.BoundingBox.Union(BoundingBox);
+            e.IncludeBoundingBox(BoundingBox);
         }
 
 

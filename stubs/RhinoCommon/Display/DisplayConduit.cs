@@ -94,6 +94,13 @@ namespace Rhino.Display
             BoundingBox = boundingBox;
         }
 
-        public BoundingBox BoundingBox { get; }
+        public BoundingBox BoundingBox { get; private set; }
+
+        public void IncludeBoundingBox(BoundingBox box)
+        {
+            var boundingBox = BoundingBox;
+            boundingBox.Union(box);
+            BoundingBox = boundingBox;
+        }
     }
 }
