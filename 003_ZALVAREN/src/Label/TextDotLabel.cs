@@ -46,7 +46,7 @@ namespace ZALVAREN.Label
         {
             TextDot textDot = new TextDot(Text, Location);
             textDot.FontHeight = 8;
-            textDot.Scale(0.5);
+            textDot.Transform(Transform.Scale(Location, 0.5));
             textDot.SecondaryText = Remark;
             ObjectAttributes textDotAttributes = new Rhino.DocObjects.ObjectAttributes()
             {
@@ -68,7 +68,7 @@ namespace ZALVAREN.Label
         {
             TextDot textDot = new TextDot(Text, Location);
             textDot.FontHeight = 8;
-            textDot.Scale(scale);
+            textDot.Transform(Transform.Scale(Location, scale));
             textDot.SecondaryText = Remark;
             ObjectAttributes textDotAttributes = new Rhino.DocObjects.ObjectAttributes()
             {

@@ -41,7 +41,7 @@ namespace Rhino.Geometry
         }
 
         /// <summary>Uniform scale about an anchor point.</summary>
-        internal static Transform Scale(Point3d anchor, double scaleFactor)
+        public static Transform Scale(Point3d anchor, double scaleFactor)
         {
             var t = Identity;
             t.M00 = t.M11 = t.M22 = scaleFactor;
