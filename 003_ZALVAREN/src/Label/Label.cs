@@ -441,7 +441,7 @@ public class MarkerUserData : Rhino.DocObjects.Custom.UserData
       lineId_ = value;
 
       // get curve and store start and end point
-      var lineObject = (Rhino.DocObjects.CurveObject)UI.Tools.GetObject(null, value);
+      var lineObject = (Rhino.DocObjects.CurveObject)UI.Tools.GetObject(Rhino.RhinoDoc.ActiveDoc, value);
       if (lineObject is not null)
       {
         var curve = lineObject.CurveGeometry;
@@ -477,7 +477,7 @@ public class MarkerUserData : Rhino.DocObjects.Custom.UserData
   protected override void OnTransform(Rhino.Geometry.Transform transform)
   {
     // set new start and end point
-    var lineObject = (Rhino.DocObjects.CurveObject)UI.Tools.GetObject(null, LineId);
+    var lineObject = (Rhino.DocObjects.CurveObject)UI.Tools.GetObject(Rhino.RhinoDoc.ActiveDoc, LineId);
     if (lineObject is not null)
     {
       var curve = lineObject.CurveGeometry;
@@ -493,7 +493,7 @@ public class MarkerUserData : Rhino.DocObjects.Custom.UserData
 
   protected override Boolean Read(Rhino.FileIO.BinaryArchiveReader archive)
   {
-    lineId_ = archive.ReadGuid();
+    LineId = archive.ReadGuid();
     return !archive.ReadErrorOccured;
   }
 

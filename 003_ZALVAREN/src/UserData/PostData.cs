@@ -26,7 +26,7 @@ public class Untransformable : UserData
             // The origin is taken from the object's bounding box centre when the id is set, and
             // later moves return the object to that point.
             objId = value;
-            var obj = UI.Tools.GetObject(null, value);
+            var obj = UI.Tools.GetObject(global::Rhino.RhinoDoc.ActiveDoc, value);
             if (obj is not null && obj.Geometry is not null)
             {
                 var bb = obj.Geometry.GetBoundingBox(true);
@@ -53,7 +53,7 @@ public class Untransformable : UserData
 
     protected override void OnTransform(Transform transform)
     {
-        var obj = UI.Tools.GetObject(null, ObjId);
+        var obj = UI.Tools.GetObject(global::Rhino.RhinoDoc.ActiveDoc, ObjId);
         if (obj is not null)
         {
             // The inverse of the applied transform is used to undo the move. If no inverse exists

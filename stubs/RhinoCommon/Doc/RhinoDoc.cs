@@ -17,7 +17,7 @@ namespace Rhino
         public static event EventHandler<GroupTableEventArgs> GroupTableEvent;
 
         /// <summary>The document the host's commands work on.</summary>
-        internal static RhinoDoc ActiveDoc { get; private set; }
+        public static RhinoDoc ActiveDoc { get; private set; }
 
         public ObjectTable Objects { get; }
         public LayerTable Layers { get; }
