@@ -78,7 +78,7 @@ public static class Decision
     // to an object.
     objs.ForEach(i => i.Highlight(false));
     // Only the brep labels made here are deleted; the "a"/"b" markers stay until the caller
-    // removes all labels.
+    // removes them.
     doc.Objects.Delete(labels, true);
     doc.Views.Redraw();
 
@@ -89,13 +89,12 @@ public static class Decision
   private static int GetUserFeedback(Point3d sharedEdgeStart, Point3d sharedEdgeEnd,
     List<Guid> brepIds, List<string> brepLabels, string message, List<string> options, RhinoDoc doc)
   {
-    Marker.Add(doc, sharedEdgeStart, System.Drawing.Color.Blue, "a");
-    Marker.Add(doc, sharedEdgeEnd, System.Drawing.Color.BlueViolet, "b");
+    List<Guid> markers = Marker.Add(doc, sharedEdgeStart, System.Drawing.Color.Blue, "a");
+    markers.AddRange(Marker.Add(doc, sharedEdgeEnd, System.Drawing.Color.BlueViolet, "b"));
 
     int result = GetUserFeedback(brepIds, brepLabels, message, options, doc);
 
-    List<Guid> allLabels = ZALVAREN.Label.Tools.GetAllLabels(doc);
-    doc.Objects.Delete(allLabels, true);
+    doc.Objects.Delete(markers, true);
     doc.Views.Redraw();
 
     return result;
@@ -404,8 +403,8 @@ public static class Decision
         int removeIndex = 0;
         while (removeIndex != -1 && brepIds.Count > 0)
         {
-          // The inner prompt deletes all labels in the document, so the interval markers placed
-          // above disappear after the first removal prompt.
+          // The inner prompt deletes only its own markers, so the interval markers placed above
+          // stay for the next interval prompt.
           removeIndex = GetUserFeedback(compEInterval.st, compEInterval.ed, brepIds, currLabels, message_, currLabels, doc);
           if (removeIndex == -1)
           {
