@@ -265,9 +265,9 @@ namespace ZALVAREN.Conduits
             var dim = MeasureText(dp, text, false, 14, "Arial");
 
             var pos = GetPosition(dp);
-            // Places the description two text heights below the bar origin, measured with a 14 pt
+            // Places the description two text heights above the bar origin, measured with a 14 pt
             // font although it is drawn at title size.
-            var point = new Point2d(pos.X, pos.Y + 2 * dim.Height);
+            var point = new Point2d(pos.X, pos.Y - 2 * dim.Height);
 
             var dtext =   GetTitleSize();
             dp.Draw2dText(text, Color.Black, point, false, dtext, "Arial");

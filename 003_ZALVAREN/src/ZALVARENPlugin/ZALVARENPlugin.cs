@@ -130,6 +130,8 @@ namespace ZALVARENPlugin
 
             // unsubscribe RhinoDocument events
             RhinoDoc.ReplaceRhinoObject -= OnReplaceRhinoObject;
+            RhinoDoc.CloseDocument -= OnCloseDocument;
+            RhinoDoc.GroupTableEvent -= OnGroupTableEvent;
             base.OnShutdown();
             
         }
