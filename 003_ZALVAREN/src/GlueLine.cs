@@ -241,11 +241,18 @@ public class GlueLine
     {
       token = reader.ReadNonEmptyLine('#');
 
+      if (token == null)
+      {
+        Log.Exception("Missing vertex-edge relation");
+        return false;
+      }
+
       Log.Trace("   data: " + token, 0);
 
-      // A missing or malformed relation line is not detected here; the relation keeps its defaults
-      // or the parse throws.
-      var ve = new VertexEdgeRelation(token);
+      // A short relation line returns false; a malformed number still makes the parse throw.
+      var ve = new VertexEdgeRelation();
+
+      if (!ve.FromString(token)) return false;
 
       Data.Add(ve);
     }

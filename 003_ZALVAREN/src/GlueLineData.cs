@@ -49,15 +49,13 @@ public class GlueLineData
 
     var tokens = Regex.Split(token.Trim(), @"\s+");
 
-    if (tokens.Length < 1)
+    // The first field is the glue line count; each GlueLine then consumes its own header and data
+    // lines from the same reader.
+    if (tokens.Length < 1 || !int.TryParse(tokens[0], out var nrGlueLines))
     {
       Log.Exception("Unknown size of glue line data: " + token);
       return false;
     }
-
-    // The first field is the glue line count; each GlueLine then consumes its own header and data
-    // lines from the same reader.
-    var nrGlueLines = int.Parse(tokens[0]);
 
     Data.Clear();
     
@@ -115,10 +113,10 @@ public class GlueLineData
     var V = archive.ReadVersion();
     
     // Unlike the other classes, a version mismatch is logged and not thrown; the return is false
-    // unless a read error has already occurred, and Data keeps its old contents.
+    // and Data keeps its old contents.
     if (V != ClassVersion) {
       Log.Error($"{this.GetType().Name} archive format v{V} not compatible v{ClassVersion}"); 
-      return archive.ReadErrorOccured;
+      return false;
     }
 
     var count = archive.ReadInt();

@@ -11,14 +11,11 @@ namespace ZALVAREN
         System.Threading.CancellationTokenSource cts_;
 
         /// <summary>
-        /// A new token source is created before the busy check, so a rejected call still replaces
-        /// cts_ and the running job's callback then reads the new, uncancelled source.
+        /// A new token source is created only after the busy check, so a rejected call leaves the
+        /// running job's cts_ in place.
         /// </summary>
         public void Analyze(AnalysisData ad, GridData gd, GlueLineData gl, GridData eval)
         {
-            // Register new cancellation token
-            cts_ = new System.Threading.CancellationTokenSource();
-
             Indes.CallbackProgress progress =
                 delegate (int step, string message) {
                     Log.Info($"[INDES #{step}] {message}");
@@ -32,6 +29,9 @@ namespace ZALVAREN
                 Log.Error("Analysis is already running.");
                 return;
             }
+
+            // Register new cancellation token
+            cts_ = new System.Threading.CancellationTokenSource();
 
             if (gl != null)
             {
@@ -47,9 +47,6 @@ namespace ZALVAREN
 
         public void Evaluate(AnalysisData ad, ResultData rd, GridData gd, GridData eval)
         {
-            // Register new cancellation token
-            cts_ = new System.Threading.CancellationTokenSource();
-
             Indes.CallbackProgress progress =
                 delegate (int step, string message) {
                     Log.Info($"[INDES #{step}] {message}");
@@ -62,6 +59,9 @@ namespace ZALVAREN
                 Log.Error("Analysis is already running.");
                 return;
             }
+
+            // Register new cancellation token
+            cts_ = new System.Threading.CancellationTokenSource();
 
             indes_ = Indes.Evaluate(ad.ToYAML(), rd.ToYAML(), gd.ToString(), eval.ToString(), progress, ad.CatchExceptions, cts_);
         }
@@ -212,8 +212,8 @@ namespace ZALVAREN
                 return TaskStatus.Canceled;
             }
 
-            // The switch reads the status at call time and does not wait for a running task; the
-            // await below only runs on an already completed task.
+            // Wait until the task has finished; a fault or cancellation is reported by the switch.
+            await System.Threading.Tasks.Task.WhenAny(AnalysisCreator.Task());
             TaskStatus taskStatus = AnalysisCreator.Task().Status;
             switch (taskStatus)
             {

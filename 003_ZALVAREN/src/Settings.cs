@@ -11,16 +11,19 @@ namespace ZALVAREN;
 /// <summary>
 /// Display and result settings kept as YAML inside a versioned archive entry.
 /// </summary>
-public class Settings
+[YamlObject]
+public partial class Settings
 {
-  public  class Display
+  [YamlObject]
+  public  partial class Display
   {
     public bool showMesh { get; set; }
     public bool showMeshVertices { get; set; }
     public int meshLineThickness { get; set; } = 1;
   }
 
-  public class Results
+  [YamlObject]
+  public partial class Results
   {
     public bool showResults { get; set; }
     public bool showColorBar { get; set; }
@@ -76,6 +79,7 @@ public class Settings
   }
 
 
+  [YamlConstructor]
   public Settings() { }
   public Settings(string yaml)
   {

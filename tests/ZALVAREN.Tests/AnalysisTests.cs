@@ -82,6 +82,16 @@ public class AnalysisTests
     }
 
     [Fact]
+    public void AnalyzeWaitsForTheSolverBeforeWritingResults()
+    {
+        // With 128 quads a surface the solver runs for seconds, past the plug-in's first look at it after 1 s.
+        var s = new HostSession(Model(128).Append("ZALVARENAnalyze").Append(Polled).Append("Exit").ToArray());
+
+        Assert.DoesNotContain("Analysis is currently running...", s.Output);
+        Assert.Equal(0, s.Data.ResultData.results.info.status);
+    }
+
+    [Fact]
     public void AnalyzeCancelDuringAnalysisStopsTheSolver()
     {
         var s = RunFine("ZALVARENAnalyze", Started, "ZALVARENAnalyzeCancel", Seen("Analysis failed"));

@@ -60,6 +60,9 @@ public class SettingsTests
         var s = new HostSession($"ZALVARENSettingsAnalysisPostprocessing VTK=Off Filename \"{file}\" _Enter", "Exit");
 
         Assert.Contains("Postprocessing settings: VTK output=False, File basename=result", s.Output);
+        // An option's value shows only option-name characters, so dots and separators are dropped.
+        Assert.Contains("( VTK=On  Filename=ZALVARENPostProcessvtk )", s.Output);
+        Assert.DoesNotContain($"Filename={file}", s.Output);
         Assert.Equal((false, "result"), (s.Data.AnalysisData.esProblem.postProc.vtk, s.Data.AnalysisData.esProblem.postProc.outBasename));
     }
 

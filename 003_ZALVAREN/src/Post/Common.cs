@@ -11,7 +11,8 @@ using Rhino.FileIO;
 using Rhino.Geometry;
 using VYaml.Annotations;
 
-public class Range
+[YamlObject]
+public partial class Range
 {
     private static Version ClassVersion => new Version(1, 0);
 
@@ -26,6 +27,7 @@ public class Range
 
     public bool Auto { get; set; } = true;
 
+    [YamlConstructor]
     public Range() { } // default constructor
 
     public Range(double min, double max, bool auto)
@@ -348,7 +350,7 @@ public static class Tools
                 idx.I = i;
                 min = d_min;
             }
-            else if (d_max > max)
+            if (d_max > max)
             {
                 idx.J = i;
                 max = d_max;

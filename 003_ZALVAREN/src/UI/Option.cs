@@ -223,7 +223,7 @@ namespace ZALVAREN.UI
             if (String != null)
                 return go.AddOption(description, String);
             if (Path != null)
-                return go.AddOption(description, Path.Item1);
+                return go.AddOption(description, Rhino.Input.RhinoGet.StringToCommandOptionName(Path.Item1));
             if (List != null)
                 return go.AddOptionList(description, List.Item1, List.Item2);
             if (Color != null)
@@ -248,7 +248,7 @@ namespace ZALVAREN.UI
             if (String != null)
                 return go.AddOption(description, String);
             if (Path != null)
-                return go.AddOption(description, Path.Item1);
+                return go.AddOption(description, Rhino.Input.RhinoGet.StringToCommandOptionName(Path.Item1));
             if (List != null)
                 return go.AddOptionList(description, List.Item1, List.Item2);
             if (Color != null)
