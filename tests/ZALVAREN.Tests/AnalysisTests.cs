@@ -141,6 +141,16 @@ public class AnalysisTests
     }
 
     [Fact]
+    public void ImportResultsSkipsASurfaceDeletedAfterTheAnalysis()
+    {
+        var s = Run("ZALVARENAnalyze", Polled, "Delete A-Left _Enter", "ZALVARENImportResults");
+
+        Assert.Equal("Success", s.ResultOf("ZALVARENImportResults"));
+        string Type(string name) => s.Doc.Objects.Single(o => o.Attributes.Name == name).Attributes.GetUserString("ZALVAREN Type");
+        Assert.Equal(("Electrode", "Electrode", "Floating"), (Type("A-Top"), Type("B-Bottom"), Type("P")));
+    }
+
+    [Fact]
     public void SettingsResultsShowsTheChosenResultAndColourBar()
     {
         var s = Run(EvaluationMesh, "ZALVARENAnalyze", Polled, "ZALVARENImportResults",

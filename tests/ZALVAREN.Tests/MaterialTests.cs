@@ -15,6 +15,18 @@ public class MaterialTests
     }
 
     [Fact]
+    public void CancelAfterARepeatedNameEndsTheAdd()
+    {
+        var s = new HostSession("ZALVARENAddElectrode Top 1", "ZALVARENAddElectrode Top _Escape",
+            "ZALVARENAddFloating Top _Escape", "ZALVARENListMaterial", "Exit");
+
+        Assert.Equal(("Cancel", "Cancel"), (s.ResultOf("ZALVARENAddElectrode", 1), s.ResultOf("ZALVARENAddFloating")));
+        Assert.Contains("Materials and boundary conditions", s.Output);
+        Assert.Equal(new[] { "Top" }, s.Data.Electrodes.Select(e => e.name));
+        Assert.Empty(s.Data.Floatings);
+    }
+
+    [Fact]
     public void AddDielectricTakesPermittivity()
     {
         var s = new HostSession("ZALVARENAddDielectric Glass 4", "Exit");

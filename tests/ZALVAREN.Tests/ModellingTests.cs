@@ -21,6 +21,8 @@ public class ModellingTests
             + "    geometry user data BrepUserData\n", s.Output);
         Assert.Contains("  F (surface) layer 'Default' groups 'ZALVAREN-Fin'\n", s.Output);
         Assert.Equal("Success", s.ResultOf("ZALVARENJoinGroups"));
+        // both groups' surfaces are left selected
+        Assert.Equal(7, s.Doc.Objects.UnselectAll());
         // the fin (7) now conforms to the top (2) and front (3) faces along their shared edge, and they to it
         foreach (string dot in new[] { "S7->S2", "S7->S3", "S2->S7", "S3->S7" })
             Assert.Contains($"  {dot} (text dot) layer 'ZALVARENEdgeConformance'", s.Output);

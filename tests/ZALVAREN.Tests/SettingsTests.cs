@@ -57,10 +57,11 @@ public class SettingsTests
     public void PostprocessingKeepsVtkFlagAndFileBasename()
     {
         var file = Path.Combine(Path.GetTempPath(), "zalvaren-out", "result.vtk");
-        var s = new HostSession($"ZALVARENSettingsAnalysisPostprocessing VTK=Off Filename \"{file}\" _Enter", "Exit");
+        var s = new HostSession($"ZALVARENSettingsAnalysisPostprocessing VTK=Off Filename \"{file}\" _Enter", "ZALVARENSettingsAnalysisPostprocessing _Enter", "Exit");
 
-        Assert.Contains("Postprocessing settings: VTK output=False, File basename=result", s.Output);
-        Assert.Equal((false, "result"), (s.Data.AnalysisData.esProblem.postProc.vtk, s.Data.AnalysisData.esProblem.postProc.outBasename));
+        var basename = Path.Combine(Path.GetTempPath(), "zalvaren-out", "result");
+        Assert.Equal(2, s.Output.Split($"Postprocessing settings: VTK output=False, File basename={basename}\n").Length - 1);
+        Assert.Equal((false, basename), (s.Data.AnalysisData.esProblem.postProc.vtk, s.Data.AnalysisData.esProblem.postProc.outBasename));
     }
 
     [Fact]

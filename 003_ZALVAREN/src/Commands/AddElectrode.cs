@@ -37,9 +37,9 @@ namespace ZALVAREN.Commands
             var helpName = "";
             Result result = Result.Nothing;
             var unique = false;
-            // Loops until the name is unique and the prompt returned something other than Nothing,
-            // so a repeated name keeps asking instead of aborting.
-            while (!unique || result == Result.Nothing)
+            // Loops until the name is unique or the prompt is cancelled, so a repeated name keeps
+            // asking instead of aborting.
+            while ((!unique && result.ToBool()) || result == Result.Nothing)
             {
                 result = RhinoGet.GetString("Name of electrode to add", false, ref helpName);
                 unique = plugin.Data.UniqueName(helpName);

@@ -38,9 +38,9 @@ namespace ZALVAREN.Commands
             var helpName = "";
             Result result = Result.Nothing;
             var unique = false;
-            // The name prompt repeats until the name is unique and the result is not Nothing, so a
+            // The name prompt repeats until the name is unique or the prompt is cancelled, so a
             // duplicate name asks again.
-            while (!unique || result == Result.Nothing)
+            while ((!unique && result.ToBool()) || result == Result.Nothing)
             {
                 result = RhinoGet.GetString("Name of floating conductor to add", false, ref helpName);
                 unique = plugin.Data.UniqueName(helpName);

@@ -409,9 +409,9 @@ namespace ZALVAREN.Commands
             Log.Result(res);
 
             postProc.vtk = option1.GetBool();
-            // Only the bare file name without extension is stored, for example "out" from
+            // The path is stored without extension, for example "C:\res\out" from
             // "C:\res\out.vtk".
-            postProc.outBasename = System.IO.Path.GetFileNameWithoutExtension(option2.GetPath());
+            postProc.outBasename = System.IO.Path.ChangeExtension(option2.GetPath(), null);
 
             Log.Info($"Postprocessing settings: VTK output={analysisData.esProblem.postProc.vtk}, File basename={analysisData.esProblem.postProc.outBasename}");
             return Log.Result(res);

@@ -99,9 +99,10 @@ namespace ZALVAREN.Commands
           {
             Guid guid = analysisData.GetObjectId(id);
             Log.Debug($"Region {id}: '{guid}'': W={r.energy[i]} Q={r.charge[i]}");
-            // FindId returns null for a region whose object was deleted since the analysis, and
-            // the calls below would then throw.
+            // FindId returns null for a region whose object was deleted since the analysis; that
+            // region is skipped.
             RhinoObject o = doc.Objects.FindId(guid);
+            if (o == null) continue;
             o.Select(true);
             o.Attributes.SetUserString("ZALVAREN Type", "Dielectric");
             o.Attributes.SetUserString("ZALVAREN ID", el.id.ToString());
@@ -128,6 +129,7 @@ namespace ZALVAREN.Commands
             Guid guid = analysisData.GetObjectId(id);
             Log.Debug($"Region {id}: '{guid}'': W={r.energy[i]} V={r.voltage[i]} Q={r.charge[i]}");
             RhinoObject o = doc.Objects.FindId(guid);
+            if (o == null) continue;
             o.Select(true);
             o.Attributes.SetUserString("ZALVAREN Type", "Floating");
             o.Attributes.SetUserString("ZALVAREN ID", fp.id.ToString());
@@ -154,6 +156,7 @@ namespace ZALVAREN.Commands
             Guid guid = analysisData.GetObjectId(id);
             Log.Debug($"Region {id}: '{guid}'': W={r.energy[i]} V={r.voltage[i]} Q={r.charge[i]}");
             RhinoObject o = doc.Objects.FindId(guid);
+            if (o == null) continue;
             o.Select(true);
             o.Attributes.SetUserString("ZALVAREN Type", "Electrode");
             o.Attributes.SetUserString("ZALVAREN ID", el.id.ToString());

@@ -93,7 +93,7 @@ namespace ZALVAREN.Commands
                 // This has to happen after adding to enhancedBreps, since Get methods operate on selection.
                 foreach (var surf in adjoiningSurfaces)
                 {
-                    doc.Objects.Select(surf, false);
+                    doc.Objects.Select(surf, true);
                 }
             }
 
