@@ -46,10 +46,11 @@ public class ConformEdges
             var result = CheckInput(brep);
             if (result != Result.Success)
             {
-                // On invalid input the offending object is highlighted on its own and the view
-                // zooms to it, then the method stops at the first bad object.
+                // On invalid input the offending object is selected and highlighted on its own and
+                // the view zooms to it, then the method stops at the first bad object.
                 doc.Objects.UnselectAll();
                 doc.Objects.FindId(iObj.ObjectId).Highlight(true);
+                doc.Objects.Select(iObj, true);
                 doc.Views.Redraw();
                 doc.Views.ActiveView.ActiveViewport.ZoomExtentsSelected();
                 return result;

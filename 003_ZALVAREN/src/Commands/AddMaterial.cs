@@ -30,15 +30,14 @@ namespace ZALVAREN.Commands
       switch (index)
       {
       case 0:  // Electrode
-        // The sub-command's result is ignored; the result of the option prompt is returned
-        // instead.
-        AddElectrode.Run(doc, mode);
+        // The sub-command's result is passed on.
+        rc = AddElectrode.Run(doc, mode);
         break;
       case 1:  // Dielectric
-        AddDielectric.Run(doc, mode);
+        rc = AddDielectric.Run(doc, mode);
         break;
       case 2:  // Floatings
-        AddFloating.Run(doc, mode);
+        rc = AddFloating.Run(doc, mode);
         break;
       // An unexpected index is logged and returned as Failure.
       default:

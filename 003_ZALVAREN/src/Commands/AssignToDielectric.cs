@@ -59,8 +59,8 @@ namespace ZALVAREN.Commands
             string[] electrodeNames = zalvarenPlugin.Data.Dielectrics.Select(d => d.name).ToArray();
 
             int option = 0;
-            // The dielectric prompt result is overwritten by the orientation prompts below without
-            // being checked.
+            // A cancelled dielectric prompt skips the orientation prompts and ends the command
+            // after the highlights are cleared.
             rc = CommandLine.Option($"Add ZALVAREN surfaces ({string.Join(", ", regionIds.ToArray())}) to dielectric", electrodeNames, 0, out option);
 
             // Unknown is left out so every assigned surface gets an explicit direction.
@@ -71,6 +71,7 @@ namespace ZALVAREN.Commands
             // them alongside regionIds, so both lists must stay in step.
             foreach (var objRef in objRefsValid)
             {
+                if (!Tools.ToBool(rc)) break;
                 var vBrep = objRef.Brep().UserData.ZALVARENBrep();
                 var eBrep = vBrep.EBrep;
 
@@ -78,8 +79,8 @@ namespace ZALVAREN.Commands
                 rc = Orientation.AskForOrientation($"Define surface orientation (current: {eBrep.orientation.ToString()})", eBrep, doc, allowOrientations, out newOrientation);
 
                 // Cancelling any orientation prompt stops the whole command before anything is
-                // assigned, but leaves the surfaces highlighted.
-                if (!Tools.ToBool(rc)) return Log.Result(rc);
+                // assigned, after the highlights are cleared.
+                if (!Tools.ToBool(rc)) break;
                 orientations.Add(newOrientation);
             }
 
@@ -89,6 +90,7 @@ namespace ZALVAREN.Commands
             }
 
             doc.Views.Redraw();
+            if (!Tools.ToBool(rc)) return Log.Result(rc);
             int id = electrodeIds[option];
             bool ok = zalvarenPlugin.Data.AssignRegionsToDielectric(id, regionIds, orientations);
 

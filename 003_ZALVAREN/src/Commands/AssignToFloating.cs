@@ -95,13 +95,12 @@ namespace ZALVAREN.Commands
                     ok = zalvarenPlugin.Data.AddFloatingToDielectric(id, dId);
 
                     Log.Info($"Dielectric {electrodeNames[option]} id={dId}");
-                    // Only this branch turns ok into rc; otherwise rc is the yes/no prompt result,
-                    // so a failed assignment is not reported through rc.
                     rc = ok.ToResult();
                 }
             }
 
-            return Log.Result(rc);
+            // The returned result is built from ok, so a failed assignment reports failure.
+            return Log.Result(ok);
         }
     }
 }

@@ -111,6 +111,7 @@ namespace ZALVAREN.Commands
 
           Guid guid = doc.Objects.Add(mesh);
           RhinoObject o = doc.Objects.FindId(guid);
+          if (o == null) return Result.Failure;
           o.Attributes.SetUserString("ZALVAREN Result", docNames[id]);
           o.Attributes.SetUserString("ZALVAREN Surface ID", regionId.ToString());
           o.Attributes.SetUserString("ZALVAREN Result Range Region",
@@ -169,8 +170,7 @@ namespace ZALVAREN.Commands
 
         Guid guid = doc.Objects.Add(mesh);
         RhinoObject o = doc.Objects.FindId(guid);
-        // A failed add stops the command with a failure result; in the surface branch above there
-        // is no such check.
+        // A failed add stops the command with a failure result, as in the surface branch above.
         if (o == null) return Result.Failure;
         o.Attributes.SetUserString("ZALVAREN Result", docNames[id]);
         o.Attributes.SetUserString("ZALVAREN Evaluation", "domain");

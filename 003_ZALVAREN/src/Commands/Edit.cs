@@ -30,14 +30,14 @@ namespace ZALVAREN.Commands
       switch (index)
       {
       case 0:  // Electrode
-        // The edit command's result is not passed on; the result of the option prompt is returned.
-        EditElectrode.Run(doc, mode);
+        // The edit command's result is passed on.
+        rc = EditElectrode.Run(doc, mode);
         break;
       case 1:  // Dielectric
-        EditDielectric.Run(doc, mode);
+        rc = EditDielectric.Run(doc, mode);
         break;
       case 2:  // Floatings
-        EditFloating.Run(doc, mode);
+        rc = EditFloating.Run(doc, mode);
         break;
       // Unknown indexes give Failure.
       default:

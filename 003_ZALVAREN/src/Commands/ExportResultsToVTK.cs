@@ -49,8 +49,8 @@ namespace ZALVAREN.Commands
             resultData.results.surface.chargeOut.Count != gridData.numEntities ||
             resultData.results.surface.chargeIn.Count != gridData.numEntities)
         {
-          // This path leaves r as Nothing, not Failure.
           Log.Error("Results don't match current mesh. Please re-run the analysis.");
+          r = Result.Failure;
         }
         else
         {

@@ -31,14 +31,14 @@ namespace ZALVAREN.Commands
       switch (index)
       {
       case 0:  // Electrode
-        // The sub-command's result is discarded, so success here reflects only the option choice.
-        RemoveElectrode.Run(doc, mode);
+        // The sub-command's result is passed on.
+        rc = RemoveElectrode.Run(doc, mode);
         break;
       case 1:  // Dielectric
-        RemoveDielectric.Run(doc, mode);
+        rc = RemoveDielectric.Run(doc, mode);
         break;
       case 2:  // Floatings
-        RemoveFloating.Run(doc, mode);
+        rc = RemoveFloating.Run(doc, mode);
         break;
       // Unknown indexes give Failure.
       default:

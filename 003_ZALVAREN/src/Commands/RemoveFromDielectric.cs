@@ -32,6 +32,7 @@ namespace ZALVAREN.Commands
             List<ObjRef> objRefsValid = new();
 
             var result = ZALVAREN.Utilities.SelectRegions("Select ZALVAREN surfaces to remove from a dielectric", analysisData, out objRefs, out regionIds, out objRefsValid);
+            if (!result.ToBool()) return Log.Result(result);
             var regionIdsHash = new HashSet<int>(regionIds.ToArray());
 
             // Only dielectrics holding at least one selected region are offered; an empty result

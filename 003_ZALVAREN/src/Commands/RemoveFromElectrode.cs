@@ -32,6 +32,7 @@ namespace ZALVAREN.Commands
             List<ObjRef> objRefsValid = new();
 
             var result = ZALVAREN.Utilities.SelectRegions("Select ZALVAREN surfaces to remove from an electrode", analysisData, out objRefs, out regionIds, out objRefsValid);
+            if (!result.ToBool()) return Log.Result(result);
             // A set gives constant-time lookups in the filters below; duplicate picks collapse.
             var regionIdsHash = new HashSet<int>(regionIds.ToArray());
 

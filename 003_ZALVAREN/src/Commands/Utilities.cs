@@ -55,6 +55,7 @@ namespace ZALVAREN.Commands
         if (groupIndex < 0)
         {
           Log.Info("'" + group + "' already exists. Choose a different name.");
+          group = group.Substring("ZALVAREN-".Length);
         }
         else
         {

@@ -63,12 +63,12 @@ namespace ZALVAREN.Commands
 
         Log.Debug($"Brep: {masterBrepIndex}");
 
+        // Set before the edges and incremented after all intervals of each, so the "Slave edge"
+        // line shows the edge's position within the master brep, not an index on the slave.
+        int edgeTextureIndex = 0;
         // First interval of each edge determines all the remaining ones
         foreach (EEdge eedge in enhancedBrep.EEdges)
         {
-          // Reset for each edge and incremented after all its intervals, so the "Slave edge" line
-          // shows the edge's position within the master brep, not an index on the slave.
-          int edgeTextureIndex = 0;
           Curve edgeCurve = eedge.Edge(doc).EdgeCurve;
 
 
