@@ -439,15 +439,15 @@ namespace ZALVAREN
             before_after.Add((0.0, false));
             before_after.Add((curve1.NormalizedLengthParameterAt(arcParameter), false));
             parameters.Add((normPointStart/2, false));
-            curve1.ClosestPoint(curve2.PointAt(normPointEnd/2), out arcParameter);
+            curve1.ClosestPoint(curve2.PointAt(curve2.NormalizedLengthParameter(normPointEnd/2)), out arcParameter);
             parameters.Add((curve1.NormalizedLengthParameterAt(arcParameter), false));
             before_after.Add((normPointStart / 2, false));
             before_after.Add((curve1.NormalizedLengthParameterAt(arcParameter), false));
             parameters.Add((normPointStart, true));
-            curve1.ClosestPoint(curve2.PointAt(normPointEnd), out arcParameter);
+            curve1.ClosestPoint(curve2.PointAt(curve2.NormalizedLengthParameter(normPointEnd)), out arcParameter);
             parameters.Add((curve1.NormalizedLengthParameterAt(arcParameter), true));
             parameters.Add(((1 + normPointStart) / 2, false));
-            curve1.ClosestPoint(curve2.PointAt((1 + normPointEnd) / 2), out arcParameter);
+            curve1.ClosestPoint(curve2.PointAt(curve2.NormalizedLengthParameter((1 + normPointEnd) / 2)), out arcParameter);
             parameters.Add((curve1.NormalizedLengthParameterAt(arcParameter), false));
             before_after.Add(((1 + normPointStart) / 2, false));
             before_after.Add((curve1.NormalizedLengthParameterAt(arcParameter), false));
@@ -721,7 +721,7 @@ namespace ZALVAREN
                             }
                             var min = elms[j - 1].Item1;
                             var max = elms[j].Item1;
-                            if (Math.Abs(min - max) > tss)
+                            if (Math.Abs(min - max) > tss && curSearchSet.Count != 0)
                             {
                                 var ni = new Interval(min, max);
                                 var be = new EInterval(ni, searchSet.ToList());
