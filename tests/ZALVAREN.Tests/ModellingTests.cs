@@ -27,6 +27,23 @@ public class ModellingTests
     }
 
     [Fact]
+    public void OpenSurfacesConformWhereTheirEdgesMeet()
+    {
+        var s = new HostSession("Plane P 0,0,0 10,0,0 0,10,0", "Plane B 0,0,0 4,0,0 0,-5,0", "Plane C 6,0,0 10,0,0 6,-5,0",
+            "ZALVARENAddOpenGroup P B C _Enter Plates",
+            "Plane R 0,20,0 10,20,0 0,30,0", "Plane Q -5,19.99,0 15,20.01,0 -5,19.99,5", "ZALVARENAddOpenGroup R Q _Enter Crossing", "Exit");
+        List<double> Shared(string name) => s.EBrep(name).EEdges.SelectMany(e => e.EIntervals).Where(i => i.TargetBrepObjectIds.Count > 0)
+            .SelectMany(i => new[] { i.I.Min, i.I.Max }).Select(v => Math.Round(v, 2)).ToList();
+
+        Assert.Equal(["Success", "Success"], new[] { 0, 1 }.Select(n => s.ResultOf("ZALVARENAddOpenGroup", n)));
+        // P's bottom edge meets B along 0-4 and C along 6-10, with a naked gap between them
+        Assert.Equal([0, 4, 6, 10], Shared("P"));
+        // Q's edge crosses R's at a shallow angle and stays within tolerance from x = 2.9 to 7.1, seen from either side
+        Assert.Equal([2.9, 7.1], Shared("R"));
+        Assert.Equal([7.9, 12.1], Shared("Q"));
+    }
+
+    [Fact]
     public void ClosedGroupIsRefusedWhenTheSurfacesDoNotClose()
     {
         var s = new HostSession("Box A 0,0,0 10,10,10", "Delete A-Top _Enter",
