@@ -278,9 +278,7 @@ namespace ZALVAREN
                         if (!midParameters[i].Item2)
                         {
                             outParameters.Add(midParameters[i]);
-                            // After removal, the indices of midParameters and bisections no longer
-                            // line up within this pass.
-                            midParameters.Remove(bisections[i]);                            
+                            midParameters.RemoveAt(i--);
                         }
                     }
                     if (midParameters.Count != 0)
