@@ -64,8 +64,8 @@ public class EEdge
         if (BrepObjectId != Guid.Empty)
         {
             Brep brep = Utilities.GetBrep(doc, BrepObjectId);
-            // The edge is found by EdgeCurveIndex used as an index into the Brep's edge list.
-            if (brep != null) { return brep.Edges.ElementAt(EdgeCurveIndex); }
+            // The edge is the one whose edge curve has EdgeCurveIndex.
+            if (brep != null) { return brep.Edges.First(e => e.EdgeCurveIndex == EdgeCurveIndex); }
             else { return null; }
         }
         else { return null; }
