@@ -99,12 +99,12 @@ namespace ZALVAREN
         }
 
         /// <summary>
-        /// Order 1 returns the input arrays themselves rather than copies. Higher orders return new
-        /// arrays. Any class other than "Quad" or "Tri" throws, with case counting.
+        /// Order 1 triangles return the input arrays themselves rather than copies. Other elements
+        /// return new arrays. Any class other than "Quad" or "Tri" throws, with case counting.
         /// </summary>
         public static (double[], double[], double[]) GMSHNodeReorder(double[] xx, double[] yy, double[] zz, string ElemClass, int ElemOrder)
         {
-            if (ElemOrder == 1)
+            if (ElemOrder == 1 && ElemClass == "Tri")
             {
                 return (xx, yy, zz);
             }
@@ -139,7 +139,7 @@ namespace ZALVAREN
             int NumPointsInElement = (ElemOrder + 1) * (ElemOrder + 1);
             if (ElemOrder == 1)
             {
-                return Enumerable.Range(0, NumPointsInElement).ToArray();
+                return new int[] { 0, 1, 3, 2 };
             }
             else if (ElemOrder == 2)
             {
@@ -149,7 +149,7 @@ namespace ZALVAREN
             {
                 return new int[]
                 {
-                    0, 3, 15, 12, 1, 2, 7, 11, 14, 13, 8, 4, 5, 6, 9, 10
+                    0, 3, 15, 12, 1, 2, 7, 11, 14, 13, 8, 4, 5, 6, 10, 9
                 };
             }
             else
@@ -208,13 +208,13 @@ namespace ZALVAREN
             {
                 if (Order == 2)
                 {
-                    BL3 = new int[] { 1, 3, 6, 10, 2, 5, 4, 7, 8, 9 };
+                    BL3 = new int[] { 1, 3, 6, 2, 5, 4 };
                 }
                 else if (Order == 3)
                 {
                     BL3 = new int[]
                     {
-                        1, 4, 10, 20, 2, 3, 7, 9, 8, 5, 11, 17, 13, 18, 16, 19, 12, 15, 14, 6
+                        1, 4, 10, 2, 3, 7, 9, 8, 5, 6
                     };
                 }
                 else
