@@ -57,8 +57,8 @@ namespace ZALVAREN
             
             // For closed Breps set to one large piece by default. Optimal for physical simulations.
             var brep = eBrep.GetBrep(doc);
-            // Only the first face is tested for closure in either surface direction.
-            if (brep.Faces[0].IsClosed(0) || brep.Faces[0].IsClosed(1))
+            // A solid counts as closed, and so does a first face closed in either surface direction.
+            if (brep.IsSolid || brep.Faces[0].IsClosed(0) || brep.Faces[0].IsClosed(1))
             {
                 meshingParameters.ClosedObjectPostProcess = true;
                 meshingParameters.JaggedSeams = false;
