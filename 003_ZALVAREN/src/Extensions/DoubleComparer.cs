@@ -22,11 +22,12 @@ namespace ZALVAREN.Extensions
         }
 
         /// <summary>
-        /// Hashes the exact value, so values this comparer calls equal can still hash differently.
+        /// One hash for all values, because values a few steps apart compare equal across any
+        /// bucket boundary.
         /// </summary>
         public int GetHashCode(double obj)
         {
-            return obj.GetHashCode();
+            return 0;
         }
 
         public static bool Equals(double lhs, double rhs, int digits = 10)
