@@ -14,7 +14,7 @@ namespace ZALVAREN.Extensions
             // An empty collection returns int.MaxValue, so callers cannot tell it apart from a
             // real element of that value.
             int closest = int.MaxValue;
-            int minDiff = int.MaxValue;
+            long minDiff = long.MaxValue;
             foreach (int el in collection)
             {
                 // The difference is taken in long so that, for example, int.MinValue against 1
@@ -22,7 +22,7 @@ namespace ZALVAREN.Extensions
                 long diff = Math.Abs((long)el - val);
                 if (minDiff > diff)
                 {
-                    minDiff = (int)diff;
+                    minDiff = diff;
                     closest = el;
                 }
             }
