@@ -87,7 +87,7 @@ namespace ZALVAREN.Extensions
         {
             // The single source enumerator is shared by every chunk, so chunks must be consumed in
             // order.
-            var enumerator = source.GetEnumerator();
+            using var enumerator = source.GetEnumerator();
             if (!enumerator.MoveNext())
                 yield break;
 
