@@ -142,6 +142,7 @@ namespace AssetsTools.NET.Extra
                 Name = name,
                 Type = type,
                 ValueType = valueType,
+                IsArray = valueType == AssetValueType.Array,
                 IsAligned = aligned,
                 HasValue = valueType != AssetValueType.None,
                 Children = children.ToList()

@@ -40,6 +40,7 @@ namespace AssetsTools.NET
         public string Name { get; set; }
         public string Type { get; set; }
         public AssetValueType ValueType { get; set; }
+        public bool IsArray { get; set; }
         public bool IsAligned { get; set; }
         public bool HasValue { get; set; }
         public List<AssetTypeTemplateField> Children { get; set; } = new List<AssetTypeTemplateField>();
@@ -62,6 +63,7 @@ namespace AssetsTools.NET
             Type = node.Type;
             ValueType = ValueTypeOf(node.Type);
             HasValue = ValueType != AssetValueType.None;
+            IsArray = ValueType == AssetValueType.Array;
             IsAligned = node.Aligned;
             Children = new List<AssetTypeTemplateField>();
             while (index < nodes.Count && nodes[index].Level > node.Level)
@@ -78,6 +80,7 @@ namespace AssetsTools.NET
             {
                 case "bool": return AssetValueType.Bool;
                 case "UInt8": return AssetValueType.UInt8;
+                case "SInt16": return AssetValueType.Int16;
                 case "int": case "SInt32": return AssetValueType.Int32;
                 case "unsigned int": case "UInt32": return AssetValueType.UInt32;
                 case "SInt64": return AssetValueType.Int64;
@@ -99,6 +102,7 @@ namespace AssetsTools.NET
                     foreach (var child in Children) field.Children.Add(child.MakeValue(reader, refMan));
                     break;
                 case AssetValueType.Array:
+                    if (!IsArray) throw new Exception("Cannot read value of field with children!");
                     int size = reader.ReadInt32();
                     if (size < 0 || size > reader.BaseStream.Length - reader.BaseStream.Position) throw new Exception("Invalid array size " + size + " in " + Name);
                     if (IsByteArray) field.Value = new AssetTypeValue(AssetValueType.ByteArray, reader.ReadBytes(size));
@@ -116,6 +120,7 @@ namespace AssetsTools.NET
                     break;
                 case AssetValueType.Bool: field.Value = new AssetTypeValue(ValueType, reader.ReadBoolean()); break;
                 case AssetValueType.UInt8: field.Value = new AssetTypeValue(ValueType, reader.ReadByte()); break;
+                case AssetValueType.Int16: field.Value = new AssetTypeValue(ValueType, reader.ReadInt16()); break;
                 case AssetValueType.Int32: field.Value = new AssetTypeValue(ValueType, reader.ReadInt32()); break;
                 case AssetValueType.UInt32: field.Value = new AssetTypeValue(ValueType, reader.ReadUInt32()); break;
                 case AssetValueType.Int64: field.Value = new AssetTypeValue(ValueType, reader.ReadInt64()); break;

@@ -11,6 +11,7 @@ namespace AssetsTools.NET
         None,
         Bool,
         UInt8,
+        Int16,
         Int32,
         UInt32,
         Int64,
@@ -133,6 +134,7 @@ namespace AssetsTools.NET
                     break;
                 case AssetValueType.Bool: writer.Write(Value.AsBool); break;
                 case AssetValueType.UInt8: writer.Write(Convert.ToByte(Value.Raw)); break;
+                case AssetValueType.Int16: writer.Write(Convert.ToInt16(Value.Raw)); break;
                 case AssetValueType.Int32: writer.Write(Value.AsInt); break;
                 case AssetValueType.UInt32: writer.Write(Value.AsUInt); break;
                 case AssetValueType.Int64: writer.Write(Value.AsLong); break;

@@ -68,12 +68,12 @@ namespace UniversalPatcherGUI.Tests
         {
             using (var game = new TestGame())
             {
-                // The MonoBehaviour's type is not the first in the file, so its script index is
-                // not its place in the type list.
+                // The MonoBehaviours' types are not the first in the file, and script index 5 lies
+                // past the type list: a script index is not a place in the type list.
                 var file = NewFile();
                 Add(file, 7, 49, v => { v["m_Name"].AsString = "Intro"; v["m_Script"].AsString = "eski"; });
-                Add(file, 8, 114, v => v["m_text"].AsString = "Hello", 0, Node(1, "string", "m_text", true));
-                Add(file, 9, 114, v => v["m_Score"].AsInt = 5, 1, Node(1, "int", "m_Score"));
+                Add(file, 9, 114, v => v["m_Score"].AsInt = 5, 0, Node(1, "int", "m_Score"));
+                Add(file, 8, 114, v => v["m_text"].AsString = "Hello", 5, Node(1, "string", "m_text", true));
                 Save(file, game.DataFile("sharedassets0.assets"));
                 var resources = NewFile();
                 Add(resources, -5, 49, v => v["m_Script"].AsString = "eski");
@@ -176,6 +176,31 @@ namespace UniversalPatcherGUI.Tests
 
                 Assert.Equal(font, Read(assets, 6)["m_FontData"]["Array"].Value.AsByteArray);
                 Assert.Equal(2049 * 2048 * 4 + wav.Length + video.Length, resource.Length);
+            }
+        }
+
+        [Fact]
+        public void JpegMediaIsAppliedAndExportFileOfUnhandledTypeChangesNothing()
+        {
+            using (var game = new TestGame())
+            using (var image = new Image<Rgba32>(3, 2))
+            using (var jpeg = new MemoryStream())
+            {
+                var file = NewFile();
+                Add(file, 1, 28, v => v["m_Name"].AsString = "Logo");
+                Save(file, game.DataFile("sharedassets0.assets"));
+                var resources = NewFile();
+                Add(resources, 10, 28, v => v["m_Name"].AsString = "Badge");
+                Save(resources, game.DataFile("resources.assets"));
+                image.SaveAsJpeg(jpeg);
+                game.Mod("logo-sharedassets0.assets-1.jpeg", jpeg.ToArray());
+                game.Mod("resources.assets_export/Badge.gif", "GIF89a");
+
+                var result = game.Run();
+                Assert.Equal(0, result.Code);
+                Assert.Equal(3, Read(game.DataFile("sharedassets0.assets"), 1)["m_Width"].AsInt);
+                Assert.DoesNotContain("[İSİM MEDYA]", result.Output);
+                Assert.False(File.Exists(game.DataFile("resources.assets.bak")));
             }
         }
 

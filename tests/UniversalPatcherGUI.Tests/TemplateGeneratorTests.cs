@@ -22,6 +22,7 @@ type Game.BaseLabel : UnityEngine.MonoBehaviour
 type Game.Label : Game.BaseLabel
   field System.String m_text
   field System.Single m_scale
+  field System.Int16 m_level
 type Game.TitleText : Game.BaseLabel
   field System.Int64 m_id
 ";
@@ -66,7 +67,8 @@ type Game.TitleText : Game.BaseLabel
                 v["m_caption"].AsString = "Başlık";
                 v["m_text"].AsString = "Merhaba";
                 v["m_scale"].AsFloat = 1.5f;
-            }, 0, Node(1, "int", "m_size"), Node(1, "string", "m_caption"), Node(1, "string", "m_text"), Node(1, "float", "m_scale"));
+                v["m_level"].AsInt = -2;
+            }, 0, Node(1, "int", "m_size"), Node(1, "string", "m_caption", true), Node(1, "string", "m_text", true), Node(1, "float", "m_scale"), Node(1, "SInt16", "m_level", true));
             Add(file, 2, 115, v => { v["m_ClassName"].AsString = "Label"; v["m_Namespace"].AsString = "Game"; v["m_AssemblyName"].AsString = "Assembly-CSharp.dll"; });
             string path = Path.Combine(dir, "level0");
             Save(file, path);
@@ -77,8 +79,8 @@ type Game.TitleText : Game.BaseLabel
             var field = am.GetBaseField(inst, inst.file.GetAssetInfo(1));
             am.UnloadAll();
 
-            Assert.Equal(Header.Concat(new[] { "m_size", "m_caption", "m_text", "m_scale" }), field.Children.Select(c => c.FieldName));
-            Assert.Equal((3, "Başlık", "Merhaba", 1.5f), (field["m_size"].AsInt, field["m_caption"].AsString, field["m_text"].AsString, field["m_scale"].AsFloat));
+            Assert.Equal(Header.Concat(new[] { "m_size", "m_caption", "m_text", "m_scale", "m_level" }), field.Children.Select(c => c.FieldName));
+            Assert.Equal((3, "Başlık", "Merhaba", 1.5f, -2), (field["m_size"].AsInt, field["m_caption"].AsString, field["m_text"].AsString, field["m_scale"].AsFloat, field["m_level"].AsInt));
         }
 
         [Fact]
@@ -149,12 +151,14 @@ type Game.TitleText : Game.BaseLabel
         {
             var text = ReadAll(ManualTemplateGenerator.GetUnityTextTemplate(), Component(
                 w => { PPtr(w, 0); Str(w, "UnityEngine.Object"); w.Write(7); w.Write(0.5f); Str(w, "arg"); Flag(w, true); },
-                w => { PPtr(w, 11); w.Write(14); w.Write(1); Flag(w, false); w.Write(2); w.Write(40); w.Write(4); Flag(w, false); Flag(w, true); w.Write(0); w.Write(1); w.Write(1.2f); Str(w, "Merhaba"); }));
+                w => { PPtr(w, 11); w.Write(14); w.Write(1); Flag(w, false); w.Write(2); w.Write(40); w.Write(4); w.Write(false); Flag(w, true); w.Write(0); w.Write(1); w.Write(1.2f); Str(w, "Merhaba"); }));
             var call = text["m_OnCullStateChanged"]["m_PersistentCalls"]["m_Calls"].Children.Single();
             Assert.Equal(("OnCull", "arg", 2), (call["m_MethodName"].AsString, call["m_Arguments"]["m_StringArgument"].AsString, call["m_CallState"].AsInt));
-            Assert.Equal((14, 1.2f, "Merhaba"), (text["m_FontData"]["m_FontSize"].AsInt, text["m_FontData"]["m_LineSpacing"].AsFloat, text["m_Text"].AsString));
+            Assert.Equal((14, true, 1.2f, "Merhaba"), (text["m_FontData"]["m_FontSize"].AsInt, text["m_FontData"]["m_RichText"].AsBool, text["m_FontData"]["m_LineSpacing"].AsFloat, text["m_Text"].AsString));
 
-            var tmp = ReadAll(ManualTemplateGenerator.GetTMPTemplate(), Component(w => w.Write(7), w => { Str(w, "Merhaba TMP"); PPtr(w, 12); }));
+            var tmp = ReadAll(ManualTemplateGenerator.GetTMPTemplate(), Component(
+                w => { PPtr(w, 0); Str(w, ""); w.Write(7); w.Write(0f); Str(w, ""); Flag(w, false); },
+                w => { Str(w, "Merhaba TMP"); PPtr(w, 12); }));
             Assert.Equal(7, tmp["m_OnCullStateChanged"]["m_PersistentCalls"]["m_Calls"].Children.Single()["m_Arguments"]["m_IntArgument"].AsInt);
             Assert.Equal(("Label", "Merhaba TMP", 12L), (tmp["m_Name"].AsString, tmp["m_text"].AsString, tmp["m_fontAsset"]["m_PathID"].AsLong));
         }

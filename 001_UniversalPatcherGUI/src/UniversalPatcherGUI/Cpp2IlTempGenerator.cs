@@ -164,6 +164,7 @@ namespace UniversalPatcherGUI
             field.ValueType = AssetValueType.None;
             field.IsAligned = true;
             field.HasValue = false;
+            field.Children = new List<AssetTypeTemplateField>();
             
             // Copy base structural children
             if(baseField.Children.Count > 0) field.Children.AddRange(baseField.Children);
@@ -198,6 +199,7 @@ namespace UniversalPatcherGUI
                 {
                     var sub = new AssetTypeTemplateField();
                     sub.Name = f.Name;
+                    sub.Children = new List<AssetTypeTemplateField>();
                     
                     // Resolve Type Name safe
                     string typeName = "Unknown";
@@ -208,12 +210,15 @@ namespace UniversalPatcherGUI
                     
                     // Better Type Detection for Primitives
                     if (typeName.ToLower().Contains("string")) sub.ValueType = AssetValueType.String;
-                    else if (typeName.ToLower().Contains("int") && !typeName.ToLower().Contains("int64")) sub.ValueType = AssetValueType.Int32;
+                    else if (typeName == "System.Int16" || typeName == "System.UInt16") sub.ValueType = AssetValueType.Int16;
+                    else if (typeName == "System.Int32" || typeName == "System.UInt32") sub.ValueType = AssetValueType.Int32;
                     else if (typeName.ToLower().Contains("single") || typeName.ToLower().Contains("float")) sub.ValueType = AssetValueType.Float;
                     else if (typeName.ToLower().Contains("bool")) sub.ValueType = AssetValueType.Bool;
                     else if (typeName.ToLower().Contains("int64") || typeName.ToLower().Contains("long")) sub.ValueType = AssetValueType.Int64;
                     else if (typeName.ToLower().Contains("byte")) sub.ValueType = AssetValueType.UInt8;
                     else sub.ValueType = AssetValueType.None; 
+                    sub.HasValue = sub.ValueType != AssetValueType.None;
+                    sub.IsAligned = true;
                     
                     field.Children.Add(sub);
                 }

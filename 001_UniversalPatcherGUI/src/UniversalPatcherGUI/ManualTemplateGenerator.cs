@@ -52,7 +52,10 @@ namespace UniversalPatcherGUI
             fontData.Children.Add(CreateField("m_MinSize", "int", AssetValueType.Int32));
             fontData.Children.Add(CreateField("m_MaxSize", "int", AssetValueType.Int32));
             fontData.Children.Add(CreateField("m_Alignment", "int", AssetValueType.Int32));
-            fontData.Children.Add(CreateField("m_AlignByGeometry", "bool", AssetValueType.Bool));
+            var alignByGeometry = CreateField("m_AlignByGeometry", "bool", AssetValueType.Bool);
+            // Not aligned: m_RichText's byte follows it directly.
+            alignByGeometry.IsAligned = false;
+            fontData.Children.Add(alignByGeometry);
             fontData.Children.Add(CreateField("m_RichText", "bool", AssetValueType.Bool));
             fontData.Children.Add(CreateField("m_HorizontalOverflow", "int", AssetValueType.Int32));
             fontData.Children.Add(CreateField("m_VerticalOverflow", "int", AssetValueType.Int32));
@@ -67,8 +70,7 @@ namespace UniversalPatcherGUI
 
         public static AssetTypeTemplateField GetTMPTemplate()
         {
-            // Shares the header and culling event layout with the Text template. Here, though,
-            // ArgumentCache holds only m_IntArgument.
+            // Shares the header and culling event layout with the Text template.
             var root = CreateBase("TextMeshProUGUI");
 
             // Replica of typical TMP standard layout
@@ -86,7 +88,12 @@ namespace UniversalPatcherGUI
             call.Children.Add(CreateField("m_MethodName", "string", AssetValueType.String));
             call.Children.Add(CreateField("m_Mode", "int", AssetValueType.Int32));
             var args = CreateField("m_Arguments", "ArgumentCache", AssetValueType.None);
+            args.Children.Add(CreateField("m_ObjectArgument", "PPtr<Object>", AssetValueType.None));
+            args.Children.Add(CreateField("m_ObjectArgumentAssemblyTypeName", "string", AssetValueType.String));
             args.Children.Add(CreateField("m_IntArgument", "int", AssetValueType.Int32));
+            args.Children.Add(CreateField("m_FloatArgument", "float", AssetValueType.Float));
+            args.Children.Add(CreateField("m_StringArgument", "string", AssetValueType.String));
+            args.Children.Add(CreateField("m_BoolArgument", "bool", AssetValueType.Bool));
             call.Children.Add(args);
             call.Children.Add(CreateField("m_CallState", "int", AssetValueType.Int32));
             calls.Children.Add(call);
@@ -155,6 +162,7 @@ namespace UniversalPatcherGUI
             }
             else if (valType == AssetValueType.Array)
             {
+                f.IsArray = true;
                 f.Children.Add(CreateField("size", "int", AssetValueType.Int32));
             }
             

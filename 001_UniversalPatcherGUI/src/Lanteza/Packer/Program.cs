@@ -415,14 +415,14 @@ namespace Lanteza.Packer
                     AssetsFileInstance assetsInst = localAm.LoadAssetsFile(gameFilePath, true);
                     if (assetsInst != null)
                     {
+                        isAssetsFile = true;
                         if (ProcessAssets(assetsInst, exportFolder, globalMediaMods, fontMods, textMods, gameDataPath, gameFileDir))
                         {
                             SaveFile(assetsInst, gameFilePath); Log("[KAYDEDİLDİ] " + fileName);
                         }
-                        isAssetsFile = true;
                     }
                 }
-                catch { }
+                catch { if (isAssetsFile) throw; }
 
                 // 2. Kutu (Bundle) Yamalama
                 if (!isAssetsFile)
@@ -477,7 +477,7 @@ namespace Lanteza.Packer
                             else bunInst.file.Close();
                         }
                     }
-                    catch { }
+                    catch (Exception ex) { Log("[HATA] " + fileName + " işlenemedi: " + ex.Message); }
                 }
             }
             catch (Exception ex)
@@ -600,7 +600,7 @@ namespace Lanteza.Packer
             string tempPath = path + ".tmp";
             // Serialises to a side file first, because the instance is still reading from the
             // original path while it writes.
-            using (FileStream fs = File.OpenWrite(tempPath)) using (AssetsFileWriter writer = new AssetsFileWriter(fs)) inst.file.Write(writer, 0);
+            using (FileStream fs = File.Create(tempPath)) using (AssetsFileWriter writer = new AssetsFileWriter(fs)) inst.file.Write(writer, 0);
             // The instance must be closed before the move, or Windows refuses to move or delete
             // the file it still holds open.
             inst.file.Close();
@@ -618,7 +618,7 @@ namespace Lanteza.Packer
         static void SaveBundle(BundleFileInstance inst, string path)
         {
             string tempPath = path + ".tmp";
-            using (FileStream fs = File.OpenWrite(tempPath)) using (AssetsFileWriter writer = new AssetsFileWriter(fs)) inst.file.Write(writer, 0);
+            using (FileStream fs = File.Create(tempPath)) using (AssetsFileWriter writer = new AssetsFileWriter(fs)) inst.file.Write(writer, 0);
             inst.file.Close();
             string bakPath = path + ".bak";
             if (!File.Exists(bakPath)) File.Move(path, bakPath); else File.Delete(path);
@@ -1108,9 +1108,9 @@ namespace Lanteza.Packer
                     {
                         // Bu asset için index bazlı (ScriptTypeIndex) aradığımız nesneyi bul!
                         var typeTreeMatrix = assetsInst.file.Metadata.TypeTreeTypes;
-                        // The index is range-checked. An out-of-range or negative value falls back
-                        // to a lookup by class ID.
-                        if (typeTreeMatrix != null && targetInfo.ScriptTypeIndex >= 0 && targetInfo.ScriptTypeIndex < typeTreeMatrix.Count) 
+                        // The index points into the script list, not the type list. A script index
+                        // that no type carries falls back to a lookup by class ID.
+                        if (typeTreeMatrix != null && targetInfo.ScriptTypeIndex >= 0) 
                         {
                             individualType = assetsInst.file.Metadata.FindTypeTreeTypeByID(targetInfo.TypeId, targetInfo.ScriptTypeIndex);
                         }
@@ -1144,7 +1144,7 @@ namespace Lanteza.Packer
                 string ext = Path.GetExtension(file).ToLower();
                 AssetTypeValueField targetPlugin = am.GetBaseField(assetsInst, targetInfo);
 
-                if (ext == ".png" || ext == ".jpg")
+                if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
                 {
                     if (targetPlugin["m_Width"].IsDummy || targetPlugin["m_Height"].IsDummy) return false;
 
@@ -1415,6 +1415,7 @@ namespace Lanteza.Packer
                         return false;
                     }
                 }
+                else return false;
 
                 // Reached by every branch that did not return false. The edited field tree is
                 // serialised back into the asset's replacement data.
