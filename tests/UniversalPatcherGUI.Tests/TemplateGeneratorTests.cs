@@ -20,7 +20,10 @@ type Game.BaseLabel : UnityEngine.MonoBehaviour
   field System.Int32 m_size
   field System.String m_caption
 type Game.Label : Game.BaseLabel
+  field System.Int32 s_count Public Static
+  field System.String Prefix Public Static Literal
   field System.String m_text
+  field System.Single m_cache Public NotSerialized
   field System.Single m_scale
   field System.Int16 m_level
 type Game.TitleText : Game.BaseLabel

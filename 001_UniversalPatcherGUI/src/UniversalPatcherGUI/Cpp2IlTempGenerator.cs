@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AssetsTools.NET;
 using AssetsTools.NET.Extra;
 using LibCpp2IL;
@@ -197,6 +198,8 @@ namespace UniversalPatcherGUI
                 var type = chain.Pop();
                 foreach(var f in type.Fields)
                 {
+                    // Unity serializes no static, const or [NonSerialized] field.
+                    if ((f.Attributes & (FieldAttributes.Static | FieldAttributes.Literal | FieldAttributes.NotSerialized)) != 0) continue;
                     var sub = new AssetTypeTemplateField();
                     sub.Name = f.Name;
                     sub.Children = new List<AssetTypeTemplateField>();

@@ -2,13 +2,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 
 namespace LibCpp2IL.Metadata
 {
     /// <summary>
     /// The text format: a first line "IL2CPP-METADATA" (optionally followed by a version), then one line per type,
     /// "type Namespace.Name" or "type Namespace.Name : Base.FullName", each followed by its fields, one per line,
-    /// "field Type.FullName fieldName"; type names hold no spaces. Blank lines and lines starting with '#' are skipped. The namespace is the
+    /// "field Type.FullName fieldName", optionally followed by FieldAttributes names (e.g. "Static Literal", "NotSerialized";
+    /// none means Public); type names hold no spaces. Blank lines and lines starting with '#' are skipped. The namespace is the
     /// part of the type name before its last dot; a name without a dot has an empty namespace.
     /// </summary>
     public class Il2CppMetadata
@@ -35,9 +38,10 @@ namespace LibCpp2IL.Metadata
                     fields = new List<Il2CppFieldDefinition>();
                     types.Add(new Il2CppTypeDefinition(parts[1], parts.Length == 4 ? new Il2CppTypeReflectionData(parts[3]) : null, fields));
                 }
-                else if (parts[0] == "field" && parts.Length == 3 && fields != null)
+                else if (parts[0] == "field" && parts.Length >= 3 && fields != null)
                 {
-                    fields.Add(new Il2CppFieldDefinition(parts[2], new Il2CppTypeReflectionData(parts[1])));
+                    var attributes = parts.Length == 3 ? FieldAttributes.Public : parts.Skip(3).Aggregate((FieldAttributes)0, (a, name) => a | Enum.Parse<FieldAttributes>(name));
+                    fields.Add(new Il2CppFieldDefinition(parts[2], new Il2CppTypeReflectionData(parts[1]), attributes));
                 }
                 else throw new FormatException($"{path}:{i + 1}: unreadable line: {line}");
             }
