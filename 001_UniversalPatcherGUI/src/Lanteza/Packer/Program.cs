@@ -121,7 +121,7 @@ namespace Lanteza.Packer
 
             // Numbered text mods end in "-<id>.json" or "-<id>.txt". The id group may carry its
             // own minus sign.
-            var numberedMediaPattern = new Regex(@"^(.*)-(-?\d+)\.(json|txt)$", RegexOptions.IgnoreCase);
+            var numberedTextPattern = new Regex(@"^(.*)-(-?\d+)\.(json|txt)$", RegexOptions.IgnoreCase);
             // The (.*) group is greedy, so "name--5.png" splits as body "name-" and id 5. The
             // trailing hyphen on the body is what marks the id as negative below.
             var globalMediaPattern = new Regex(@"^(.*)-(-?\d+)\.(png|jpg|jpeg|wav|ogg|mp3|mp4|m4v|webm|ttf|otf|woff)$", RegexOptions.IgnoreCase);
@@ -136,7 +136,7 @@ namespace Lanteza.Packer
                 // ignored.
                 if (modFile.IndexOf("Managed" + Path.DirectorySeparatorChar + "Assembly-CSharp", StringComparison.OrdinalIgnoreCase) >= 0 && lowerExt == ".json") dllJsonMods.Add(modFile);
                 else if (fileName.StartsWith("yazitipi_", StringComparison.OrdinalIgnoreCase) && lowerExt == ".json") fontJsonMods.Add(modFile);
-                else if (numberedMediaPattern.IsMatch(fileName)) textJsonMods.Add(modFile);
+                else if (numberedTextPattern.IsMatch(fileName)) textJsonMods.Add(modFile);
                 else
                 {
                     var gMatch = globalMediaPattern.Match(fileName);
@@ -651,12 +651,12 @@ namespace Lanteza.Packer
                 p.StartInfo.RedirectStandardOutput = true; p.StartInfo.RedirectStandardInput = true; p.StartInfo.RedirectStandardError = true;
                 p.Start();
 
-                var timeout = DateTime.Now;
+                var startTime = DateTime.Now;
                 while (!p.StandardOutput.EndOfStream)
                 {
                     // The five-minute limit is checked only between lines, so a ReadLine that
                     // blocks keeps the loop waiting past it.
-                    if ((DateTime.Now - timeout).TotalMinutes > 5) { Log("[ZAMAN AŞIMI] Dumper çok uzun sürdü, işlem iptal ediliyor."); try { p.Kill(); } catch { } break; }
+                    if ((DateTime.Now - startTime).TotalMinutes > 5) { Log("[ZAMAN AŞIMI] Dumper çok uzun sürdü, işlem iptal ediliyor."); try { p.Kill(); } catch { } break; }
                     string line = p.StandardOutput.ReadLine();
                     if (line == null) break;
                     // The dumper waits for a key at the end. A newline is sent so it can exit
@@ -1042,8 +1042,8 @@ namespace Lanteza.Packer
                                 {
                                     try
                                     {
-                                        AssetTypeValueField targetPlugin = GetBaseFieldSafe(am, assetsInst, info);
-                                        if (targetPlugin != null && !targetPlugin.IsDummy)
+                                        AssetTypeValueField baseField = GetBaseFieldSafe(am, assetsInst, info);
+                                        if (baseField != null && !baseField.IsDummy)
                                         {
                                             string ext = Path.GetExtension(jsonFile).ToLower();
                                             if (ext == ".json")
@@ -1056,16 +1056,16 @@ namespace Lanteza.Packer
                                                 // Ignored names keep their current values even when
                                                 // the JSON carries them, so the asset keeps its
                                                 // identity and script link.
-                                                if (ForceUpdateAssetFields(targetPlugin, root, textIgnoreList))
+                                                if (ForceUpdateAssetFields(baseField, root, textIgnoreList))
                                                 {
-                                                    info.SetNewData(targetPlugin.WriteToByteArray()); changedLocal = true;
+                                                    info.SetNewData(baseField.WriteToByteArray()); changedLocal = true;
                                                     Log($"    -> [BAŞARILI] {internalFileName} ID {pathID} yamalandı!");
                                                 }
                                             }
                                             else if (ext == ".txt")
                                             {
                                                 // Eskiye dönük .txt dosyasıysa (sadece script günceller)
-                                                AssetTypeValueField scriptField = targetPlugin["m_Script"];
+                                                AssetTypeValueField scriptField = baseField["m_Script"];
                                                 if (!scriptField.IsDummy)
                                                 {
                                                     byte[] newScript = File.ReadAllBytes(jsonFile);
@@ -1074,7 +1074,7 @@ namespace Lanteza.Packer
                                                     // otherwise.
                                                     if (scriptField.Value.ValueType == AssetValueType.ByteArray) scriptField.Value.AsByteArray = newScript;
                                                     else scriptField.Value.AsString = Encoding.UTF8.GetString(newScript);
-                                                    info.SetNewData(targetPlugin.WriteToByteArray()); changedLocal = true;
+                                                    info.SetNewData(baseField.WriteToByteArray()); changedLocal = true;
                                                     Log($"    -> [TXT BAŞARILI] {internalFileName} ID {pathID} yamalandı!");
                                                 }
                                             }
@@ -1107,10 +1107,10 @@ namespace Lanteza.Packer
                     if (targetInfo.TypeId == 114) 
                     {
                         // Bu asset için index bazlı (ScriptTypeIndex) aradığımız nesneyi bul!
-                        var typeTreeMatrix = assetsInst.file.Metadata.TypeTreeTypes;
+                        var typeTreeTypes = assetsInst.file.Metadata.TypeTreeTypes;
                         // The index points into the script list, not the type list. A script index
                         // that no type carries falls back to a lookup by class ID.
-                        if (typeTreeMatrix != null && targetInfo.ScriptTypeIndex >= 0) 
+                        if (typeTreeTypes != null && targetInfo.ScriptTypeIndex >= 0) 
                         {
                             individualType = assetsInst.file.Metadata.FindTypeTreeTypeByID(targetInfo.TypeId, targetInfo.ScriptTypeIndex);
                         }
@@ -1125,8 +1125,8 @@ namespace Lanteza.Packer
 
                         // The template is built fresh and read straight from the asset's absolute
                         // byte offset, so no cached template from the manager is involved.
-                        long abosoluteOffset = targetInfo.GetAbsoluteByteOffset(assetsInst.file);
-                        assetsInst.file.Reader.Position = abosoluteOffset;
+                        long absoluteOffset = targetInfo.GetAbsoluteByteOffset(assetsInst.file);
+                        assetsInst.file.Reader.Position = absoluteOffset;
                         return uniqueTemplate.MakeValue(assetsInst.file.Reader, (RefTypeManager)null);
                     }
                 } 
@@ -1142,11 +1142,11 @@ namespace Lanteza.Packer
             try
             {
                 string ext = Path.GetExtension(file).ToLower();
-                AssetTypeValueField targetPlugin = am.GetBaseField(assetsInst, targetInfo);
+                AssetTypeValueField baseField = am.GetBaseField(assetsInst, targetInfo);
 
                 if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
                 {
-                    if (targetPlugin["m_Width"].IsDummy || targetPlugin["m_Height"].IsDummy) return false;
+                    if (baseField["m_Width"].IsDummy || baseField["m_Height"].IsDummy) return false;
 
                     var imgInfo = Image.Identify(file);
                     int width = imgInfo.Width;
@@ -1191,16 +1191,16 @@ namespace Lanteza.Packer
                                 imgSize += rowBuffer.Length;
                             }
                             
-                            targetPlugin["m_TextureFormat"].Value.AsInt = 4;
-                            targetPlugin["m_Width"].Value.AsInt = w;
-                            targetPlugin["m_Height"].Value.AsInt = h;
-                            targetPlugin["m_MipCount"].Value.AsInt = 1;
-                            targetPlugin["m_CompleteImageSize"].Value.AsInt = (int)imgSize;
+                            baseField["m_TextureFormat"].Value.AsInt = 4;
+                            baseField["m_Width"].Value.AsInt = w;
+                            baseField["m_Height"].Value.AsInt = h;
+                            baseField["m_MipCount"].Value.AsInt = 1;
+                            baseField["m_CompleteImageSize"].Value.AsInt = (int)imgSize;
                             // The inline data is emptied because the pixels now live only in the
                             // resource file that m_StreamData points to.
-                            targetPlugin["image data"].Value.AsByteArray = new byte[0];
+                            baseField["image data"].Value.AsByteArray = new byte[0];
 
-                            var sd = targetPlugin["m_StreamData"];
+                            var sd = baseField["m_StreamData"];
                             if (!sd.IsDummy)
                             {
                                 sd["path"].Value.AsString = resourceFileName; 
@@ -1228,15 +1228,15 @@ namespace Lanteza.Packer
                             byte[] rgba = new byte[image.Width * image.Height * 4];
                             image.CopyPixelDataTo(rgba);
 
-                            targetPlugin["m_TextureFormat"].Value.AsInt = 4;
-                            targetPlugin["m_Width"].Value.AsInt = image.Width;
-                            targetPlugin["m_Height"].Value.AsInt = image.Height;
-                            targetPlugin["m_MipCount"].Value.AsInt = 1;
-                            targetPlugin["image data"].Value.AsByteArray = rgba;
-                            targetPlugin["m_CompleteImageSize"].Value.AsInt = rgba.Length;
+                            baseField["m_TextureFormat"].Value.AsInt = 4;
+                            baseField["m_Width"].Value.AsInt = image.Width;
+                            baseField["m_Height"].Value.AsInt = image.Height;
+                            baseField["m_MipCount"].Value.AsInt = 1;
+                            baseField["image data"].Value.AsByteArray = rgba;
+                            baseField["m_CompleteImageSize"].Value.AsInt = rgba.Length;
 
                             // StreamData sıfırla (bazen çakışma yapabiliyor slice ile yine de yapalım)
-                            var sd = targetPlugin["m_StreamData"];
+                            var sd = baseField["m_StreamData"];
                             // The stream reference is cleared so the texture reads the inline
                             // bytes just set, not an older external slice.
                             if (!sd.IsDummy)
@@ -1349,18 +1349,18 @@ namespace Lanteza.Packer
                     // chunk.
                     resStream.Write(fileBytes, 0, fileBytes.Length);
 
-                    var resData = targetPlugin["m_Resource"];
+                    var resData = baseField["m_Resource"];
                     if (!resData.IsDummy)
                     {
                         resData["m_Source"].Value.AsString = resourceFileName;
                         resData["m_Offset"].Value.AsULong = (ulong)offset;
                         resData["m_Size"].Value.AsULong = (ulong)fileBytes.Length;
 
-                        if (!targetPlugin["m_Channels"].IsDummy) targetPlugin["m_Channels"].Value.AsInt = channels;
-                        if (!targetPlugin["m_Frequency"].IsDummy) targetPlugin["m_Frequency"].Value.AsInt = (int)frequency;
-                        if (!targetPlugin["m_Length"].IsDummy) targetPlugin["m_Length"].Value.AsFloat = length;
-                        if (!targetPlugin["m_CompressionFormat"].IsDummy) targetPlugin["m_CompressionFormat"].Value.AsInt = 0;
-                        if (!targetPlugin["m_LoadType"].IsDummy) targetPlugin["m_LoadType"].Value.AsInt = 1;
+                        if (!baseField["m_Channels"].IsDummy) baseField["m_Channels"].Value.AsInt = channels;
+                        if (!baseField["m_Frequency"].IsDummy) baseField["m_Frequency"].Value.AsInt = (int)frequency;
+                        if (!baseField["m_Length"].IsDummy) baseField["m_Length"].Value.AsFloat = length;
+                        if (!baseField["m_CompressionFormat"].IsDummy) baseField["m_CompressionFormat"].Value.AsInt = 0;
+                        if (!baseField["m_LoadType"].IsDummy) baseField["m_LoadType"].Value.AsInt = 1;
                         Log($"  [SES] {Path.GetFileName(file)} -> {frequency}Hz, {channels}Ch, {length:F2}s");
                     }
 
@@ -1385,7 +1385,7 @@ namespace Lanteza.Packer
                         }
                     }
 
-                    var extRes = targetPlugin["m_ExternalResources"];
+                    var extRes = baseField["m_ExternalResources"];
                     if (!extRes.IsDummy)
                     {
                         extRes["m_Source"].Value.AsString = resourceFileName;
@@ -1397,7 +1397,7 @@ namespace Lanteza.Packer
                 else if (ext == ".ttf" || ext == ".otf" || ext == ".woff")
                 {
                     byte[] fontData = File.ReadAllBytes(file);
-                    var fontDataField = targetPlugin["m_FontData"];
+                    var fontDataField = baseField["m_FontData"];
                     if (!fontDataField.IsDummy)
                     {
                         // Some type trees expose the font bytes through an "Array" child and
@@ -1419,7 +1419,7 @@ namespace Lanteza.Packer
 
                 // Reached by every branch that did not return false. The edited field tree is
                 // serialised back into the asset's replacement data.
-                targetInfo.SetNewData(targetPlugin.WriteToByteArray());
+                targetInfo.SetNewData(baseField.WriteToByteArray());
                 return true;
             }
             catch (Exception ex) { Log($"  [MEDYA HATA] {Path.GetFileName(file)}: {ex.Message}"); return false; }
