@@ -151,8 +151,7 @@ namespace UniversalPatcherGUI
                 if (typeName.Contains(".")) typeName = typeName.Split('.').Last();
                 
                 // Simple name match
-                var parent = LibCpp2IlMain.TheMetadata.typeDefs.FirstOrDefault(t => t.Name == typeName);
-                return parent;
+                return LibCpp2IlMain.TheMetadata.typeDefs.FirstOrDefault(t => t.Name == typeName);
             }
             catch { return null; }
         }

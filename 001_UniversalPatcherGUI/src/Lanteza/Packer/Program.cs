@@ -404,8 +404,6 @@ namespace Lanteza.Packer
                 // OrdinalIgnoreCase.
                 string exportFolder = exportFolderMap.ContainsKey(fileName) ? exportFolderMap[fileName] : null;
 
-                bool fileChanged = false;
-
                 // 1. Göz (Assets) Yamalama
                 bool isAssetsFile = false;
                 try
@@ -728,18 +726,17 @@ namespace Lanteza.Packer
                         // Burada olduğumuz mevcut asset dosyasının kendi adı internalFileName. 
                         // Ancak 'wal.assets' bu 'CAB-48cf40a9-1-48cf40a9.resource' dosyasını DEPENDENCY (Resource) olarak kaydedebilir.
                         // Bu yüzden çapraz kontrolümüz:
-                        string currentFileName = internalFileName;
                         string currentNameNoExt = Path.GetFileNameWithoutExtension(internalFileName);
 
                         bool isMatch = false;
                         // A global media mod matches when its body is this file's name with or
                         // without extension, ends with "-" plus either form, or, for CAB- files,
                         // contains the file name.
-                        if (gm.BodyName.Equals(currentFileName, StringComparison.OrdinalIgnoreCase) 
+                        if (gm.BodyName.Equals(internalFileName, StringComparison.OrdinalIgnoreCase) 
                             || gm.BodyName.Equals(currentNameNoExt, StringComparison.OrdinalIgnoreCase)) isMatch = true;
-                        else if (gm.BodyName.EndsWith("-" + currentFileName, StringComparison.OrdinalIgnoreCase)
+                        else if (gm.BodyName.EndsWith("-" + internalFileName, StringComparison.OrdinalIgnoreCase)
                             || gm.BodyName.EndsWith("-" + currentNameNoExt, StringComparison.OrdinalIgnoreCase)) isMatch = true;
-                        else if (currentFileName.StartsWith("CAB-", StringComparison.OrdinalIgnoreCase) && gm.BodyName.Contains(currentFileName)) isMatch = true;
+                        else if (internalFileName.StartsWith("CAB-", StringComparison.OrdinalIgnoreCase) && gm.BodyName.Contains(internalFileName)) isMatch = true;
 
                         if (isMatch)
                         {
@@ -1125,9 +1122,8 @@ namespace Lanteza.Packer
 
                         // The template is built fresh and read straight from the asset's absolute
                         // byte offset, so no cached template from the manager is involved.
-                        long absoluteOffset = targetInfo.GetAbsoluteByteOffset(assetsInst.file);
-                        assetsInst.file.Reader.Position = absoluteOffset;
-                        return uniqueTemplate.MakeValue(assetsInst.file.Reader, (RefTypeManager)null);
+                        assetsInst.file.Reader.Position = targetInfo.GetAbsoluteByteOffset(assetsInst.file);
+                        return uniqueTemplate.MakeValue(assetsInst.file.Reader, null);
                     }
                 } 
                 catch { }
