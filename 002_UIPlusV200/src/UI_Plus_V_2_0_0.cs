@@ -31,7 +31,7 @@ namespace UI_Plus_V_2_0_0
                 CreateGameObject("obj_Lannolia_UI_GameObject", sprName, persistent.ToString(), awake);
             } // 这一部分是所有自定义物体的地方，按照如下格式书写；记得先把Mod.json内Is_Patch设为false
         }
-        public UndertaleGameObject CreateGameObject(string objName, string sprName = "", string perName = "", bool persistent = false, bool awake = true)
+        public UndertaleGameObject CreateGameObject(string objName, string sprName = "", string persistentText = "", bool persistent = false, bool awake = true)
         {
             var gmDataClassInstance = new UndertaleGameObject();
 
@@ -41,7 +41,7 @@ namespace UI_Plus_V_2_0_0
                 gmDataClassInstance.Sprite = Data.Sprites.ByName(sprName);
             // bool.ToString() yields "True", so the comparison ignores case to still match "true";
             // any other text, including empty, leaves the object non-persistent.
-            if (String.Equals(perName, "true", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(persistentText, "true", StringComparison.OrdinalIgnoreCase))
                 gmDataClassInstance.Persistent = true;
             else
                 gmDataClassInstance.Persistent = false;
