@@ -294,7 +294,7 @@ namespace ZALVAREN
             // Flip data
             bool[,] FaceToEdgeMatFlipFlag = new bool[MeshLin.Faces.Count,4];
             // Loop faces
-            int EdgeIDCurr = 0;
+            int FaceIDCurr = 0;
             // Get all quad faces
             foreach(MeshFace QuadFace in MeshLin.Faces.Where(x => x.IsQuad)) {
                 // Get edges of face
@@ -329,30 +329,30 @@ namespace ZALVAREN
                     if(CurrEdge.Item1 == X.Item1 && CurrEdge.Item2 == X.Item2) {
                         // The row index is the face's position in the quads-first, then-triangles
                         // iteration order, not necessarily its index in MeshLin.Faces.
-                        FaceToEdgeMat[EdgeIDCurr,0] = i;
+                        FaceToEdgeMat[FaceIDCurr,0] = i;
                     }
                     // For edge Y
                     if(CurrEdge.Item1 == Y.Item1 && CurrEdge.Item2 == Y.Item2) {
-                        FaceToEdgeMat[EdgeIDCurr,1] = i;
+                        FaceToEdgeMat[FaceIDCurr,1] = i;
                     }
                     // for Z
                     if(CurrEdge.Item1 == Z.Item1 && CurrEdge.Item2 == Z.Item2) {
-                        FaceToEdgeMat[EdgeIDCurr,2] = i;
+                        FaceToEdgeMat[FaceIDCurr,2] = i;
                     }
                     // for W
                     if(CurrEdge.Item1 == W.Item1 && CurrEdge.Item2 == W.Item2) {
-                        FaceToEdgeMat[EdgeIDCurr,3] = i;
+                        FaceToEdgeMat[FaceIDCurr,3] = i;
                     }
                 }
 
-                // Flip Flag data for element EdgeIDCurr
-                FaceToEdgeMatFlipFlag[EdgeIDCurr,0] = QuadFace.A < QuadFace.B ? false : true;
-                FaceToEdgeMatFlipFlag[EdgeIDCurr,1] = QuadFace.B < QuadFace.C ? false : true;
-                FaceToEdgeMatFlipFlag[EdgeIDCurr,2] = QuadFace.C < QuadFace.D ? false : true;
-                FaceToEdgeMatFlipFlag[EdgeIDCurr,3] = QuadFace.D < QuadFace.A ? false : true;
+                // Flip Flag data for element FaceIDCurr
+                FaceToEdgeMatFlipFlag[FaceIDCurr,0] = QuadFace.A < QuadFace.B ? false : true;
+                FaceToEdgeMatFlipFlag[FaceIDCurr,1] = QuadFace.B < QuadFace.C ? false : true;
+                FaceToEdgeMatFlipFlag[FaceIDCurr,2] = QuadFace.C < QuadFace.D ? false : true;
+                FaceToEdgeMatFlipFlag[FaceIDCurr,3] = QuadFace.D < QuadFace.A ? false : true;
 
                 // Increment face index
-                EdgeIDCurr++;
+                FaceIDCurr++;
             }
 
             // Get all tri faces
@@ -380,27 +380,27 @@ namespace ZALVAREN
                     Tuple<int, int> CurrEdge = Edges[i];
                     // For edge X
                     if(CurrEdge.Item1 == X.Item1 && CurrEdge.Item2 == X.Item2) {
-                        FaceToEdgeMat[EdgeIDCurr,0] = i;
+                        FaceToEdgeMat[FaceIDCurr,0] = i;
                     }
                     // For edge Y
                     if(CurrEdge.Item1 == Y.Item1 && CurrEdge.Item2 == Y.Item2) {
-                        FaceToEdgeMat[EdgeIDCurr,1] = i;
+                        FaceToEdgeMat[FaceIDCurr,1] = i;
                     }
                     // for Z
                     if(CurrEdge.Item1 == Z.Item1 && CurrEdge.Item2 == Z.Item2) {
-                        FaceToEdgeMat[EdgeIDCurr,2] = i;
+                        FaceToEdgeMat[FaceIDCurr,2] = i;
                     }
                     // A -1 indicates a boundary.
-                    FaceToEdgeMat[EdgeIDCurr,3] = -1;
+                    FaceToEdgeMat[FaceIDCurr,3] = -1;
                 }
 
-                // Flip Flag data for element EdgeIDCurr
-                FaceToEdgeMatFlipFlag[EdgeIDCurr,0] = TriFace.A < TriFace.B ? false : true;
-                FaceToEdgeMatFlipFlag[EdgeIDCurr,1] = TriFace.B < TriFace.C ? false : true;
-                FaceToEdgeMatFlipFlag[EdgeIDCurr,2] = TriFace.C < TriFace.A ? false : true;
+                // Flip Flag data for element FaceIDCurr
+                FaceToEdgeMatFlipFlag[FaceIDCurr,0] = TriFace.A < TriFace.B ? false : true;
+                FaceToEdgeMatFlipFlag[FaceIDCurr,1] = TriFace.B < TriFace.C ? false : true;
+                FaceToEdgeMatFlipFlag[FaceIDCurr,2] = TriFace.C < TriFace.A ? false : true;
 
                 // Increment face index
-                EdgeIDCurr++;
+                FaceIDCurr++;
             }
 
             // Edges.Contains and the full rescan for each face make this quadratic in the number
