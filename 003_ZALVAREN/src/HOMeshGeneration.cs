@@ -482,7 +482,7 @@ namespace ZALVAREN
         public static void TestHOMEshGeneration() {
             // Order 3 on the mixed mesh covers both the quad and triangle paths, including edges
             // that quads and triangles share.
-            HOMesh MeshHO = HOMeshGenMain(TestCreateMixedQuadTriMesh(), (int)3);
+            HOMesh MeshHO = HOMeshGenMain(TestCreateMixedQuadTriMesh(), 3);
             MeshHO.HOMeshPlotNodes(null, true);
 
             RhinoApp.WriteLine("TestHOMEshGeneration complete!.\n");
