@@ -73,7 +73,7 @@ namespace ZALVAREN
                 List<Point3d> RefPtsReal = HOMeshUtilities.Coord1dTo3dProjRefToReal(RefPts, CoordEdge);
                 // Here, we project the points to a set mesh
                 if(BrepProj != null) {
-                    // New code - see if edge is on boundary
+                    // See if edge is on boundary
                     if(MeshNakedEdgePointStatus[a] && MeshNakedEdgePointStatus[b]) {
 
                         // Only naked brep edges with curve degree above one are candidates, so
