@@ -19,9 +19,8 @@ namespace ZALVAREN
         /// </summary>
         public static (int, int) Info1dFromOrder(int Order)
         {
-            int vv = Order;
             int NodeNum1d = Order + 1;
-            return (vv, NodeNum1d);
+            return (Order, NodeNum1d);
         }
 
         /// <summary>
@@ -252,9 +251,6 @@ namespace ZALVAREN
             {
                 throw new Exception("Different nr and ns are not yet supported; but are not needed for HO meshing!");
             }
-            double[] xx1 = new double[1];
-            double[] yy1 = new double[1];
-            double[] zz1 = new double[1];
             var (xxCorners, yyCorners, zzCorners, cc1, xxEdge1, yyEdge1, zzEdge1, cc2, xxEdge2, yyEdge2, zzEdge2, cc3, xxEdge3, yyEdge3, zzEdge3, cc4, xxEdge4, yyEdge4, zzEdge4, rr, ss) = FRJ3dQuadDataNoInterp(CoordEdge1, CoordEdge2, CoordEdge3, CoordEdge4, nr, ns);
             // 0 * x + 1 on a zero vector gives a vector of ones, one per node. Scaling it by a
             // corner coordinate turns each corner into a per-node constant vector, which matches
@@ -274,11 +270,7 @@ namespace ZALVAREN
             double[] zzCorner4 = ScalarVectorMult(zzCorners[3], N1pre);
             // Corners are passed in the order 1, 2, 3, 4 and edges 1 to 4. Edge k runs from corner
             // k to corner k + 1, wrapping around.
-            var res = USM3dQuadMainXYZ(xxCorner1, yyCorner1, zzCorner1, xxCorner2, yyCorner2, zzCorner2, xxCorner3, yyCorner3, zzCorner3, xxCorner4, yyCorner4, zzCorner4, cc1, xxEdge1, yyEdge1, zzEdge1, cc2, xxEdge2, yyEdge2, zzEdge2, cc3, xxEdge3, yyEdge3, zzEdge3, cc4, xxEdge4, yyEdge4, zzEdge4, rr, ss);
-            xx1 = res.Item1;
-            yy1 = res.Item2;
-            zz1 = res.Item3;
-            return (xx1, yy1, zz1);
+            return USM3dQuadMainXYZ(xxCorner1, yyCorner1, zzCorner1, xxCorner2, yyCorner2, zzCorner2, xxCorner3, yyCorner3, zzCorner3, xxCorner4, yyCorner4, zzCorner4, cc1, xxEdge1, yyEdge1, zzEdge1, cc2, xxEdge2, yyEdge2, zzEdge2, cc3, xxEdge3, yyEdge3, zzEdge3, cc4, xxEdge4, yyEdge4, zzEdge4, rr, ss);
         }
 
         /// <summary>
@@ -300,8 +292,7 @@ namespace ZALVAREN
             double[] zzCorner1 = ScalarVectorMult(zzCorners[0], N1);
             double[] zzCorner2 = ScalarVectorMult(zzCorners[1], N1);
             double[] zzCorner3 = ScalarVectorMult(zzCorners[2], N1);
-            var res = FRI3dTriMainXYZ(xxCorner1, yyCorner1, zzCorner1, xxCorner2, yyCorner2, zzCorner2, xxCorner3, yyCorner3, zzCorner3, cc1A, xxEdge1A, yyEdge1A, zzEdge1A, cc1E, xxEdge1E, yyEdge1E, zzEdge1E, cc2D, xxEdge2D, yyEdge2D, zzEdge2D, cc2B, xxEdge2B, yyEdge2B, zzEdge2B, cc3F, xxEdge3F, yyEdge3F, zzEdge3F, cc3C, xxEdge3C, yyEdge3C, zzEdge3C, rr, ss);
-            return res;
+            return FRI3dTriMainXYZ(xxCorner1, yyCorner1, zzCorner1, xxCorner2, yyCorner2, zzCorner2, xxCorner3, yyCorner3, zzCorner3, cc1A, xxEdge1A, yyEdge1A, zzEdge1A, cc1E, xxEdge1E, yyEdge1E, zzEdge1E, cc2D, xxEdge2D, yyEdge2D, zzEdge2D, cc2B, xxEdge2B, yyEdge2B, zzEdge2B, cc3F, xxEdge3F, yyEdge3F, zzEdge3F, cc3C, xxEdge3C, yyEdge3C, zzEdge3C, rr, ss);
         }
 
         /// <summary>
@@ -704,9 +695,6 @@ namespace ZALVAREN
         /// </summary>
         public static (double[], double[], double[]) USM3dQuadMainXYZ(double[] xxCorner1, double[] yyCorner1, double[] zzCorner1, double[] xxCorner2, double[] yyCorner2, double[] zzCorner2, double[] xxCorner3, double[] yyCorner3, double[] zzCorner3, double[] xxCorner4, double[] yyCorner4, double[] zzCorner4, double[] cc1, double[] xxEdge1, double[] yyEdge1, double[] zzEdge1, double[] cc2, double[] xxEdge2, double[] yyEdge2, double[] zzEdge2, double[] cc3, double[] xxEdge3, double[] yyEdge3, double[] zzEdge3, double[] cc4, double[] xxEdge4, double[] yyEdge4, double[] zzEdge4, double[] rr, double[] ss)
         {
-            double[] xx = new double[1];
-            double[] yy = new double[1];
-            double[] zz = new double[1];
             var (xx1be, yy1be, zz1be) = USM3dOneEdgeBubbleFctVec(xxCorner1, yyCorner1, zzCorner1, xxCorner2, yyCorner2, zzCorner2, cc1, xxEdge1, yyEdge1, zzEdge1);
             var (xx2be, yy2be, zz2be) = USM3dOneEdgeBubbleFctVec(xxCorner2, yyCorner2, zzCorner2, xxCorner3, yyCorner3, zzCorner3, cc2, xxEdge2, yyEdge2, zzEdge2);
             var (xx3be, yy3be, zz3be) = USM3dOneEdgeBubbleFctVec(xxCorner3, yyCorner3, zzCorner3, xxCorner4, yyCorner4, zzCorner4, cc3, xxEdge3, yyEdge3, zzEdge3);
@@ -771,11 +759,7 @@ namespace ZALVAREN
             }
             // Each output node is a row-wise dot product of corner values with shape functions,
             // plus edge bubbles with ramps.
-            var fn = USM3dGetPointsXYZ(xxImatCorners, yyImatCorners, zzImatCorners, ShaFImatCorners, xxImatEdges, yyImatEdges, zzImatEdges, RampFImatEdges);
-            xx = fn.Item1;
-            yy = fn.Item2;
-            zz = fn.Item3;
-            return (xx, yy, zz);
+            return USM3dGetPointsXYZ(xxImatCorners, yyImatCorners, zzImatCorners, ShaFImatCorners, xxImatEdges, yyImatEdges, zzImatEdges, RampFImatEdges);
         }
 
         /// <summary>
