@@ -191,12 +191,12 @@ namespace ZALVAREN
         public static (double[], double[], double[]) BLMNodeOrderChangeXYZ(double[] xx, double[] yy, double[] zz, int Order, string ElemClass)
         {
             int ExpNodeNum = xx.Length;
-            int[] BL3;
+            int[] Permutation;
             if (string.Equals(ElemClass, "Quad"))
             {
                 if (Order == 1)
                 {
-                    BL3 = new int[] { 1, 2, 4, 3 };
+                    Permutation = new int[] { 1, 2, 4, 3 };
                 }
                 else
                 {
@@ -207,11 +207,11 @@ namespace ZALVAREN
             {
                 if (Order == 2)
                 {
-                    BL3 = new int[] { 1, 3, 6, 2, 5, 4 };
+                    Permutation = new int[] { 1, 3, 6, 2, 5, 4 };
                 }
                 else if (Order == 3)
                 {
-                    BL3 = new int[]
+                    Permutation = new int[]
                     {
                         1, 4, 10, 2, 3, 7, 9, 8, 5, 6
                     };
@@ -232,9 +232,9 @@ namespace ZALVAREN
             double[] zz2 = new double[ExpNodeNum];
             for (int i = 0; i < ExpNodeNum; i++)
             {
-                xx2[i] = xx[BL3[i] - 1];
-                yy2[i] = yy[BL3[i] - 1];
-                zz2[i] = zz[BL3[i] - 1];
+                xx2[i] = xx[Permutation[i] - 1];
+                yy2[i] = yy[Permutation[i] - 1];
+                zz2[i] = zz[Permutation[i] - 1];
             }
             return (xx2, yy2, zz2);
         }
