@@ -25,8 +25,8 @@ public static class Tools
     List<Guid> allLabels = new List<Guid>();
     foreach (RhinoObject obj in doc.Objects)
     {
-      ZALVARENObject first = ZALVAREN.UserData<ZALVARENObject>.Get(obj);
-      if (first is not null && first.Type == global::ZALVAREN.UserData.ZALVARENObject.ObjectType.LABEL)
+      ZALVARENObject zalvarenObject = ZALVAREN.UserData<ZALVARENObject>.Get(obj);
+      if (zalvarenObject is not null && zalvarenObject.Type == global::ZALVAREN.UserData.ZALVARENObject.ObjectType.LABEL)
       {
         allLabels.Add(obj.Id);
       }
@@ -143,12 +143,12 @@ public class LabelBase : ILabel
     List<int> invalid = new(Objects.Count);
     for (int i = 0; i < Objects.Count; ++i)
     {
-      var eBrepRO = UI.Tools.GetObject(doc, Objects[i]);
+      var obj = UI.Tools.GetObject(doc, Objects[i]);
       if (Objects[i] == default)
       {
         invalid.Add(i);
       }
-      else if (eBrepRO is null)
+      else if (obj is null)
       {
         invalid.Add(i);
       }
