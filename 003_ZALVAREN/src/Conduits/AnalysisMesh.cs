@@ -30,7 +30,7 @@ namespace ZALVAREN.Conduits
                 DisplayPipeline display = e.Display;
                 DrawMesh(display);
                 DrawValues(display);
-                DrawMaximum(display);
+                DrawExtrema(display);
             }
             base.PostDrawObjects(e);
         }

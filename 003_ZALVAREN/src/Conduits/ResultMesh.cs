@@ -115,7 +115,7 @@ namespace ZALVAREN.Conduits
         }
 
         // Draws dots at the extremal values.
-        protected void DrawMaximum(DisplayPipeline display)
+        protected void DrawExtrema(DisplayPipeline display)
         {
             display.DepthMode = DepthMode.Neutral;
             if(EnabledExtrema)
