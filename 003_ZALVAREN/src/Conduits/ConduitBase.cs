@@ -30,7 +30,7 @@ namespace ZALVAREN.Conduits
         }
 
         /// <summary>
-        /// #. This class represents a conduit's properties, and defines the object properties that may be applied to rendered or highlighted objects.
+        /// This class represents a conduit's properties, and defines the object properties that may be applied to rendered or highlighted objects.
         /// <para>Normally, objects do not require additional properties, since the display attributes are defined in the
         /// owner Rhino.Geometry.GeometryBase or primitive class.</para>
         /// </summary>
@@ -111,7 +111,7 @@ namespace ZALVAREN.Conduits
         }
 
         /// <summary>
-        /// #. This class represents a conduit's object...
+        /// This class represents a conduit's object...
         /// and defines the object properties that may be applied to rendered or highlighted objects.
         /// <para>Normally, objects do not require additional properties, since the display attributes are defined in the owner Rhino.Geometry.GeometryBase or primitive class.</para>
         /// </summary>
