@@ -689,11 +689,11 @@ namespace ZALVAREN
                 if (Math.Abs(a.Item1.I.Max - b.Item1.I.Min) > tss)
                 {
                     Log.Trace("Check for overalpping intervals:");
-                    GetDistances(curve, a.Item2, new List<double> { a.Item1.I.Min, a.Item1.I.Max }, out var distA0in);
-                    GetDistances(curve, b.Item2, new List<double> { b.Item1.I.Min, b.Item1.I.Max }, out var distA1out);
-                    var distOutInA = distA1out.Max();
-                    var distOutInB = distA0in.Max();
-                    if (distOutInA < ModelTolerance && distOutInB < ModelTolerance)
+                    GetDistances(curve, a.Item2, new List<double> { a.Item1.I.Min, a.Item1.I.Max }, out var distancesA);
+                    GetDistances(curve, b.Item2, new List<double> { b.Item1.I.Min, b.Item1.I.Max }, out var distancesB);
+                    var maxDistanceB = distancesB.Max();
+                    var maxDistanceA = distancesA.Max();
+                    if (maxDistanceB < ModelTolerance && maxDistanceA < ModelTolerance)
                     {
                         // PS/PE and CS/CE are the start and end of the previous and current
                         // intervals. Walking them in sorted order adds ids at a start and drops
@@ -784,7 +784,7 @@ namespace ZALVAREN
                     else
                     {
                         // Problem to less tolerant edge 
-                        var distVals = new List<double> { distOutInA, distOutInB }; // Check if convergance condition is met. 
+                        var distVals = new List<double> { maxDistanceB, maxDistanceA }; // Check if convergance condition is met. 
                         var delCounter = 0;
                         var decision = ZALVAREN.UI.Decision.Result.None;
                         for (int j = 0; j < 2; j++)
