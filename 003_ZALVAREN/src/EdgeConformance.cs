@@ -682,11 +682,11 @@ namespace ZALVAREN
                 var delta_a = Tolerance.IntervalParameter(a.Item1.I, 0.01);
                 var delta_b = Tolerance.IntervalParameter(b.Item1.I, 0.01);
 
-                var tss = Math.Min(delta_a, delta_b);
+                var minDelta = Math.Min(delta_a, delta_b);
 
                 // Math.Abs means a gap between the intervals also passes this test, not only an
                 // overlap.
-                if (Math.Abs(a.Item1.I.Max - b.Item1.I.Min) > tss)
+                if (Math.Abs(a.Item1.I.Max - b.Item1.I.Min) > minDelta)
                 {
                     Log.Trace("Check for overalpping intervals:");
                     GetDistances(curve, a.Item2, new List<double> { a.Item1.I.Min, a.Item1.I.Max }, out var distancesA);
@@ -719,7 +719,7 @@ namespace ZALVAREN
                             }
                             var min = elms[j - 1].Item1;
                             var max = elms[j].Item1;
-                            if (Math.Abs(min - max) > tss && curSearchSet.Count != 0)
+                            if (Math.Abs(min - max) > minDelta && curSearchSet.Count != 0)
                             {
                                 var ni = new Interval(min, max);
                                 var be = new EInterval(ni, searchSet.ToList());
