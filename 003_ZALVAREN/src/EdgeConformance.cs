@@ -140,9 +140,9 @@ namespace ZALVAREN
         /// </summary>
         public bool InTol(Curve curve1, Curve curve2, double curve1Param)
         {
-            curve1.NormalizedLengthParameter(curve1Param, out var normArc);
-            curve2.ClosestPoint(curve1.PointAt(normArc), out var normParam);
-            return curve2.PointAt(normParam).DistanceTo(curve1.PointAt(normArc)) <= MaxDistance;
+            curve1.NormalizedLengthParameter(curve1Param, out var param);
+            curve2.ClosestPoint(curve1.PointAt(param), out var curve2Param);
+            return curve2.PointAt(curve2Param).DistanceTo(curve1.PointAt(param)) <= MaxDistance;
         }
 
         /// <summary>
@@ -157,9 +157,9 @@ namespace ZALVAREN
             // flags apart from that first one.
             foreach (var (item1, item2) in parameters.ToList())
             {
-                curve1.NormalizedLengthParameter(item1, out var normArc);
-                curve2.ClosestPoint(curve1.PointAt(normArc), out var normParam);
-                var state = curve2.PointAt(normParam).DistanceTo(curve1.PointAt(normArc)) <= MaxDistance;
+                curve1.NormalizedLengthParameter(item1, out var param);
+                curve2.ClosestPoint(curve1.PointAt(param), out var curve2Param);
+                var state = curve2.PointAt(curve2Param).DistanceTo(curve1.PointAt(param)) <= MaxDistance;
                 if (item2 != state)
                 {
                     parameters.Remove((item1, item2));
@@ -188,18 +188,18 @@ namespace ZALVAREN
                     // param is a raw curve1 parameter from here on. Only the added reflection is
                     // turned back into an arc-length fraction.
                     var param = _param;
-                    curve2.ClosestPoint(curve1.PointAt(param), out var normParam);
+                    curve2.ClosestPoint(curve1.PointAt(param), out var curve2Param);
                     for (var ii = 0; ii < reflectionLimit; ii++)
                     {
-                        curve2.ClosestPoint(curve1.PointAt(param), out normParam);
+                        curve2.ClosestPoint(curve1.PointAt(param), out curve2Param);
                         _param = param;
-                        curve1.ClosestPoint(curve2.PointAt(normParam), out param);
+                        curve1.ClosestPoint(curve2.PointAt(curve2Param), out param);
                     }
                     // _param is reused to hold curve2's parameter from the last round trip, which
                     // the ratio below is measured against.
-                    _param = normParam;
-                    curve2.ClosestPoint(curve1.PointAt(param), out normParam);
-                    var distance = curve2.PointAt(normParam).DistanceTo(curve1.PointAt(param));
+                    _param = curve2Param;
+                    curve2.ClosestPoint(curve1.PointAt(param), out curve2Param);
+                    var distance = curve2.PointAt(curve2Param).DistanceTo(curve1.PointAt(param));
                     var state = (distance <= MaxDistance);
                     reflections.Add((curve1.NormalizedLengthParameterAt(param), state));
                     var distVar = curve1.PointAt(param).DistanceTo(curve2.PointAt(_param));
@@ -606,8 +606,8 @@ namespace ZALVAREN
             distances = new List<double>();
             foreach (var param in parameters.ToList())
             {
-                curve2.ClosestPoint(curve1.PointAt(param), out var normParam);
-                distances.Add(curve2.PointAt(normParam).DistanceTo(curve1.PointAt(param)));
+                curve2.ClosestPoint(curve1.PointAt(param), out var curve2Param);
+                distances.Add(curve2.PointAt(curve2Param).DistanceTo(curve1.PointAt(param)));
             }
             return distances.Count != 0;
         }
@@ -623,15 +623,15 @@ namespace ZALVAREN
 
             foreach (var inInterval in inIntervals)
             {
-                var norm1Param = inInterval.Min;
-                var norm2Param = inInterval.Max;
-                curve2.ClosestPoint(curve1.PointAt(norm1Param), out var arcParam1);
-                curve2.ClosestPoint(curve1.PointAt(norm2Param), out var arcParam2);
-                var arcParameter = new Interval(arcParam1, arcParam2);
-                var length2 = Math.Abs(curve2.GetLength(arcParameter));
+                var curve1Start = inInterval.Min;
+                var curve1End = inInterval.Max;
+                curve2.ClosestPoint(curve1.PointAt(curve1Start), out var curve2Start);
+                curve2.ClosestPoint(curve1.PointAt(curve1End), out var curve2End);
+                var curve2Interval = new Interval(curve2Start, curve2End);
+                var length2 = Math.Abs(curve2.GetLength(curve2Interval));
                 if (length2 >= MaxDistance)
                 {
-                    singularIntervals.Add(arcParameter);
+                    singularIntervals.Add(curve2Interval);
                 }
                 else if (curve2.IsClosed && length2 < ModelTolerance)
                 {//detect open cut -> state, that end parameter is 0 but parameter lies within the interval
@@ -639,7 +639,7 @@ namespace ZALVAREN
                     // because both ends map onto the seam. Exactly two end matches with the domain
                     // bounds mark that case.
                     var params1 = new[] { curve2.Domain.Min, curve2.Domain.Max };
-                    var params2 = new[] { arcParam1, arcParam2 };
+                    var params2 = new[] { curve2Start, curve2End };
                     var counter = 0;
                     foreach (var item1 in params1)
                     {
