@@ -835,7 +835,7 @@ namespace ZALVAREN
                         ExtractConformingItervals(edgeCurve.Item2.EdgeCurve, erParameter, out var inIntervals, out var outIntervals);
                         if (!CheckSingularIntervalCurve(edgeCurve.Item2.EdgeCurve, clBrep.Value[i], inIntervals))
                         {
-                            conformingIntervals.AddRange(inIntervals.GetRange(0, inIntervals.Count()).AsEnumerable());
+                            conformingIntervals.AddRange(inIntervals);
                         }
                     }
 
