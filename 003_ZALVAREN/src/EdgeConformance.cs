@@ -205,7 +205,7 @@ namespace ZALVAREN
                     var distVar = curve1.PointAt(param).DistanceTo(curve2.PointAt(_param));
                     // When the closest-point distance is zero, the division gives infinity or NaN.
                     // Either one fails the ratio test in DetectJoiningSections.
-                    relativeRatio.Add((i, distVar, (distVar) / (distance!)));
+                    relativeRatio.Add((i, distVar, distVar / distance));
                 }
             }
             return reflections.Count > 0;
