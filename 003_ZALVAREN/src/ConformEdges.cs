@@ -356,8 +356,8 @@ public class ConformEdges
 
     public bool InspectEIntervals(List<EBrep> enhancedBreps, EIntervalType type, RhinoDoc doc)
     {
-        var allEBrepIds = GetComparativeEInterval(doc, enhancedBreps, type);
-        return Decision.InspectEIntervals(this, allEBrepIds, enhancedBreps, type, doc);
+        var comparativeEIntervals = GetComparativeEInterval(doc, enhancedBreps, type);
+        return Decision.InspectEIntervals(this, comparativeEIntervals, enhancedBreps, type, doc);
     }
 
     public List<ComparativeEInterval> GetComparativeEInterval(RhinoDoc doc, List<EBrep> enhancedBreps, EIntervalType type = EIntervalType.None)
