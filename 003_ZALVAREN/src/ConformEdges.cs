@@ -222,16 +222,16 @@ public class ConformEdges
                 {
                     foreach (var eInt in eEdge.EIntervals.Where(x => x.IsNonManifold()).ToList())
                     {
-                        var ed = eEdge.Edge(doc).EdgeCurve;
+                        var edgeCurve = eEdge.Edge(doc).EdgeCurve;
                         // The ends of the interval are evaluated on the edge curve so the user can
                         // be shown the stretch in question.
-                        var st = ed.PointAt(eInt.I.Min);
-                        var ed2 = ed.PointAt(eInt.I.Max);
+                        var start = edgeCurve.PointAt(eInt.I.Min);
+                        var end = edgeCurve.PointAt(eInt.I.Max);
                         List<Guid> eBrepIds = [.. eInt.TargetBrepObjectIds, eBrep.BrepObjectId];
                         // Breps already marked for removal are left out, so the user is not asked
                         // about them again.
                         var iBrepIds = eBrepIds.Where(x => !removeEBrepIds.Contains(x)).ToList();
-                        var remainingBrepIds = Decision.RemoveWhichBrep(st, ed2, iBrepIds, doc);
+                        var remainingBrepIds = Decision.RemoveWhichBrep(start, end, iBrepIds, doc);
                         // If every brep is kept, the non-manifold stretch is left as it is.
                         if (remainingBrepIds.Count != iBrepIds.Count)
                         {
@@ -406,10 +406,10 @@ public class ConformEdges
             BrepObjectId = eBrepId;
             eInt = eInterval;
             eEdge = edge;
-            var ed = edge.Edge(doc).EdgeCurve;
-            st = ed.PointAt(eInterval.I.Min);
-            mid = ed.PointAt(eInterval.I.Mid);
-            this.ed = ed.PointAt(eInterval.I.Max);
+            var edgeCurve = edge.Edge(doc).EdgeCurve;
+            st = edgeCurve.PointAt(eInterval.I.Min);
+            mid = edgeCurve.PointAt(eInterval.I.Mid);
+            ed = edgeCurve.PointAt(eInterval.I.Max);
             // The set holds every brep on the stretch, including the owner, so two views of the
             // same stretch from different breps compare as equal sets.
             allEBrepIds = eInterval.TargetBrepObjectIds.ToHashSet();
