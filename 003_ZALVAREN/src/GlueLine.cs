@@ -290,10 +290,10 @@ public class GlueLine
 
   public bool Read(BinaryArchiveReader archive)
   {
-    var V = archive.ReadVersion();
+    var version = archive.ReadVersion();
     
-    if (V != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
-      $"ZALVAREN {this.GetType().Name} archive format v{V} not compatible with v{ClassVersion}");
+    if (version != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
+      $"ZALVAREN {this.GetType().Name} archive format v{version} not compatible with v{ClassVersion}");
 
     PatchFrom = archive.ReadInt();
     PatchTo = archive.ReadInt();

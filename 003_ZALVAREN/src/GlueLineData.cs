@@ -110,12 +110,12 @@ public class GlueLineData
 
   public bool Read(BinaryArchiveReader archive)
   {
-    var V = archive.ReadVersion();
+    var version = archive.ReadVersion();
     
     // Unlike the other classes, a version mismatch is logged and not thrown; the return is false
     // and Data keeps its old contents.
-    if (V != ClassVersion) {
-      Log.Error($"{this.GetType().Name} archive format v{V} not compatible v{ClassVersion}"); 
+    if (version != ClassVersion) {
+      Log.Error($"{this.GetType().Name} archive format v{version} not compatible v{ClassVersion}"); 
       return false;
     }
 
