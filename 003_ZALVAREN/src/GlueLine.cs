@@ -143,16 +143,16 @@ public class GlueLine
   /// </summary>
   public List<int> GetDegenerated()
   {
-    var idx = new List<int>();
-    var count = 0;
+    var indices = new List<int>();
+    var index = 0;
 
     foreach (var ve in Data)
     {
-      if (ve.IsDegenerated()) idx.Add(count);
-      count++;
+      if (ve.IsDegenerated()) indices.Add(index);
+      index++;
     }
 
-    return idx;
+    return indices;
   }
 
   /// <summary>
@@ -160,16 +160,16 @@ public class GlueLine
   /// </summary>
   public List<int> GetInvalidVertexEdgeRelations(List<int[]> allEdges)
   {
-    var idx = new List<int>();
-    var count = 0;
+    var indices = new List<int>();
+    var index = 0;
 
     foreach (var veRel in Data)
     {
-      if (!allEdges.Any(e => { return veRel.IsEdge(e); })) idx.Add(count);
-      count++;
+      if (!allEdges.Any(e => { return veRel.IsEdge(e); })) indices.Add(index);
+      index++;
     }
 
-    return idx;
+    return indices;
   }
 
   /// <summary>
