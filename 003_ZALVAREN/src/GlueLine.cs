@@ -280,9 +280,9 @@ public class GlueLine
     archive.WriteInt(PatchTo);
     archive.WriteInt(Data.Count);
 
-    foreach (var vefData in Data)
+    foreach (var relation in Data)
     {
-      vefData.Write(archive);
+      relation.Write(archive);
     }
 
     return !archive.WriteErrorOccured;
