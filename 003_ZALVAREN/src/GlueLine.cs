@@ -61,14 +61,12 @@ public class GlueLine
 
       using var reader = new StringReader(str);
 
-      var token = str;
-
       // Fields are split on any run of whitespace; extra fields after the fourth are ignored.
-      var tokens = Regex.Split(token.Trim(), @"\s+");
+      var tokens = Regex.Split(str.Trim(), @"\s+");
 
       if (tokens.Length < 4)
       {
-        Log.Exception("Wrong vertex-edge relation: " + token);
+        Log.Exception("Wrong vertex-edge relation: " + str);
         return false;
       }
 
