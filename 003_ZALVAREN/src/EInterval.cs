@@ -68,7 +68,7 @@ public struct EInterval
     {
         // Maps 0, 1 and 2 or more targets to 1, 2 and 3, so the EIntervalType values must follow
         // this order.
-        return (EIntervalType)Math.Min(TargetBrepObjectIds.Count + 1, 3);
+        return (EIntervalType)Math.Min(TargetBrepObjectIds.Count + 1, (int)EIntervalType.NonManifold);
     }
 
     public bool Write(BinaryArchiveWriter archive)
