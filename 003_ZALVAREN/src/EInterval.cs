@@ -90,7 +90,7 @@ public struct EInterval
             throw new BinaryArchiveException($"ZALVAREN {this.GetType().Name} archive format v{version} not compatible with v{ClassVersion}");
         }
         I = new Interval(archive.ReadInterval());
-        TargetBrepObjectIds = archive.ReadGuidArray().ToList(); ;
+        TargetBrepObjectIds = archive.ReadGuidArray().ToList();
 
         return !archive.ReadErrorOccured;
     }

@@ -385,7 +385,7 @@ namespace ZALVAREN
                                 $"{eEdge} \n\n" +
                                 $"Interval end:   \n{eInterval}", layerIndex);
                             iInterval++;
-                        };
+                        }
                         iEdge++;
                     }
                 }
