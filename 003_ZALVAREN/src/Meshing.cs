@@ -148,10 +148,10 @@ namespace ZALVAREN
                 if (eBrep.EMesh.Mesh != null && !forceRemesh)
                 {
                     // Visualize current mesh
-                    var req = new Conduits.Mesh();
-                    req.SetMesh(eBrep.EMesh.Mesh);
-                    req.Color = Color.DarkRed;
-                    req.Enabled = true;
+                    var meshConduit = new Conduits.Mesh();
+                    meshConduit.SetMesh(eBrep.EMesh.Mesh);
+                    meshConduit.Color = Color.DarkRed;
+                    meshConduit.Enabled = true;
                     doc.Views.Redraw();
                     
                     // Ask if retry meshing on this particular Brep
@@ -161,7 +161,7 @@ namespace ZALVAREN
                     UI.CommandLine.DialogYesNo("Brep already contains a mesh. Replace?", "Yes", "No", true, out newMesh);
 
                     // Disable and redraw fast
-                    req.Enabled = false;
+                    meshConduit.Enabled = false;
                     doc.Views.Redraw();
                     
                     // Old mesh will get replaced with new on in below loop, if this is just set to null.
