@@ -316,17 +316,17 @@ namespace ZALVAREN
                     {
                         // Fallback: the nearest edge is accepted only if the vertex is closer to
                         // it than the edge's start-to-end length.
-                        int minNakedIndex = Array.IndexOf(distances, distances.Min());
+                        int closestEdgeIndex = Array.IndexOf(distances, distances.Min());
                         
                         // Triangular Brep special case: only one edge exists, where both ends 
                         // are on this Brep. Otherwise there would be a naked edge. Accept it
                         // to the matching legde.
                         {
-                            var edge = eBrep.EEdges[minNakedIndex].Edge(doc);
+                            var edge = eBrep.EEdges[closestEdgeIndex].Edge(doc);
                             double edgeDist = edge.PointAtStart.DistanceTo(edge.PointAtEnd);
-                            if (distances[minNakedIndex] < edgeDist)
+                            if (distances[closestEdgeIndex] < edgeDist)
                             {
-                                matchingEdgeIndices.Add(minNakedIndex);
+                                matchingEdgeIndices.Add(closestEdgeIndex);
                             }
                         }
                     }
