@@ -175,40 +175,40 @@ public class EBrep
                     // Result arrays are indexed by the position of the first electrode owning this
                     // region, so results must be stored in the same order as pd.Electrodes.
                     index = es.FindIndex(e => e.regionIds.FindIndex(r => r == regionID) >= 0);
-                    FieldResult fr_ = rd.results.field.electrodes;
+                    FieldResult electrodeResult = rd.results.field.electrodes;
                     // Every array read below is bounds-checked, so shorter or stale result data
                     // simply leaves this block out.
-                    if (index >= 0 && fr_.names.Count > index && fr_.voltage.Count > index && fr_.charge.Count > index && fr_.energy.Count > index)
+                    if (index >= 0 && electrodeResult.names.Count > index && electrodeResult.voltage.Count > index && electrodeResult.charge.Count > index && electrodeResult.energy.Count > index)
                     {
-                        info.Add(indent + $"For the electrode '{fr_.names[index]}':");
-                        info.Add($"{indent}{minus}Voltage: {fr_.voltage[index]}");
-                        info.Add($"{indent}{minus}Total charge: {fr_.charge[index]}");
-                        info.Add($"{indent}{minus}Energy: {fr_.energy[index]}");
+                        info.Add(indent + $"For the electrode '{electrodeResult.names[index]}':");
+                        info.Add($"{indent}{minus}Voltage: {electrodeResult.voltage[index]}");
+                        info.Add($"{indent}{minus}Total charge: {electrodeResult.charge[index]}");
+                        info.Add($"{indent}{minus}Energy: {electrodeResult.energy[index]}");
                     }
                 }
                 // Dielectrics
                 if (ds != null && ds.Count > 0)
                 {
                     index = ds.FindIndex(e => e.regionIds.FindIndex(r => r == regionID) >= 0);
-                    FieldResult fd_ = rd.results.field.dielectrics;
-                    if (index >= 0 && fd_.names.Count > index && fd_.charge.Count > index && fd_.energy.Count > index)
+                    FieldResult dielectricResult = rd.results.field.dielectrics;
+                    if (index >= 0 && dielectricResult.names.Count > index && dielectricResult.charge.Count > index && dielectricResult.energy.Count > index)
                     {
-                        info.Add(indent + $"For the dielectric '{fd_.names[index]}':");
-                        info.Add($"{indent}{minus}Total charge: {fd_.charge[index]}");
-                        info.Add($"{indent}{minus}Energy: {fd_.energy[index]}");
+                        info.Add(indent + $"For the dielectric '{dielectricResult.names[index]}':");
+                        info.Add($"{indent}{minus}Total charge: {dielectricResult.charge[index]}");
+                        info.Add($"{indent}{minus}Energy: {dielectricResult.energy[index]}");
                     }
                 }
                 // Floatings
                 if (fs != null && fs.Count > 0)
                 {
                     index = fs.FindIndex(e => e.regionIds.FindIndex(r => r == regionID) >= 0);
-                    FieldResult ff_ = rd.results.field.floatings;
-                    if (index >= 0 && ff_.names.Count > index && ff_.voltage.Count > index && ff_.charge.Count > index && ff_.energy.Count > index)
+                    FieldResult floatingResult = rd.results.field.floatings;
+                    if (index >= 0 && floatingResult.names.Count > index && floatingResult.voltage.Count > index && floatingResult.charge.Count > index && floatingResult.energy.Count > index)
                     {
-                        info.Add(indent + $"For the floating potential '{ff_.names[index]}':");
-                        info.Add($"{indent}{minus}Voltage: {ff_.voltage[index]}");
-                        info.Add($"{indent}{minus}Total charge: {ff_.charge[index]}");
-                        info.Add($"{indent}{minus}Energy: {ff_.energy[index]}");
+                        info.Add(indent + $"For the floating potential '{floatingResult.names[index]}':");
+                        info.Add($"{indent}{minus}Voltage: {floatingResult.voltage[index]}");
+                        info.Add($"{indent}{minus}Total charge: {floatingResult.charge[index]}");
+                        info.Add($"{indent}{minus}Energy: {floatingResult.energy[index]}");
                     }
                 }
             }
