@@ -1,6 +1,5 @@
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Geometry.Collections;
 using Rhino.FileIO;
 using ZALVAREN.Extensions;
 
@@ -126,9 +125,7 @@ namespace ZALVAREN
                 {
                     case ComponentIndexType.MeshTopologyEdge:
                         type = ProjectionType.VertexToEdge;
-                        MeshTopologyEdgeList TEdges = targetMesh.TopologyEdges;
-
-                        IndexPair topologyVertices = TEdges.GetTopologyVertices(mPointOnOtherMesh.ComponentIndex.Index);
+                        IndexPair topologyVertices = targetMesh.TopologyEdges.GetTopologyVertices(mPointOnOtherMesh.ComponentIndex.Index);
                         VertexEdgeRelation.Edge[0] = topologyVertices.I;
                         VertexEdgeRelation.Edge[1] = topologyVertices.J;
                         VertexEdgeRelation.EdgeCoordinate = mPointOnOtherMesh.EdgeParameter;
