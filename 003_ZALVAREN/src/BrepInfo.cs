@@ -134,7 +134,7 @@ namespace ZALVAREN
                         ZALVAREN.Label.Marker.Add(doc, brepEdgeCurve.PointAt(interval.I.T1), System.Drawing.Color.SandyBrown, "I1", $"eBrep: {enhancedBrep} \neEdge: {e} \nInterval: {interval.I}");
                     }
                 }
-                var mesh = doc.Objects.AddMesh(enhancedBrep.EMesh.Mesh);
+                doc.Objects.AddMesh(enhancedBrep.EMesh.Mesh);
                 foreach (EVertex vertex in enhancedBrep.EMesh.EVertices.Where(v => v.HasTargetEBrep()))
                 {
                     doc.Objects.AddTextDot($"V", vertex.OnParentMesh, attr);
