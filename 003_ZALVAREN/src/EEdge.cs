@@ -49,9 +49,9 @@ public class EEdge
             HashSet<double> groupedMids = new HashSet<double>(eIntervals.Select(x => x.I.Mid));
             // Split points are the ends of all given intervals; pieces whose midpoint equals a
             // given interval's midpoint are already present and are dropped as duplicates.
-            List<double> ps = eIntervals.SelectMany((EInterval e) => { return new double[] { e.I.Min, e.I.Max }; }).ToList();
+            List<double> splitPoints = eIntervals.SelectMany((EInterval e) => { return new double[] { e.I.Min, e.I.Max }; }).ToList();
             EInterval edgeInterval = new EInterval(domain, new List<Guid> { });
-            List<EInterval> missingEIs = edgeInterval.SplitCopy(ps).Where(x => !groupedMids.Contains(x.I.Mid)).ToList();
+            List<EInterval> missingEIs = edgeInterval.SplitCopy(splitPoints).Where(x => !groupedMids.Contains(x.I.Mid)).ToList();
 
             eIntervals.AddRange(missingEIs);
             sum = sum + missingEIs.Sum(x => Math.Abs(x.I.Length));
