@@ -68,7 +68,7 @@ public struct EInterval
     {
         // Maps 0, 1 and 2 or more targets to 1, 2 and 3, so the EIntervalType values must follow
         // this order.
-        return (EIntervalType)Math.Min(TargetBrepObjectIds.Count + 1, 3);
+        return (EIntervalType)Math.Min(TargetBrepObjectIds.Count + 1, (int)EIntervalType.NonManifold);
     }
 
     public bool Write(BinaryArchiveWriter archive)
@@ -90,7 +90,7 @@ public struct EInterval
             throw new BinaryArchiveException($"ZALVAREN {this.GetType().Name} archive format v{version} not compatible with v{ClassVersion}");
         }
         I = new Interval(archive.ReadInterval());
-        TargetBrepObjectIds = archive.ReadGuidArray().ToList(); ;
+        TargetBrepObjectIds = archive.ReadGuidArray().ToList();
 
         return !archive.ReadErrorOccured;
     }

@@ -61,14 +61,12 @@ public class GlueLine
 
       using var reader = new StringReader(str);
 
-      var token = str;
-
       // Fields are split on any run of whitespace; extra fields after the fourth are ignored.
-      var tokens = Regex.Split(token.Trim(), @"\s+");
+      var tokens = Regex.Split(str.Trim(), @"\s+");
 
       if (tokens.Length < 4)
       {
-        Log.Exception("Wrong vertex-edge relation: " + token);
+        Log.Exception("Wrong vertex-edge relation: " + str);
         return false;
       }
 
@@ -143,16 +141,16 @@ public class GlueLine
   /// </summary>
   public List<int> GetDegenerated()
   {
-    var idx = new List<int>();
-    var count = 0;
+    var indices = new List<int>();
+    var index = 0;
 
     foreach (var ve in Data)
     {
-      if (ve.IsDegenerated()) idx.Add(count);
-      count++;
+      if (ve.IsDegenerated()) indices.Add(index);
+      index++;
     }
 
-    return idx;
+    return indices;
   }
 
   /// <summary>
@@ -160,16 +158,16 @@ public class GlueLine
   /// </summary>
   public List<int> GetInvalidVertexEdgeRelations(List<int[]> allEdges)
   {
-    var idx = new List<int>();
-    var count = 0;
+    var indices = new List<int>();
+    var index = 0;
 
     foreach (var veRel in Data)
     {
-      if (!allEdges.Any(e => { return veRel.IsEdge(e); })) idx.Add(count);
-      count++;
+      if (!allEdges.Any(e => { return veRel.IsEdge(e); })) indices.Add(index);
+      index++;
     }
 
-    return idx;
+    return indices;
   }
 
   /// <summary>
@@ -280,9 +278,9 @@ public class GlueLine
     archive.WriteInt(PatchTo);
     archive.WriteInt(Data.Count);
 
-    foreach (var vefData in Data)
+    foreach (var relation in Data)
     {
-      vefData.Write(archive);
+      relation.Write(archive);
     }
 
     return !archive.WriteErrorOccured;
@@ -290,10 +288,10 @@ public class GlueLine
 
   public bool Read(BinaryArchiveReader archive)
   {
-    var V = archive.ReadVersion();
+    var version = archive.ReadVersion();
     
-    if (V != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
-      $"ZALVAREN {this.GetType().Name} archive format v{V} not compatible with v{ClassVersion}");
+    if (version != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
+      $"ZALVAREN {this.GetType().Name} archive format v{version} not compatible with v{ClassVersion}");
 
     PatchFrom = archive.ReadInt();
     PatchTo = archive.ReadInt();

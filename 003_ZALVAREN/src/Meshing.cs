@@ -148,10 +148,10 @@ namespace ZALVAREN
                 if (eBrep.EMesh.Mesh != null && !forceRemesh)
                 {
                     // Visualize current mesh
-                    var req = new Conduits.Mesh();
-                    req.SetMesh(eBrep.EMesh.Mesh);
-                    req.Color = Color.DarkRed;
-                    req.Enabled = true;
+                    var meshConduit = new Conduits.Mesh();
+                    meshConduit.SetMesh(eBrep.EMesh.Mesh);
+                    meshConduit.Color = Color.DarkRed;
+                    meshConduit.Enabled = true;
                     doc.Views.Redraw();
                     
                     // Ask if retry meshing on this particular Brep
@@ -161,7 +161,7 @@ namespace ZALVAREN
                     UI.CommandLine.DialogYesNo("Brep already contains a mesh. Replace?", "Yes", "No", true, out newMesh);
 
                     // Disable and redraw fast
-                    req.Enabled = false;
+                    meshConduit.Enabled = false;
                     doc.Views.Redraw();
                     
                     // Old mesh will get replaced with new on in below loop, if this is just set to null.
@@ -316,17 +316,17 @@ namespace ZALVAREN
                     {
                         // Fallback: the nearest edge is accepted only if the vertex is closer to
                         // it than the edge's start-to-end length.
-                        int minNakedIndex = Array.IndexOf(distances, distances.Min());
+                        int closestEdgeIndex = Array.IndexOf(distances, distances.Min());
                         
                         // Triangular Brep special case: only one edge exists, where both ends 
                         // are on this Brep. Otherwise there would be a naked edge. Accept it
                         // to the matching legde.
                         {
-                            var edge = eBrep.EEdges[minNakedIndex].Edge(doc);
+                            var edge = eBrep.EEdges[closestEdgeIndex].Edge(doc);
                             double edgeDist = edge.PointAtStart.DistanceTo(edge.PointAtEnd);
-                            if (distances[minNakedIndex] < edgeDist)
+                            if (distances[closestEdgeIndex] < edgeDist)
                             {
-                                matchingEdgeIndices.Add(minNakedIndex);
+                                matchingEdgeIndices.Add(closestEdgeIndex);
                             }
                         }
                     }
@@ -385,7 +385,7 @@ namespace ZALVAREN
                                 $"{eEdge} \n\n" +
                                 $"Interval end:   \n{eInterval}", layerIndex);
                             iInterval++;
-                        };
+                        }
                         iEdge++;
                     }
                 }
