@@ -550,7 +550,7 @@ namespace ZALVAREN
         /// sample before it and the first in sample after it, or to the curve end when it touches
         /// index 0 or the last index.
         /// </summary>
-        public bool ExtractConformingItervals(Curve curve, List<(double, bool)> parameters, out List<Interval> inIntervals, out List<Interval> outIntervals)
+        public bool ExtractConformingIntervals(Curve curve, List<(double, bool)> parameters, out List<Interval> inIntervals, out List<Interval> outIntervals)
         {
             inIntervals = new List<Interval>();
             outIntervals = new List<Interval>();
@@ -832,7 +832,7 @@ namespace ZALVAREN
                     var conformingIntervals = new List<Interval>();
                     foreach (var erParameter in edgeCurveParameterRegions)
                     {
-                        ExtractConformingItervals(edgeCurve.Item2.EdgeCurve, erParameter, out var inIntervals, out var outIntervals);
+                        ExtractConformingIntervals(edgeCurve.Item2.EdgeCurve, erParameter, out var inIntervals, out var outIntervals);
                         if (!CheckSingularIntervalCurve(edgeCurve.Item2.EdgeCurve, clBrep.Value[i], inIntervals))
                         {
                             conformingIntervals.AddRange(inIntervals);

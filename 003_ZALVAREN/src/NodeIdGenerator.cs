@@ -16,7 +16,7 @@ namespace ZALVAREN
         /// Node ID lenght in number of digits. Required for generating node IDs globally unique.
         /// Le.g., if node IDs range from 1 to 20, then vertex IDs will be between 10 and 200.
         /// </summary>
-        private int nodeIdLenght_ = -1;
+        private int nodeIdLength_ = -1;
         
         /// <summary>
         /// Region factor to generate region IDs with enough spacing to then add the node index
@@ -44,19 +44,19 @@ namespace ZALVAREN
                     // Digit count of the count itself, e.g. 250 topology vertices gives 3. A brep
                     // with no region ID adds no entry, so later brep indices shift against
                     // regionIds_.
-                    var nNodeIdLenght = $"{b.EMesh.Mesh.TopologyVertices.Count()}".Count();
-                    nodeIdLenght_ = Math.Max(nodeIdLenght_, nNodeIdLenght);
+                    var nNodeIdLength = $"{b.EMesh.Mesh.TopologyVertices.Count()}".Count();
+                    nodeIdLength_ = Math.Max(nodeIdLength_, nNodeIdLength);
                 }
                 else Log.Error($"Enhanced brep '{b}' has not been added to the analysis data yet.");
             }
             // shift by one digit in real ID, to avoid missing IDs
-            nodeIdLenght_ += 1;
+            nodeIdLength_ += 1;
 
             // Factor for the brep ID to multiply by, es: brepIdFactor=1000 for 100<nodeIDs<999
             brepFactor_ = 1;
             // Worked example: largest count 250 gives length 3, plus one gives 4, so the factor is
             // 10000 and region 7, node 12 becomes 70012.
-            for (var i = 0; i < nodeIdLenght_; i++)
+            for (var i = 0; i < nodeIdLength_; i++)
                 brepFactor_ *= 10;
         }
         
