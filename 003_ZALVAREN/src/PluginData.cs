@@ -390,16 +390,16 @@ namespace ZALVAREN
     {
       var success = false;
 
-      var flo = Electrodes.Find(ele => ele.id == idElectrode);
+      var electrode = Electrodes.Find(ele => ele.id == idElectrode);
       var diel = Dielectrics.Find(ele => ele.id == idDielectric);
 
-      if (flo != null && diel != null)
+      if (electrode != null && diel != null)
       {
         success = true;
         // The set is a snapshot taken before the loop, so duplicates inside the electrode's own
         // region list are each appended.
         System.Collections.Generic.HashSet<int> regionIdsDiel = new(diel.regionIds);
-        foreach (int reg in flo.regionIds)
+        foreach (int reg in electrode.regionIds)
         {
           if (!regionIdsDiel.Contains(reg))
           {
