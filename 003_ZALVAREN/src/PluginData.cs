@@ -267,7 +267,7 @@ namespace ZALVAREN
     /// <returns> False if ID was not found, True otherwise </returns>
     public bool SetElectrodeRegions(int id, List<int> regionIds)
     {
-      Electrode ele = Electrodes.FirstOrDefault(diel => diel.id == id);
+      Electrode ele = Electrodes.FirstOrDefault(ele => ele.id == id);
       if (ele == null)
       {
         Log.Error($"Could not find electrode with id {id}");
@@ -289,7 +289,7 @@ namespace ZALVAREN
     /// <returns> False if ID was not found, True otherwise </returns>
     public bool SetFloatingRegions(int id, List<int> regionIds)
     {
-      Floating fl = Floatings.FirstOrDefault(diel => diel.id == id);
+      Floating fl = Floatings.FirstOrDefault(fl => fl.id == id);
       if (fl == null)
       {
         Log.Error($"Could not find floating with id {id}");
@@ -356,8 +356,8 @@ namespace ZALVAREN
     {
       var success = false;
 
-      var flo = Floatings.Find(ele => ele.id == idFloating);
-      var diel = Dielectrics.Find(ele => ele.id == idDielectric);
+      var flo = Floatings.Find(fl => fl.id == idFloating);
+      var diel = Dielectrics.Find(diel => diel.id == idDielectric);
 
       if (flo != null && diel != null)
       {
@@ -391,7 +391,7 @@ namespace ZALVAREN
       var success = false;
 
       var electrode = Electrodes.Find(ele => ele.id == idElectrode);
-      var diel = Dielectrics.Find(ele => ele.id == idDielectric);
+      var diel = Dielectrics.Find(diel => diel.id == idDielectric);
 
       if (electrode != null && diel != null)
       {
@@ -522,7 +522,7 @@ namespace ZALVAREN
       // As with dielectrics, this swaps in a new list; earlier references taken from Floatings
       // stay on the old one.
       AnalysisData.esProblem.floatings =
-          Floatings.Where(ele => ele.id != id).ToList();
+          Floatings.Where(fl => fl.id != id).ToList();
       return (countPre != Floatings.Count);
     }
 
