@@ -167,9 +167,9 @@ public class GridData
 
   public bool Read(BinaryArchiveReader archive)
   {
-    var V = archive.ReadVersion();
-    if (V != ClassVersion) throw new BinaryArchiveException(
-      $"ZALVAREN {GetType().Name} archive format v{V} not compatible with v{ClassVersion}");
+    var archiveVersion = archive.ReadVersion();
+    if (archiveVersion != ClassVersion) throw new BinaryArchiveException(
+      $"ZALVAREN {GetType().Name} archive format v{archiveVersion} not compatible with v{ClassVersion}");
 
     dimWorld = archive.ReadInt();
     numNodes = archive.ReadInt();

@@ -117,12 +117,12 @@ public partial class Settings
 
   public bool Read(Rhino.FileIO.BinaryArchiveReader archive)
   {
-    var V = archive.ReadVersion();
+    var archiveVersion = archive.ReadVersion();
     
     // A mismatched version throws instead of returning false, so callers must catch
     // BinaryArchiveException.
-    if (V != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
-      $"ZALVAREN {this.GetType().Name} archive format v{V} not compatible with v{ClassVersion}");
+    if (archiveVersion != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
+      $"ZALVAREN {this.GetType().Name} archive format v{archiveVersion} not compatible with v{ClassVersion}");
     
     var yaml = archive.ReadString();
     FromYAML(yaml);
