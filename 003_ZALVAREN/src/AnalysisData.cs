@@ -176,8 +176,7 @@ namespace ZALVAREN
         public string ToYAML()
         {
             var options = YamlSerializerOptions.Standard;
-            var yaml = YamlSerializer.SerializeToString(this, options: options);
-            return yaml;
+            return YamlSerializer.SerializeToString(this, options: options);
         }
 
         public bool Write(BinaryArchiveWriter archive)

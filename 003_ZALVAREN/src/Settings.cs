@@ -94,8 +94,7 @@ public partial class Settings
   public string ToYAML()
   {
     var option = YamlSerializerOptions.Standard;
-    string yaml = YamlSerializer.SerializeToString(this, option);
-    return yaml;
+    return YamlSerializer.SerializeToString(this, option);
   }
 
   public void FromYAML(string yaml)

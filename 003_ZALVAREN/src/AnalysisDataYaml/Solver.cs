@@ -28,8 +28,7 @@ namespace ZALVAREN.AnalysisDataYaml
         public override string ToString()
         {
             // The summary leaves out type, so two solvers differing only in type print alike.
-            string str = $"rTol={this.rtol}, aTol={this.atol}, maxIter={this.maxIter}, verbose={this.verbose}";
-            return str;
+            return $"rTol={this.rtol}, aTol={this.atol}, maxIter={this.maxIter}, verbose={this.verbose}";
         }
     }
 

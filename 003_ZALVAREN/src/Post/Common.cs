@@ -398,8 +398,7 @@ public static class Tools
             // The normalised value is snapped to the nearest step, giving banded colours instead
             // of a smooth gradient.
             arg = Extensions.Comparer.ClosestTo(colorSteps, arg);
-            Color[] cs = colors.ToArray();
-            color = ZALVAREN.UI.Color.Interpolate(arg, cs);
+            color = ZALVAREN.UI.Color.Interpolate(arg, colors.ToArray());
         }
         else
         {

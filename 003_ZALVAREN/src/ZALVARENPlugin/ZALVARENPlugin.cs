@@ -42,8 +42,7 @@ namespace ZALVARENPlugin
         /// <param name="collection"></param>
         protected override void ObjectPropertiesPages(ObjectPropertiesPageCollection collection)
         {
-            var ZALVARENPropertiesPage = new PropertiesPage("ZALVAREN.Resources.Icons.ZALVARENPropertiesPage.ico");
-            collection.Add(ZALVARENPropertiesPage);
+            collection.Add(new PropertiesPage("ZALVAREN.Resources.Icons.ZALVARENPropertiesPage.ico"));
         }
 
         /// <summary>
