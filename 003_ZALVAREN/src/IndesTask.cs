@@ -183,7 +183,7 @@ namespace ZALVAREN
                     rd.results = tempRd.results;
 
                     // Check return status of analysis
-                    if (rd.results.info.status == 0){
+                    if (rd.results.info.status == (int)ResultCodes.Status.SUCCESS){
                         Log.Info("Analysis completed sucessfully");
                     } else {
                         Log.Info("Analysis failed");
@@ -237,7 +237,7 @@ namespace ZALVAREN
                     rd.results = tempRd.results;
 
                     // Check return status of analysis
-                    if (rd.results.info.status == 0)
+                    if (rd.results.info.status == (int)ResultCodes.Status.SUCCESS)
                     {
                         Log.Info("Analysis completed sucessfully");
                     }
