@@ -92,8 +92,8 @@ namespace ZALVAREN.Extensions
                 // the lower match index.
                 int argmin = matches.Select((x, i) => (x.Item3, i)).Min().i;
                 int curve = matches[argmin].Item1;
-                double paramater = matches[argmin].Item2;
-                it = (curve, paramater);
+                double parameter = matches[argmin].Item2;
+                it = (curve, parameter);
             }
             else
             {
@@ -119,8 +119,8 @@ namespace ZALVAREN.Extensions
             {
                 var res = matches.Select(x => (x, x.Item3)).OrderBy(x => x.Item2).First().Item1;
                 int curve = res.Item1;
-                double paramater = res.Item2;
-                it = (curve, paramater);
+                double parameter = res.Item2;
+                it = (curve, parameter);
             }
             else
             {
