@@ -44,7 +44,7 @@ public static class Decision
   {
     doc.Objects.UnselectAll();
     List<RhinoObject> objs = brepIds.Select(i => doc.Objects.FindId(i)).ToList();
-    int num = 0;
+    int labelCount = 0;
     List<Guid> labels = new List<Guid>();
 
     foreach (RhinoObject obj in objs)
@@ -55,9 +55,9 @@ public static class Decision
       {
         obj.Highlight(true);
         Brep brep = (Brep)obj.Geometry;
-        labels.Add(Utilities.AddBrepLabel(brepLabels[num], brep, doc));
+        labels.Add(Utilities.AddBrepLabel(brepLabels[labelCount], brep, doc));
 
-        num++;
+        labelCount++;
       }
     }
 
@@ -255,23 +255,23 @@ public static class Decision
     Boolean bZoomSelected = true;
     while (brepIds.Count > 2)
     {
-      int num = GetUserFeedback(brepIds, brepLabels, message, options, doc, bZoomSelected);
-      if (num == -1)
+      int chosen = GetUserFeedback(brepIds, brepLabels, message, options, doc, bZoomSelected);
+      if (chosen == -1)
       { // cancel requested.
         break;
       }
-      else if (num == options.Count() - 1)
+      else if (chosen == options.Count() - 1)
       { //else if 'zoom to segment': display only 3d segment
         if (bZoomSelected)
         {
           doc.Views.ActiveView.ActiveViewport.ZoomBoundingBox(bb);
           bZoomSelected = false;
-          options[num] = "Zoom to surfaces";
+          options[chosen] = "Zoom to surfaces";
         }
         else
         {
           bZoomSelected = true;
-          options[num] = "Zoom to segment";
+          options[chosen] = "Zoom to segment";
         }
 
       }
@@ -279,9 +279,9 @@ public static class Decision
       {
         // The three lists are removed at the same index to keep ids, letters and options aligned.
         // Letters are not reassigned, so the remaining labels keep their original letters.
-        brepIds.RemoveAt(num);
-        brepLabels.RemoveAt(num);
-        options.RemoveAt(num);
+        brepIds.RemoveAt(chosen);
+        brepLabels.RemoveAt(chosen);
+        options.RemoveAt(chosen);
       }
     }
 
@@ -301,10 +301,10 @@ public static class Decision
     brepIds.Add(brepId);
     List<string> brepLabels = GetBrepLabels(1);
     List<string> options = new List<string>() { "Yes", "No", "All" };
-    int num = GetUserFeedback(brepIds, brepLabels, message, options, doc);
+    int chosen = GetUserFeedback(brepIds, brepLabels, message, options, doc);
 
     Result result = Result.No;
-    switch (num)
+    switch (chosen)
     {
       case -1: // cancel requested.
         result = Result.Cancel;
@@ -384,18 +384,18 @@ public static class Decision
 
     string message = "Intervals of type " + type.ToString() + ". Select wrong interval or cancel inspection:";
     string message_ = "Which surface shall be removed?";
-    int num = 0;
-    while (num != -1)
+    int intervalIndex = 0;
+    while (intervalIndex != -1)
     {
       // Failure or cancel of the interval prompt ends the whole inspection.
-      if (CommandLine.Option(message, labels.ToArray(), null, 0, out num) != Rhino.Commands.Result.Success)
+      if (CommandLine.Option(message, labels.ToArray(), null, 0, out intervalIndex) != Rhino.Commands.Result.Success)
       {
-        num = -1;
+        intervalIndex = -1;
         break;
       }
       else
       {
-        ConformEdges.ComparativeEInterval compEInterval = cIntervalData[num];
+        ConformEdges.ComparativeEInterval compEInterval = cIntervalData[intervalIndex];
         List<Guid> brepIds = compEInterval.allEBrepIds.ToList();
         List<string> currLabels = GetBrepLabels(brepIds.Count);
 
@@ -453,20 +453,20 @@ public static class Decision
     doc.Views.ActiveView.ActiveViewport.ZoomExtentsSelected();
 
     string message = "Select intervals for joining (press Enter when done):";
-    int num = 0;
+    int intervalIndex = 0;
     List<ConformEdges.ComparativeEInterval> selectedEIntervals = new List<ConformEdges.ComparativeEInterval>();
     List<string> selectedLabels = new List<string>();
-    while (num != -1)
+    while (intervalIndex != -1)
     {
       // Default -1 lets Enter end selection; a failed prompt asks for confirmation before exiting.
-      if (CommandLine.Option(message, labels.ToArray(), null, -1, out num) != Rhino.Commands.Result.Success)
+      if (CommandLine.Option(message, labels.ToArray(), null, -1, out intervalIndex) != Rhino.Commands.Result.Success)
       {
         // Set to 0 so that, if the user declines to exit, the loop condition still holds and
         // prompting continues.
-        num = 0;
+        intervalIndex = 0;
         if (CommandLine.DialogYesNo("Do you want to exit?", false))
         {
-          num = -1;
+          intervalIndex = -1;
           break;
         }
         else
@@ -475,16 +475,16 @@ public static class Decision
         }
       } //cancel requested
 
-      if (num > -1)
+      if (intervalIndex > -1)
       {
-        selectedLabels.Add(labels[num]);
-        selectedEIntervals.Add(cIntervalData[num]);
-        cIntervalData.RemoveAt(num);
+        selectedLabels.Add(labels[intervalIndex]);
+        selectedEIntervals.Add(cIntervalData[intervalIndex]);
+        cIntervalData.RemoveAt(intervalIndex);
         // Index into labelIds before its RemoveAt, so the marker that is deleted matches the
         // removed interval.
-        doc.Objects.Delete(labelIds[num], true);
-        labelIds.RemoveAt(num);
-        labels.RemoveAt(num);
+        doc.Objects.Delete(labelIds[intervalIndex], true);
+        labelIds.RemoveAt(intervalIndex);
+        labels.RemoveAt(intervalIndex);
         doc.Views.Redraw();
       }
     }
