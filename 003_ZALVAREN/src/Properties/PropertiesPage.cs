@@ -78,7 +78,7 @@ class
         StringBuilder rtf = new();
         // Two texts are built in parallel: an RTF one and a plain one; only the plain text reaches
         // the control.
-        StringBuilder rtf2 = new();
+        StringBuilder plainText = new();
         rtf.Append("{\\rtf1\\ansi ");
         rtf.AppendLine("\\fs16 \\b\\ul ZALVAREN object properties \\ul0\\b0 \\par");
 
@@ -87,7 +87,7 @@ class
         foreach (RhinoObject o in e.Objects)
         {
             rtf.AppendLine($"\\b Object #{i} \\b0:  \\par");
-            rtf2.AppendLine($"Object #{i}");
+            plainText.AppendLine($"Object #{i}");
 
             //name
             string name = o.Attributes.Name;
@@ -95,7 +95,7 @@ class
             if (name != null && name.Length > 0)
             {
                 rtf.AppendLine($"  Name: {name}\\par");
-                rtf2.AppendLine($"Name: {name}");
+                plainText.AppendLine($"Name: {name}");
             }
 
             // general ZALVAREN UserData of the object
@@ -103,16 +103,16 @@ class
             if (sv != null)
             {
                 rtf.AppendLine($"General: {sv}\\par");
-                rtf2.AppendLine($"General: {sv}");
+                plainText.AppendLine($"General: {sv}");
             }
 
             // specific settings
             if (o.Geometry is Brep && o.Geometry.UserData.ZALVARENBrep() is BrepUserData sv2)
             {
                 rtf.Append($"  {sv2.Info("\\par", "\\tab ", p.Data)}\\par");
-                rtf2.Append($"{sv2.Info("\n", "", p.Data)}");
-                rtf2.Append("\n");
-                rtf2.Append("\n");
+                plainText.Append($"{sv2.Info("\n", "", p.Data)}");
+                plainText.Append("\n");
+                plainText.Append("\n");
             }
 
             // ZALVAREN object data
@@ -120,8 +120,8 @@ class
             {
                 rtf.AppendLine($"  Name: {so.Name}\\par");
                 rtf.AppendLine($"  Type: {so.Type}\\par");
-                rtf2.AppendLine($"  Name: {so.Name}");
-                rtf2.AppendLine($"  Type: {so.Type}");
+                plainText.AppendLine($"  Name: {so.Name}");
+                plainText.AppendLine($"  Type: {so.Type}");
 
             }
             i++;
@@ -130,7 +130,7 @@ class
 
         // control_ is created through PageControl, so it is expected to exist before the page is
         // updated.
-        control_.Text = rtf2.ToString();
+        control_.Text = plainText.ToString();
         control_.Update();
     }
 }
