@@ -51,10 +51,10 @@ class
 
         layout.Add(label);
         // A 1-pixel gray panel acts as a horizontal separator line.
-        Panel l = new Panel();
-        l.Height = 1;
-        l.BackgroundColor = Eto.Drawing.Colors.Gray;
-        layout.AddSeparateRow(l);
+        Panel separator = new Panel();
+        separator.Height = 1;
+        separator.BackgroundColor = Eto.Drawing.Colors.Gray;
+        layout.AddSeparateRow(separator);
         layout.AddSeparateRow(xscale: true, yscale: true, controls: new Control[] { element });
 
         Content = layout;
