@@ -120,7 +120,7 @@ internal static class ResultTypeTraits
 
     public static ResultType Type(int id) => (ResultType)id;
 
-    public static int Tag(ResultType et) => (int)et;
+    public static int Tag(ResultType type) => (int)type;
 
     /// <summary>
     /// Only ELECTRICFIELD is a three-component vector; every other kind, including unknown ones,
@@ -145,10 +145,10 @@ internal static class ResultTypeTraits
     /// Voltage and charge values belong to elements (mesh faces), while field and domain voltage
     /// belong to nodes (vertices); unknown kinds default to elements.
     /// </summary>
-    public static ResultEntity Entity(ResultType et)
+    public static ResultEntity Entity(ResultType type)
     {
         ResultEntity entity = ResultEntity.NODE;
-        switch (et)
+        switch (type)
         {
             case ResultType.VOLTAGE:
             case ResultType.CHARGEIN:
