@@ -182,15 +182,15 @@ namespace ZALVAREN.UI
                 }
                 else if (specialOption.String != null)
                 {
-                    var resO = specialOption.String;
+                    var text = specialOption.String;
                     var go2 = new GetString();
-                    go2.SetDefaultString(resO);
+                    go2.SetDefaultString(text);
                     go2.SetCommandPrompt(specialOption.Prompt);
                     // A literal string allows spaces; if nothing is typed, the previous value is
                     // kept.
                     if (go2.GetLiteralString() == GetResult.String)
-                        resO = go2.StringResult();
-                    specialOption.String = resO;
+                        text = go2.StringResult();
+                    specialOption.String = text;
                     res = go2.CommandResult();
                 }
             }
