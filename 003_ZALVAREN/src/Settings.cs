@@ -94,8 +94,7 @@ public partial class Settings
   public string ToYAML()
   {
     var option = YamlSerializerOptions.Standard;
-    string yaml = YamlSerializer.SerializeToString(this, option);
-    return yaml;
+    return YamlSerializer.SerializeToString(this, option);
   }
 
   public void FromYAML(string yaml)
@@ -117,12 +116,12 @@ public partial class Settings
 
   public bool Read(Rhino.FileIO.BinaryArchiveReader archive)
   {
-    var V = archive.ReadVersion();
+    var archiveVersion = archive.ReadVersion();
     
     // A mismatched version throws instead of returning false, so callers must catch
     // BinaryArchiveException.
-    if (V != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
-      $"ZALVAREN {this.GetType().Name} archive format v{V} not compatible with v{ClassVersion}");
+    if (archiveVersion != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
+      $"ZALVAREN {this.GetType().Name} archive format v{archiveVersion} not compatible with v{ClassVersion}");
     
     var yaml = archive.ReadString();
     FromYAML(yaml);
