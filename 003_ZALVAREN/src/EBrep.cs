@@ -101,7 +101,7 @@ public class EBrep
             BrepEdge brep_e = eEdge.Edge(doc);
             // The match uses the vertex tolerance, so a parameter near the shared end of two
             // neighbouring intervals can add vertices for both.
-            if (eInterval.I.IncludesParameterExtended(brep_e.EdgeCurve, eEdgeParam, Tolerance.VertexIterval))
+            if (eInterval.I.IncludesParameterExtended(brep_e.EdgeCurve, eEdgeParam, Tolerance.VertexInterval))
             {
                 foreach (Guid id in eInterval.TargetBrepObjectIds)
                 {

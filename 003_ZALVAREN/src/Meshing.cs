@@ -254,7 +254,7 @@ namespace ZALVAREN
             // Find all naked vertices in EMesh and check to which edge they belong
             foreach (EBrep eBrep in enhancedBreps)
             {
-                eBrep.Tolerance.VertexIterval = vertexIntervalTolerance;
+                eBrep.Tolerance.VertexInterval = vertexIntervalTolerance;
 
                 Log.Trace("Brep " + eBrep.ToString(), 1);
                 Log.Trace("with mesh: " + eBrep.EMesh.Info(", "), 1);

@@ -15,7 +15,7 @@ public class Tolerance
   /// <summary>
   /// Distance within which a vertex counts as lying on an edge interval.
   /// </summary>
-  public double VertexIterval { get; set; } = 1E-8;
+  public double VertexInterval { get; set; } = 1E-8;
 
   public Tolerance()
   {
@@ -31,13 +31,13 @@ public class Tolerance
 
   public override string ToString()
   {
-    return $"vertex interval tolerance: {VertexIterval}";
+    return $"vertex interval tolerance: {VertexInterval}";
   }
 
   public bool Write(BinaryArchiveWriter archive)
   {
     archive.WriteVersion(ClassVersion);
-    archive.WriteDouble(VertexIterval);
+    archive.WriteDouble(VertexInterval);
     return !archive.WriteErrorOccured;
   }
 
@@ -46,7 +46,7 @@ public class Tolerance
     var archiveVersion = archive.ReadVersion();
     if (archiveVersion != ClassVersion) throw new BinaryArchiveException(
       $"ZALVAREN {GetType().Name} archive format v{archiveVersion} not compatible with v{ClassVersion}");
-    VertexIterval = archive.ReadDouble();
+    VertexInterval = archive.ReadDouble();
     return !archive.ReadErrorOccured;
   }
 }
