@@ -55,13 +55,13 @@ namespace ZALVAREN.Commands
 
             doc.Views.Redraw();
 
-            int[] electrodeIds = zalvarenPlugin.Data.Dielectrics.Select(d => d.id).ToArray();
-            string[] electrodeNames = zalvarenPlugin.Data.Dielectrics.Select(d => d.name).ToArray();
+            int[] dielectricIds = zalvarenPlugin.Data.Dielectrics.Select(d => d.id).ToArray();
+            string[] dielectricNames = zalvarenPlugin.Data.Dielectrics.Select(d => d.name).ToArray();
 
             int option = 0;
             // A cancelled dielectric prompt skips the orientation prompts and ends the command
             // after the highlights are cleared.
-            rc = CommandLine.Option($"Add ZALVAREN surfaces ({string.Join(", ", regionIds.ToArray())}) to dielectric", electrodeNames, 0, out option);
+            rc = CommandLine.Option($"Add ZALVAREN surfaces ({string.Join(", ", regionIds.ToArray())}) to dielectric", dielectricNames, 0, out option);
 
             // Unknown is left out so every assigned surface gets an explicit direction.
             List<EBrepOrientation> allowOrientations = new List<EBrepOrientation> { EBrepOrientation.Inward, EBrepOrientation.Outward };
@@ -91,7 +91,7 @@ namespace ZALVAREN.Commands
 
             doc.Views.Redraw();
             if (!Tools.ToBool(rc)) return Log.Result(rc);
-            int id = electrodeIds[option];
+            int id = dielectricIds[option];
             bool ok = zalvarenPlugin.Data.AssignRegionsToDielectric(id, regionIds, orientations);
 
             Log.Info($"Dielectric {zalvarenPlugin.Data.Dielectrics[option]}");
