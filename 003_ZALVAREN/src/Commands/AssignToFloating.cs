@@ -52,13 +52,13 @@ namespace ZALVAREN.Commands
 
             doc.Views.Redraw();
 
-            int[] electrodeIds = zalvarenPlugin.Data.Floatings.Select(e => e.id).ToArray();
-            string[] electrodeNames = zalvarenPlugin.Data.Floatings.Select(e => e.name).ToArray();
+            int[] ids = zalvarenPlugin.Data.Floatings.Select(e => e.id).ToArray();
+            string[] names = zalvarenPlugin.Data.Floatings.Select(e => e.name).ToArray();
 
             int option = 0;
-            // The option index matches positions in electrodeIds and electrodeNames, both built
+            // The option index matches positions in ids and names, both built
             // from Floatings in the same order.
-            rc = CommandLine.Option($"Add ZALVAREN surfaces {string.Join(", ", regionIds.ToArray())} to", electrodeNames, 0, out option);
+            rc = CommandLine.Option($"Add ZALVAREN surfaces {string.Join(", ", regionIds.ToArray())} to", names, 0, out option);
             // Highlights are cleared before the result is checked, so a cancelled prompt does not
             // leave surfaces highlighted.
             foreach (var objRef in objRefsValid)
@@ -70,7 +70,7 @@ namespace ZALVAREN.Commands
 
             if (!rc.ToBool()) return Log.Result(rc);
 
-            int id = electrodeIds[option];
+            int id = ids[option];
             bool ok = zalvarenPlugin.Data.AssignRegionsToFloating(id, regionIds);
 
             Log.Info($"Floating {zalvarenPlugin.Data.Floatings[option]}");
@@ -84,17 +84,17 @@ namespace ZALVAREN.Commands
 
                 if (isDialectric)
                 {
-                    electrodeIds = zalvarenPlugin.Data.Dielectrics.Select(e => e.id).ToArray();
-                    electrodeNames = zalvarenPlugin.Data.Dielectrics.Select(e => e.name).ToArray();
+                    ids = zalvarenPlugin.Data.Dielectrics.Select(e => e.id).ToArray();
+                    names = zalvarenPlugin.Data.Dielectrics.Select(e => e.name).ToArray();
 
                     option = 0;
-                    rc = CommandLine.Option("Pick dielectric ", electrodeNames, 0, out option);
+                    rc = CommandLine.Option("Pick dielectric ", names, 0, out option);
                     if (!rc.ToBool()) return Log.Result(rc);
 
-                    int dId = electrodeIds[option];
+                    int dId = ids[option];
                     ok = zalvarenPlugin.Data.AddFloatingToDielectric(id, dId);
 
-                    Log.Info($"Dielectric {electrodeNames[option]} id={dId}");
+                    Log.Info($"Dielectric {names[option]} id={dId}");
                     rc = ok.ToResult();
                 }
             }
