@@ -86,11 +86,11 @@ namespace ZALVAREN.Commands
             if (ok)
             {
                 // The dielectric question is asked only when the assignment succeeded.
-                bool isDialectric = true;
-                rc = CommandLine.DialogYesNo("Is this electrode part of a dielectric?", "Yes", "No", true, out isDialectric);
+                bool isDielectric = true;
+                rc = CommandLine.DialogYesNo("Is this electrode part of a dielectric?", "Yes", "No", true, out isDielectric);
                 if (!rc.ToBool()) return Log.Result(rc);
 
-                if (isDialectric)
+                if (isDielectric)
                 {
                     // The electrode arrays are reused for the dielectric list; id still holds the
                     // chosen electrode.

@@ -78,11 +78,11 @@ namespace ZALVAREN.Commands
             // The dielectric question is asked only when the assignment succeeded.
             if (ok)
             {
-                bool isDialectric = true;
-                rc = CommandLine.DialogYesNo("Is this floating potential part of a dielectric?", "Yes", "No", true, out isDialectric);
+                bool isDielectric = true;
+                rc = CommandLine.DialogYesNo("Is this floating potential part of a dielectric?", "Yes", "No", true, out isDielectric);
                 if (!rc.ToBool()) return Log.Result(rc);
 
-                if (isDialectric)
+                if (isDielectric)
                 {
                     ids = zalvarenPlugin.Data.Dielectrics.Select(e => e.id).ToArray();
                     names = zalvarenPlugin.Data.Dielectrics.Select(e => e.name).ToArray();
