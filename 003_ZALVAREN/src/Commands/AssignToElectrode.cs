@@ -110,7 +110,7 @@ namespace ZALVAREN.Commands
 
             // The returned result is built from ok, not from rc, so a failed dielectric link
             // reports failure.
-            rc = ((Boolean)ok).ToResult();
+            rc = ok.ToResult();
             return Log.Result(ok);
         }
 
