@@ -78,15 +78,15 @@ namespace ZALVAREN.Commands
 
             // The remaining list is logged even after a failed removal, showing the user the
             // current state of the model.
-            var list1 = plugin.Data.Dielectrics.Select(obj => obj.ToString()).ToList();
-            if (list1.Count == 0)
+            var remainingDielectrics = plugin.Data.Dielectrics.Select(obj => obj.ToString()).ToList();
+            if (remainingDielectrics.Count == 0)
             {
                 Log.Info("No dielectric materials in the model");
             }
             else
             {
                 Log.Info("Dielectric materials left in the model:");
-                foreach (var item in list1)
+                foreach (var item in remainingDielectrics)
                 {
                     Log.Info("- " + item);
                 }

@@ -76,15 +76,15 @@ namespace ZALVAREN.Commands
 
             // The remaining electrodes are listed whatever the outcome, so the user sees the
             // resulting state.
-            var list1 = plugin.Data.Electrodes.Select(obj => obj.ToString()).ToList();
-            if (list1.Count == 0)
+            var remainingElectrodes = plugin.Data.Electrodes.Select(obj => obj.ToString()).ToList();
+            if (remainingElectrodes.Count == 0)
             {
                 Log.Info("No electrodes in the model");
             }
             else
             {
                 Log.Info("Electrodes left in the model:");
-                foreach (var item in list1)
+                foreach (var item in remainingElectrodes)
                 {
                     Log.Info("- " + item);
                 }
