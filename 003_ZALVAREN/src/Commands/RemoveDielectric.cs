@@ -68,7 +68,7 @@ namespace ZALVAREN.Commands
 
             // Success is set only if RemoveAt does not throw; any exception is logged and turned
             // into Failure instead of propagating.
-            try { plugin.Data.Dielectrics.RemoveAt(index); result = Result.Success; result = Result.Success; }
+            try { plugin.Data.Dielectrics.RemoveAt(index); result = Result.Success; }
             catch (Exception ex) { Log.Error(ex.Message); result = Result.Failure; }
 
             if (result == Result.Success)
