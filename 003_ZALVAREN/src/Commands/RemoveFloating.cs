@@ -23,10 +23,10 @@ namespace ZALVAREN.Commands
             Rhino.Commands.RunMode mode)
         {
             var zalvaren = ZALVARENPlugin.ZALVARENPlugin.Instance;
-            var floatings = zalvaren.Data.Floatings.Select(obj => obj.name).ToArray();
+            var floatingNames = zalvaren.Data.Floatings.Select(obj => obj.name).ToArray();
             // An empty list returns Nothing before the picker, so the picker never receives an
             // empty choice list.
-            if (floatings.Count() <= 0)
+            if (floatingNames.Count() <= 0)
             {
                 Log.Info("No floating conductors in the model.");
                 return Rhino.Commands.Result.Nothing;
@@ -34,7 +34,7 @@ namespace ZALVAREN.Commands
 
             var result = Option(
                 message: "Select floating conductor to remove",
-                floatings,
+                floatingNames,
                 null,
                 0,
                 out int iFloating);
@@ -45,7 +45,7 @@ namespace ZALVAREN.Commands
 
             // The name is captured before removal, because the index no longer points to this
             // conductor afterwards.
-            var name = floatings.ElementAt(iFloating);
+            var name = floatingNames.ElementAt(iFloating);
             // Index iFloating is valid here because the name array was built from the same list in
             // the same order.
             var regionIds = zalvaren.Data.Floatings[iFloating].regionIds;
