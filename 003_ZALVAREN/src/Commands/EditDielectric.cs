@@ -51,10 +51,10 @@ namespace ZALVAREN.Commands
 
             // The chosen index matches the list position because the name array was built from the
             // same list in the same order.
-            var edit_id = list[index];
+            var dielectric = list[index];
 
-            var nameOption = new Option("Name", edit_id.name, "");
-            var epsOption = new Option("Relative permittivity eps_r", edit_id.epsR, "");
+            var nameOption = new Option("Name", dielectric.name, "");
+            var epsOption = new Option("Relative permittivity eps_r", dielectric.epsR, "");
             var options = new List<Option>
             {
                 nameOption,
@@ -65,27 +65,27 @@ namespace ZALVAREN.Commands
             // the user ends editing only by cancelling, and the loop exits with Cancel or Failure.
             while (result != Result.Cancel && result != Result.Failure)
             {
-                result = CommandLine.Options($"Edit dielectric material with id {edit_id.id}", options);
+                result = CommandLine.Options($"Edit dielectric material with id {dielectric.id}", options);
             }
 
             // The option values are compared with the stored fields after the loop, so edits made
             // before cancelling are still applied.
-            if (edit_id.name != nameOption.String)
+            if (dielectric.name != nameOption.String)
             {
-                edit_id.name = nameOption.String;
+                dielectric.name = nameOption.String;
                 // Any real change overrides the Cancel that ended the loop, so the command reports
                 // Success only when something actually changed.
                 result = Result.Success;
             }
-            if (edit_id.epsR != epsOption.Double.CurrentValue)
+            if (dielectric.epsR != epsOption.Double.CurrentValue)
             {
-                edit_id.epsR = epsOption.Double.CurrentValue;
+                dielectric.epsR = epsOption.Double.CurrentValue;
                 result = Result.Success;
             }
 
             if (result == Result.Success)
             {
-                Log.Info($"Dielectric material {edit_id} edited.");
+                Log.Info($"Dielectric material {dielectric} edited.");
             }
 
             // When nothing changed, the Cancel or Failure that ended the prompt loop is what gets
