@@ -100,8 +100,8 @@ namespace ZALVAREN.Commands
               content.AppendLine($"Slave surface: {slaveSurface}");
               // The edge number line is written only when the curve's component index is
               // non-negative.
-              if (((GeometryBase)edgeCurve).ComponentIndex().Index >= 0)
-                content.AppendLine($"Master edge: {((GeometryBase)edgeCurve).ComponentIndex().Index}");
+              if (edgeCurve.ComponentIndex().Index >= 0)
+                content.AppendLine($"Master edge: {edgeCurve.ComponentIndex().Index}");
               content.AppendLine($"Slave edge: {edgeTextureIndex}");
               content.AppendLine($"Master edge interval: [{eint.I}]");
               content.AppendLine("Master edge interval coordinates:");
