@@ -110,8 +110,7 @@ namespace ZALVAREN.Commands
               content.AppendLine($"- end:   {endPt}");
 
               string labelText = $"S{masterSurface}->S{slaveSurface}";
-              string content2 = content.ToString();
-              Marker.Add(doc, midPt, System.Drawing.Color.Cyan, labelText, content2, zalvarenLabelTextLayer);
+              Marker.Add(doc, midPt, System.Drawing.Color.Cyan, labelText, content.ToString(), zalvarenLabelTextLayer);
             }
           }
 
