@@ -65,7 +65,7 @@ namespace ZALVAREN.Commands
 
         // Set before the edges and incremented after all intervals of each, so the "Slave edge"
         // line shows the edge's position within the master brep, not an index on the slave.
-        int edgeTextureIndex = 0;
+        int edgeIndex = 0;
         // First interval of each edge determines all the remaining ones
         foreach (EEdge eedge in enhancedBrep.EEdges)
         {
@@ -102,7 +102,7 @@ namespace ZALVAREN.Commands
               // non-negative.
               if (edgeCurve.ComponentIndex().Index >= 0)
                 content.AppendLine($"Master edge: {edgeCurve.ComponentIndex().Index}");
-              content.AppendLine($"Slave edge: {edgeTextureIndex}");
+              content.AppendLine($"Slave edge: {edgeIndex}");
               content.AppendLine($"Master edge interval: [{eint.I}]");
               content.AppendLine("Master edge interval coordinates:");
               content.AppendLine($"- start: {startPt}");
@@ -114,7 +114,7 @@ namespace ZALVAREN.Commands
             }
           }
 
-          edgeTextureIndex++;
+          edgeIndex++;
         }
       }
 
