@@ -57,11 +57,11 @@ namespace ZALVAREN.Commands
             Option resultTypeOption = Option.OptionList("Result type", dataLabel, dataIndex);
             // The analysis conduits are stored in the same order as dataType, so a list index
             // chosen by the user selects both the data series and its conduit.
-            List<AnalysisMesh> analyisis = new List<AnalysisMesh>(dataLabel.Count);
+            List<AnalysisMesh> analysisMeshes = new List<AnalysisMesh>(dataLabel.Count);
 
             foreach (var item in dataType)
             {
-                analyisis.Add(dataConduit[item.LabelType()] as AnalysisMesh);
+                analysisMeshes.Add(dataConduit[item.LabelType()] as AnalysisMesh);
             }
 
             Option colorMin = Option.OptionColor("Color Min", settings.colorMin, "Color for the minimum value");
@@ -119,7 +119,7 @@ namespace ZALVAREN.Commands
 
                 // All result conduits are turned off first so that only the selected one can be
                 // visible below.
-                foreach (var item in analyisis)
+                foreach (var item in analysisMeshes)
                 {
                     item.Enabled = false;
                     item.EnabledExtrema = settings.showExtrema;
@@ -127,7 +127,7 @@ namespace ZALVAREN.Commands
 
 
                 }
-                var result = analyisis[dataIndex];
+                var result = analysisMeshes[dataIndex];
                 result.Range.Auto = autoRange.GetBool();
                 // SetRange is given the selected series and its dimension, and it runs before any
                 // manual Min and Max are applied, so user values can replace it.
