@@ -98,13 +98,13 @@ namespace ZALVAREN.Commands
 
             // create options
             List<Option> options = new List<Option>();
-            Option option1 = Option.OptionBool("Show mesh", display.showMesh);
-            Option option2 = Option.OptionBool("Show mesh vertices", display.showMeshVertices);
-            Option option3 = Option.OptionInt("Line thickness", display.meshLineThickness);
+            Option showMesh = Option.OptionBool("Show mesh", display.showMesh);
+            Option showMeshVertices = Option.OptionBool("Show mesh vertices", display.showMeshVertices);
+            Option lineThickness = Option.OptionInt("Line thickness", display.meshLineThickness);
 
-            options.Add(option1);
-            options.Add(option2);
-            options.Add(option3);
+            options.Add(showMesh);
+            options.Add(showMeshVertices);
+            options.Add(lineThickness);
 
             Result res = Result.Nothing;
             // Options are shown again until the user cancels or input fails; the values are read
@@ -115,20 +115,20 @@ namespace ZALVAREN.Commands
             }
 
             // update options
-            display.showMesh = option1.GetBool();
-            display.showMeshVertices = option2.GetBool();
-            display.meshLineThickness = option3.GetInt();
+            display.showMesh = showMesh.GetBool();
+            display.showMeshVertices = showMeshVertices.GetBool();
+            display.meshLineThickness = lineThickness.GetInt();
 
             // update conduit
             ConduitBase conduit = container[LabelType.MESH];
             // Both references point to the same MESH conduit, so visibility and vertex display are
             // set on one object.
             ConduitBase vertexConduit = container[LabelType.MESH];
-            conduit.Enabled = option1.GetBool();
-            ((ZALVAREN.Conduits.Mesh)vertexConduit).EnabledVertices = option2.GetBool();
+            conduit.Enabled = showMesh.GetBool();
+            ((ZALVAREN.Conduits.Mesh)vertexConduit).EnabledVertices = showMeshVertices.GetBool();
             // The thickness is applied to each object already held by the conduit.
             foreach (var thiknessConduitOption in conduit.Objects)
-                thiknessConduitOption.Properties.Thickness = option3.GetInt();
+                thiknessConduitOption.Properties.Thickness = lineThickness.GetInt();
 
             doc.Views.Redraw();
             Log.Info(display.ToString());
@@ -224,9 +224,9 @@ namespace ZALVAREN.Commands
             int maxThreads = System.Math.Min(System.Environment.ProcessorCount, 8);
             if (analysisData.esProblem.numThreads < 1)
                 analysisData.esProblem.numThreads = maxThreads;
-            Option option0 = Option.OptionInt("Threads", analysisData.esProblem.numThreads, 1, maxThreads, "Number of threads for analysis");
+            Option threads = Option.OptionInt("Threads", analysisData.esProblem.numThreads, 1, maxThreads, "Number of threads for analysis");
 
-            options.Add(option0);
+            options.Add(threads);
 
             Result res = Result.Nothing;
             while (res != Result.Failure && res != Result.Cancel)
@@ -235,7 +235,7 @@ namespace ZALVAREN.Commands
             }
 
             // update options
-            analysisData.esProblem.numThreads = option0.GetInt();
+            analysisData.esProblem.numThreads = threads.GetInt();
 
             return Log.Result(res);
         }
@@ -267,15 +267,15 @@ namespace ZALVAREN.Commands
 
             // create options
             List<Option> options = new List<Option>();
-            Option option2 = Option.OptionInt("FE order", esProblem.feOrder, 0, 2, "Finite Element order for BEM");
-            Option option3 = Option.OptionInt("FMM degree", analysisData.esProblem.bem.fmm.degree, 2, 20, "FMM expansion degree");
-            Option option1 = Option.OptionInt("Leafsize", analysisData.esProblem.bem.tree.leafSize, 1, 10000, "FMM maximal leaf size");
-            Option option4 = Option.OptionInt("Leaf Quadrature", analysisData.esProblem.bem.fmm.leafQuadratureOrder, 2, 30, "FMM leaf quadrature order");
+            Option feOrder = Option.OptionInt("FE order", esProblem.feOrder, 0, 2, "Finite Element order for BEM");
+            Option fmmDegree = Option.OptionInt("FMM degree", analysisData.esProblem.bem.fmm.degree, 2, 20, "FMM expansion degree");
+            Option leafSize = Option.OptionInt("Leafsize", analysisData.esProblem.bem.tree.leafSize, 1, 10000, "FMM maximal leaf size");
+            Option leafQuadrature = Option.OptionInt("Leaf Quadrature", analysisData.esProblem.bem.fmm.leafQuadratureOrder, 2, 30, "FMM leaf quadrature order");
 
-            options.Add(option2);
-            options.Add(option3);
-            options.Add(option1);
-            options.Add(option4);
+            options.Add(feOrder);
+            options.Add(fmmDegree);
+            options.Add(leafSize);
+            options.Add(leafQuadrature);
 
             Result res = Result.Nothing;
             while (res != Result.Failure && res != Result.Cancel)
@@ -284,13 +284,13 @@ namespace ZALVAREN.Commands
             }
 
             // update options
-            analysisData.esProblem.feOrder = option2.GetInt();
-            analysisData.esProblem.bem.fmm.degree = option3.GetInt();
+            analysisData.esProblem.feOrder = feOrder.GetInt();
+            analysisData.esProblem.bem.fmm.degree = fmmDegree.GetInt();
             // Adaptive tree subdivision is always turned on here, whatever value was stored
             // before.
             analysisData.esProblem.bem.tree.adaptive = true;
-            analysisData.esProblem.bem.tree.leafSize = option1.GetInt();
-            analysisData.esProblem.bem.fmm.leafQuadratureOrder = option4.GetInt();
+            analysisData.esProblem.bem.tree.leafSize = leafSize.GetInt();
+            analysisData.esProblem.bem.fmm.leafQuadratureOrder = leafQuadrature.GetInt();
 
             // Checked after the value has been saved, so an out-of-range order stays stored even
             // though an error is returned.
@@ -329,15 +329,15 @@ namespace ZALVAREN.Commands
             // create options
             List<Option> options = new List<Option>();
             // Both tolerances are limited to the range 1e-18 to 0.1.
-            Option option1 = Option.OptionDouble("rTol", systemSolver.rtol, 1e-18, 0.1, "Relative system solver tolerance");
-            Option option2 = Option.OptionDouble("aTol", systemSolver.atol, 1e-18, 0.1, "Absolute system solver tolerance");
-            Option option3 = Option.OptionInt("maxIter", systemSolver.maxIter, 1, 10000, "Maximal number of system solver iterations");
-            Option option4 = Option.OptionBool("verbose", systemSolver.verbose);
+            Option rTol = Option.OptionDouble("rTol", systemSolver.rtol, 1e-18, 0.1, "Relative system solver tolerance");
+            Option aTol = Option.OptionDouble("aTol", systemSolver.atol, 1e-18, 0.1, "Absolute system solver tolerance");
+            Option maxIter = Option.OptionInt("maxIter", systemSolver.maxIter, 1, 10000, "Maximal number of system solver iterations");
+            Option verbose = Option.OptionBool("verbose", systemSolver.verbose);
 
-            options.Add(option1);
-            options.Add(option2);
-            options.Add(option3);
-            options.Add(option4);
+            options.Add(rTol);
+            options.Add(aTol);
+            options.Add(maxIter);
+            options.Add(verbose);
 
             Result res = Result.Nothing;
             while (res != Result.Failure && res != Result.Cancel)
@@ -346,10 +346,10 @@ namespace ZALVAREN.Commands
             }
 
             // update options
-            systemSolver.rtol = option1.GetDouble();
-            systemSolver.atol = option2.GetDouble();
-            systemSolver.maxIter = option3.GetInt();
-            systemSolver.verbose = option4.GetBool();
+            systemSolver.rtol = rTol.GetDouble();
+            systemSolver.atol = aTol.GetDouble();
+            systemSolver.maxIter = maxIter.GetInt();
+            systemSolver.verbose = verbose.GetBool();
 
 
             Log.Info($"System solver settings: {analysisData.esProblem.systemSolver}");
@@ -384,7 +384,7 @@ namespace ZALVAREN.Commands
             // create options
             List<Option> options = new List<Option>();
 
-            Option option1 = Option.OptionBool("VTK", postProc.vtk);
+            Option vtk = Option.OptionBool("VTK", postProc.vtk);
 
             // output filename path
             string path = System.IO.Path.GetDirectoryName(postProc.outBasename);
@@ -395,10 +395,10 @@ namespace ZALVAREN.Commands
             if (!System.IO.Path.HasExtension(postProc.outBasename) || extension != "vtk")
                 file = System.IO.Path.ChangeExtension(file, ".vtk");
 
-            Option option2 = Option.OptionPath("Filename", file, path, "VTK-Files (*.vtk)|*.vtk|All files (*.*)|*.*", "Filename for solver output files", saveDialog: true);
+            Option fileName = Option.OptionPath("Filename", file, path, "VTK-Files (*.vtk)|*.vtk|All files (*.*)|*.*", "Filename for solver output files", saveDialog: true);
 
-            options.Add(option1);
-            options.Add(option2);
+            options.Add(vtk);
+            options.Add(fileName);
 
 
             Result res = Result.Nothing;
@@ -408,10 +408,10 @@ namespace ZALVAREN.Commands
             }
             Log.Result(res);
 
-            postProc.vtk = option1.GetBool();
+            postProc.vtk = vtk.GetBool();
             // The path is stored without extension, for example "C:\res\out" from
             // "C:\res\out.vtk".
-            postProc.outBasename = System.IO.Path.ChangeExtension(option2.GetPath(), null);
+            postProc.outBasename = System.IO.Path.ChangeExtension(fileName.GetPath(), null);
 
             Log.Info($"Postprocessing settings: VTK output={analysisData.esProblem.postProc.vtk}, File basename={analysisData.esProblem.postProc.outBasename}");
             return Log.Result(res);
