@@ -127,8 +127,8 @@ namespace ZALVAREN.Commands
             conduit.Enabled = showMesh.GetBool();
             ((ZALVAREN.Conduits.Mesh)vertexConduit).EnabledVertices = showMeshVertices.GetBool();
             // The thickness is applied to each object already held by the conduit.
-            foreach (var thiknessConduitOption in conduit.Objects)
-                thiknessConduitOption.Properties.Thickness = lineThickness.GetInt();
+            foreach (var conduitObject in conduit.Objects)
+                conduitObject.Properties.Thickness = lineThickness.GetInt();
 
             doc.Views.Redraw();
             Log.Info(display.ToString());
