@@ -43,16 +43,16 @@ namespace ZALVAREN.Commands
                 "Results"
             };
 
-            int result = 0;
+            int index = 0;
             Rhino.Commands.Result res = Rhino.Commands.Result.Success;
             // Submenu results are ignored, so leaving a submenu returns to this menu instead of
             // ending the command.
             while (res.ToBool())
             {
-                res = CommandLine.Option("Settings", options, 0, out result);
+                res = CommandLine.Option("Settings", options, 0, out index);
                 if (!res.ToBool())
                     return Log.Result(res);
-                switch (result)
+                switch (index)
                 {
                     case 0:
                         SettingsDisplay.Run(doc, mode);
@@ -161,14 +161,14 @@ namespace ZALVAREN.Commands
                 "Solver",
                 "Postprocessing"
             };
-            int result = 0;
+            int index = 0;
             Rhino.Commands.Result res = Rhino.Commands.Result.Success;
             while (res.ToBool())
             {
-                res = CommandLine.Option("Anaysis Settings", options, 0, out result);
+                res = CommandLine.Option("Anaysis Settings", options, 0, out index);
                 if (!res.ToBool())
                     return Log.Result(res);
-                switch (result)
+                switch (index)
                 {
                     case 0:
                         SettingsAnalysisGeneral.Run(doc, mode);
