@@ -89,9 +89,9 @@ namespace ZALVAREN.Commands
             var meshOptions = Enum.GetValues(typeof(EMeshParameters.Algorithm)).Cast<EMeshParameters.Algorithm>().Select(e => e.ToString()).ToArray();
             // The option index is cast straight to the Algorithm enum, so the list order must
             // follow the enum's declared order.
-            res = Option("Mesh algorithm type", meshOptions, (int)meshParameters.MeshingAlgorithm, out int result);
+            res = Option("Mesh algorithm type", meshOptions, (int)meshParameters.MeshingAlgorithm, out int algorithmIndex);
 
-            EMeshParameters.Algorithm meshingAlgorithm = (EMeshParameters.Algorithm)result;
+            EMeshParameters.Algorithm meshingAlgorithm = (EMeshParameters.Algorithm)algorithmIndex;
 
             // check input
             if (!res.ToBool())
@@ -161,7 +161,7 @@ namespace ZALVAREN.Commands
                         string[] options = new string[] { "Simple", "Advanced", "Scripted" };
                         // The chosen index (default 1, "Advanced") is passed to the mesh parameter
                         // dialog as its starting mode.
-                        res = Option("How do you want to set up the custom meshing parameters?", options, 1, out int res3);
+                        res = Option("How do you want to set up the custom meshing parameters?", options, 1, out int uiStyle);
                         // check input
                         if (!res.ToBool())
                             return Exit(doc, previewMesh, res);
@@ -169,7 +169,7 @@ namespace ZALVAREN.Commands
                         // Only the first brep's parameters are edited; the result is then copied
                         // to all selected breps.
                         MeshingParameters mp = objRefs.First().Brep().EBrep().EMesh.MeshingParameters.Meshing;
-                        res = RhinoGet.GetMeshParameters(doc, ref mp, ref res3);
+                        res = RhinoGet.GetMeshParameters(doc, ref mp, ref uiStyle);
 
                         // check input
                         if (!res.ToBool())
