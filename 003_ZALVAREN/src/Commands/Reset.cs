@@ -22,11 +22,11 @@ namespace ZALVAREN.Commands
     protected override Result RunCommand(RhinoDoc doc, RunMode mode) { return Run(doc, mode); }
     public static Result Run(RhinoDoc doc, RunMode mode)
     {
-      bool resp = true;
-      // resp stays true when the dialog does not set it, so a reset goes ahead by default.
-      CommandLine.DialogYesNo("Do you really want to reset ZALVAREN plugin data?", "yes", "no", true, out resp);
+      bool confirmed = true;
+      // confirmed stays true when the dialog does not set it, so a reset goes ahead by default.
+      CommandLine.DialogYesNo("Do you really want to reset ZALVAREN plugin data?", "yes", "no", true, out confirmed);
 
-      if(!resp)
+      if(!confirmed)
         return Result.Cancel;
 
       Log.Info("Reset ZALVAREN plugin data");
@@ -40,8 +40,8 @@ namespace ZALVAREN.Commands
       List<Guid> id_list = new List<Guid>();
       foreach (RhinoObject o in doc.Objects)
       {
-        var Derivative = UserData<ZALVARENObject>.Get(o);
-        if(Derivative != null)
+        var zalvarenObject = UserData<ZALVARENObject>.Get(o);
+        if(zalvarenObject != null)
           id_list.Add(o.Id);
       }
       // Ids are gathered first because objects are deleted only after the enumeration of the table
