@@ -29,19 +29,19 @@ namespace ZALVAREN.Commands
     protected override string CommandContextHelpUrl { get { return ZALVAREN.Help.LocalHTML(Name); } }
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
-      ZALVARENPlugin.ZALVARENPlugin fl = ZALVARENPlugin.ZALVARENPlugin.Instance;
-      GridData grid = fl.Data.GridData;
-      GridData eval = fl.Data.EvalData;
-      AnalysisData analysis = fl.Data.AnalysisData;
-      ResultData resultData = fl.Data.ResultData;
-      ZALVAREN.Settings.Results settings = fl.Data.Settings.results;
+      ZALVARENPlugin.ZALVARENPlugin plugin = ZALVARENPlugin.ZALVARENPlugin.Instance;
+      GridData grid = plugin.Data.GridData;
+      GridData eval = plugin.Data.EvalData;
+      AnalysisData analysis = plugin.Data.AnalysisData;
+      ResultData resultData = plugin.Data.ResultData;
+      ZALVAREN.Settings.Results settings = plugin.Data.Settings.results;
 
       Results results = resultData.results;
-      if (results == null || results.field == null || fl.Data.GridData == null)
+      if (results == null || results.field == null || plugin.Data.GridData == null)
         return Log.Error("No ZALVAREN surface results found");
 
       // Baking needs a finished task, unlike import, which can wait for one.
-      if (fl.Data.AnalysisTask.Status() != TaskStatus.RanToCompletion)
+      if (plugin.Data.AnalysisTask.Status() != TaskStatus.RanToCompletion)
         return Log.Error("Analysis did not finish. No results available.");
 
       var docNames = ResultData.DataNames();
@@ -62,7 +62,7 @@ namespace ZALVAREN.Commands
       // Relative step positions, e.g. with 4 steps: 0, 0.25, 0.5, 0.75.
       var rels = Enumerable.Range(0, settings.colorSteps).Select(i => (double)i / settings.colorSteps).ToList();
 
-      var conduits = fl.Data.Conduits;
+      var conduits = plugin.Data.Conduits;
       List<AnalysisMesh> analysisMeshConduits = new (resultTypes.Count);
       foreach (var r in resultTypes) analysisMeshConduits.Add(conduits[r.LabelType()] as AnalysisMesh);
 

@@ -19,7 +19,7 @@ namespace ZALVAREN.Commands
       Log.Info("Exports the mesh and results to a VTK file");
 
       // get settings
-      ZALVARENPlugin.ZALVARENPlugin fl = ZALVARENPlugin.ZALVARENPlugin.Instance;
+      ZALVARENPlugin.ZALVARENPlugin plugin = ZALVARENPlugin.ZALVARENPlugin.Instance;
       Result r = Result.Nothing;
 
       // let user choose the file path
@@ -38,8 +38,8 @@ namespace ZALVAREN.Commands
       if (!dialog.ShowSaveDialog()) return Log.Result(Result.Cancel);
       fileName = dialog.FileName;
 
-      GridData gridData = fl.Data.GridData;
-      ResultData resultData = fl.Data.ResultData;
+      GridData gridData = plugin.Data.GridData;
+      ResultData resultData = plugin.Data.ResultData;
 
       if(resultData != null)
       {

@@ -30,8 +30,8 @@ namespace ZALVAREN.Commands
 
     public static Result Import(RhinoDoc doc, RunMode mode)
     {
-      ZALVARENPlugin.ZALVARENPlugin fl = ZALVARENPlugin.ZALVARENPlugin.Instance;
-      TaskStatus status = fl.Data.AnalysisTask.Status();
+      ZALVARENPlugin.ZALVARENPlugin plugin = ZALVARENPlugin.ZALVARENPlugin.Instance;
+      TaskStatus status = plugin.Data.AnalysisTask.Status();
 
       Result rc = Result.Nothing;
 
@@ -42,17 +42,17 @@ namespace ZALVAREN.Commands
         GetCancel gc = new GetCancel();
         gc.SetCommandPrompt("Waiting for the analysis to complete");
         gc.ProgressReporting = true;
-        rc = gc.Wait(fl.Data.AnalysisTask.Task(), doc);
+        rc = gc.Wait(plugin.Data.AnalysisTask.Task(), doc);
         if (!rc.ToBool()) return Log.Result(rc);
 
         // Only after a wait are results copied into ResultData; if the task was not running, the
         // ResultData already held is used as it stands.
-        fl.Data.AnalysisTask.WriteResults(fl.Data.ResultData);
+        plugin.Data.AnalysisTask.WriteResults(plugin.Data.ResultData);
       }
 
       // The reported solver status is shown first, and a non-success status stops the import
       // before any object is changed.
-      rc = ResultStatus.Message(fl.Data.ResultData.results.info.status, RunMode.Interactive);
+      rc = ResultStatus.Message(plugin.Data.ResultData.results.info.status, RunMode.Interactive);
       if (!rc.ToBool()) return Log.Result(rc);
 
       // Objects get their user strings before the conduits are built, so a failure here leaves the
@@ -72,9 +72,9 @@ namespace ZALVAREN.Commands
     /// </summary>
     static Result ExportFieldResults(RhinoDoc doc, RunMode mode)
     {
-      ZALVARENPlugin.ZALVARENPlugin fl = ZALVARENPlugin.ZALVARENPlugin.Instance;
-      Results results = fl.Data.ResultData.results;
-      AnalysisData analysisData = fl.Data.AnalysisData;
+      ZALVARENPlugin.ZALVARENPlugin plugin = ZALVARENPlugin.ZALVARENPlugin.Instance;
+      Results results = plugin.Data.ResultData.results;
+      AnalysisData analysisData = plugin.Data.AnalysisData;
       if (results == null || results.field == null)
         return Log.Error("No ZALVAREN analysis-results found");
       Field field = results.field;
@@ -181,20 +181,20 @@ namespace ZALVAREN.Commands
     /// </summary>
     public static Result SetUpConduits(RhinoDoc doc, RunMode mode)
     {
-      ZALVARENPlugin.ZALVARENPlugin fl = ZALVARENPlugin.ZALVARENPlugin.Instance;
-      ResultData resultData = fl.Data.ResultData;
+      ZALVARENPlugin.ZALVARENPlugin plugin = ZALVARENPlugin.ZALVARENPlugin.Instance;
+      ResultData resultData = plugin.Data.ResultData;
       Results results = resultData.results;
-      if (results == null || results.field == null || fl.Data.GridData == null)
+      if (results == null || results.field == null || plugin.Data.GridData == null)
         return Log.Error("No ZALVAREN volume results found");
 
-      ZALVAREN.Settings.Results sets = fl.Data.Settings.results;
+      ZALVAREN.Settings.Results sets = plugin.Data.Settings.results;
       var markerRelValues = sets.marker;
 
       var values = resultData.Data();
       var docNames = ResultData.DataNames();
       var resultTypes = ResultData.DataTypes();
 
-      ColorBar cBar = fl.Data.Conduits[LabelType.COLORBAR] as ColorBar;
+      ColorBar cBar = plugin.Data.Conduits[LabelType.COLORBAR] as ColorBar;
       cBar.SetColors(sets.colorMin, sets.colorMax, sets.colorSteps);
       // Conduits are prepared hidden; showing them is left to other code.
       cBar.Enabled = false;
@@ -220,7 +220,7 @@ namespace ZALVAREN.Commands
             (resultType == Post.ResultType.CHARGEIN)||
             (resultType == Post.ResultType.CHARGEOUT))
         {
-          mesh = fl.Data.GridData.Mesh(doc, null);
+          mesh = plugin.Data.GridData.Mesh(doc, null);
           mesh.Unweld(0,false);
           Post.Tools.ColorizeMeshFaces(range.Min, range.Max,
             sets.colorMin,
@@ -229,7 +229,7 @@ namespace ZALVAREN.Commands
         }
         else
         {
-          mesh = fl.Data.EvalData.Mesh(doc, null);
+          mesh = plugin.Data.EvalData.Mesh(doc, null);
           Post.Tools.ColorizeMeshVertices(range.Min, range.Max,
             sets.colorMin,
             sets.colorMax,
@@ -238,7 +238,7 @@ namespace ZALVAREN.Commands
 
         LabelType labelType = resultType.LabelType();
 
-        AnalysisMesh cond = fl.Data.Conduits[labelType] as AnalysisMesh;
+        AnalysisMesh cond = plugin.Data.Conduits[labelType] as AnalysisMesh;
         cond.SetMesh(mesh,resultType.Entity());
         cond.Range = range;
         cond.EnabledWire = true;

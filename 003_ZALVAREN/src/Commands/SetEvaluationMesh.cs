@@ -21,7 +21,7 @@ namespace ZALVAREN.Commands
     protected override string CommandContextHelpUrl { get { return ZALVAREN.Help.LocalHTML(Name); } }
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
-      ZALVARENPlugin.ZALVARENPlugin fl = ZALVARENPlugin.ZALVARENPlugin.Instance;
+      ZALVARENPlugin.ZALVARENPlugin plugin = ZALVARENPlugin.ZALVARENPlugin.Instance;
 
       // Choose the objects.
       GetObject go = new GetObject();
@@ -50,7 +50,7 @@ namespace ZALVAREN.Commands
       // The new evaluation grid takes effect on the next import; conduits built earlier keep their
       // old mesh.
       GridData evalData = new GridData(doc, m);
-      fl.Data.EvalData = evalData;
+      plugin.Data.EvalData = evalData;
 
       Log.Info("Set evaluation mesh: " + evalData.Info(), "", RunMode.Scripted);
 
