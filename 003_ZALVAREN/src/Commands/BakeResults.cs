@@ -50,11 +50,11 @@ namespace ZALVAREN.Commands
 
 
       // find visible result index
-      int id = resultTypes.FindIndex((Post.ResultType e) => { return e == settings.resultType; });
+      int resultIndex = resultTypes.FindIndex((Post.ResultType e) => { return e == settings.resultType; });
 
       // let user choose which visible result to bake
       Result rc = CommandLine.Option("Which results do you want to bake to a colored mesh?",
-        docNames.ToArray(), id, out id);
+        docNames.ToArray(), resultIndex, out resultIndex);
       if (!rc.ToBool()) return Log.Result(rc);
 
       // get list of colors
@@ -66,12 +66,12 @@ namespace ZALVAREN.Commands
       List<AnalysisMesh> analysisMeshConduits = new (resultTypes.Count);
       foreach (var r in resultTypes) analysisMeshConduits.Add(conduits[r.LabelType()] as AnalysisMesh);
 
-      var resultType = resultTypes[id];
+      var resultType = resultTypes[resultIndex];
       int dim = resultType.Dim();
-      var resultValues = values[id];
+      var resultValues = values[resultIndex];
       // The range shown by the conduit is reused so baked colours match the display.
-      var range = analysisMeshConduits[id].Range;
-      Log.Info($"Bake {docNames[id]}, {range}", "", RunMode.Scripted);
+      var range = analysisMeshConduits[resultIndex].Range;
+      Log.Info($"Bake {docNames[resultIndex]}, {range}", "", RunMode.Scripted);
       if ((resultType == Post.ResultType.VOLTAGE) ||
           (resultType == Post.ResultType.CHARGEIN) ||
           (resultType == Post.ResultType.CHARGEOUT))
@@ -112,7 +112,7 @@ namespace ZALVAREN.Commands
           Guid guid = doc.Objects.Add(mesh);
           RhinoObject o = doc.Objects.FindId(guid);
           if (o == null) return Result.Failure;
-          o.Attributes.SetUserString("ZALVAREN Result", docNames[id]);
+          o.Attributes.SetUserString("ZALVAREN Result", docNames[resultIndex]);
           o.Attributes.SetUserString("ZALVAREN Surface ID", regionId.ToString());
           o.Attributes.SetUserString("ZALVAREN Result Range Region",
             $"min: {minRegion}, max: {maxRegion}");
@@ -120,24 +120,24 @@ namespace ZALVAREN.Commands
             $"min: {minResult}, max: {maxResult}");
           o.Attributes.SetUserString("ZALVAREN Result Range Visible",
             $"min: {range.Min}, max: {range.Max}");
-          o.Attributes.Name = $"Result: {docNames[id]} Surface: {regionId}";
+          o.Attributes.Name = $"Result: {docNames[resultIndex]} Surface: {regionId}";
 
           // Existing ZALVAREN user data is updated in place instead of being added twice.
           if(!o.UserData.HasZALVARENObject())
           {
             o.UserData.Add(new ZALVARENObject(){
                 Type=ZALVARENObject.ObjectType.RESULT,
-                Name=docNames[id]});
+                Name=docNames[resultIndex]});
           }
           else
           {
             ZALVARENObject vObj = o.UserData.ZALVARENObject();
             vObj.Type=ZALVARENObject.ObjectType.RESULT;
-            vObj.Name=docNames[id];
+            vObj.Name=docNames[resultIndex];
           }
 
           // add layer
-          string name = "ZALVARENResults " + docNames[id];
+          string name = "ZALVARENResults " + docNames[resultIndex];
 
           Layer layer = doc.Layers.FindName(name);
           int layerIndex = -1;
@@ -172,12 +172,12 @@ namespace ZALVAREN.Commands
         RhinoObject o = doc.Objects.FindId(guid);
         // A failed add stops the command with a failure result, as in the surface branch above.
         if (o == null) return Result.Failure;
-        o.Attributes.SetUserString("ZALVAREN Result", docNames[id]);
+        o.Attributes.SetUserString("ZALVAREN Result", docNames[resultIndex]);
         o.Attributes.SetUserString("ZALVAREN Evaluation", "domain");
-        o.Attributes.Name = "Result: " + docNames[id];
+        o.Attributes.Name = "Result: " + docNames[resultIndex];
 
         // add layer
-        string name = "ZALVARENResults " + docNames[id];
+        string name = "ZALVARENResults " + docNames[resultIndex];
 
         Layer layer = doc.Layers.FindName(name);
         int layerIndex = -1;
@@ -198,7 +198,7 @@ namespace ZALVAREN.Commands
 
         ZALVARENObject voi =new ZALVARENObject(){
           Type=ZALVARENObject.ObjectType.RESULT,
-          Name=docNames[id]
+          Name=docNames[resultIndex]
         };
         UserData<ZALVARENObject>.Set(o, voi);
 
