@@ -100,14 +100,14 @@ namespace ZALVAREN.Commands
           mesh.Unweld(0,false);
 
           // GetRange throws when a region has more faces than values remain.
-          var values1 = resultValues.GetRange(offset, mesh.Faces.Count);
+          var regionValues = resultValues.GetRange(offset, mesh.Faces.Count);
           offset += mesh.Faces.Count;
-          var markerValues = Enumerable.Range(0, values1.Count).ToList();
+          var markerValues = Enumerable.Range(0, regionValues.Count).ToList();
 
           double minRegion, maxRegion;
-          Post.Tools.MinMax(values1, values1.Count, dim, out minRegion, out maxRegion);
+          Post.Tools.MinMax(regionValues, regionValues.Count, dim, out minRegion, out maxRegion);
 
-          Post.Tools.ColorizeMeshFaces(range.Min, range.Max,settings.colorMin,settings.colorMax, settings.colorSteps, values1, dim, ref mesh);
+          Post.Tools.ColorizeMeshFaces(range.Min, range.Max,settings.colorMin,settings.colorMax, settings.colorSteps, regionValues, dim, ref mesh);
 
           Guid guid = doc.Objects.Add(mesh);
           RhinoObject o = doc.Objects.FindId(guid);
