@@ -94,12 +94,12 @@ namespace ZALVAREN.Commands
 
                 foreach (var brep in enhancedBreps)
                 {
-                    int e = brep.EIntervalNum();
-                    int i = brep.InteriorEIntervalNum();
+                    int intervalCount = brep.EIntervalNum();
+                    int interiorCount = brep.InteriorEIntervalNum();
 
                     // A brep qualifies only if some of its edge intervals are not interior,
                     // meaning naked or non-manifold.
-                    if (e != i)
+                    if (intervalCount != interiorCount)
                     {
                         string question = "This brep has edges not connected to exactly two surfaces. Shall it be removed from the domain?";
 
@@ -123,7 +123,7 @@ namespace ZALVAREN.Commands
 
                         // When all intervals are naked the brep touches no other brep, so a
                         // different question is shown.
-                        if (e == brep.NakedEIntervalNum())
+                        if (intervalCount == brep.NakedEIntervalNum())
                             question = "This brep is not connected to any other breb. Shall it be removed from the domain?";
 
                         if (onAll != Decision.Result.All)
