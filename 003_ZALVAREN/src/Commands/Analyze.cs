@@ -33,16 +33,16 @@ public class
         // start the analysis
         ZALVARENPlugin.ZALVARENPlugin p = ZALVARENPlugin.ZALVARENPlugin.Instance;
 
-        int numThreads = System.Environment.ProcessorCount;
+        int processorCount = System.Environment.ProcessorCount;
 
         // A thread count below 1 means unset; it is replaced by the processor count capped at 8,
         // e.g. 16 cores give 8.
         if (p.Data.AnalysisData.esProblem.numThreads < 1)
         {
-            p.Data.AnalysisData.esProblem.numThreads = System.Math.Min(numThreads, 8);
+            p.Data.AnalysisData.esProblem.numThreads = System.Math.Min(processorCount, 8);
         }
 
-        Log.Info($"Num Threads: {p.Data.AnalysisData.esProblem.numThreads} ({numThreads})", "");
+        Log.Info($"Num Threads: {p.Data.AnalysisData.esProblem.numThreads} ({processorCount})", "");
 
         try
         {
