@@ -263,9 +263,9 @@ namespace ZALVAREN.Commands
                 // Only vertices that have a target brep and a type other than None are linked.
                 // They are grouped by the neighbouring brep so that each region pair produces one
                 // glue line.
-                var G = enhancedVertices.Where(v => v.HasTargetEBrep()).Where(v => (v.Type != EVertex.ProjectionType.Unknown)).GroupBy(v => v.GetTargetEBrep(doc));
+                var verticesByTarget = enhancedVertices.Where(v => v.HasTargetEBrep()).Where(v => (v.Type != EVertex.ProjectionType.Unknown)).GroupBy(v => v.GetTargetEBrep(doc));
                 Log.Trace("Enhanced vertices: \n" + string.Join("\n      ", enhancedVertices), 0);
-                foreach (var group in G)
+                foreach (var group in verticesByTarget)
                 {
                     // If the target brep is not in the exported list, FindIndex returns -1, and
                     // that value is passed to the generator as a region index.
