@@ -165,12 +165,12 @@ namespace ZALVAREN.Commands
                 foreach (int iBrep in firstBrepIdGroup)
                 {
                     var idUnCon = (iBrep, standard: default(BrepEdge));
-                    EBrep brepId = enhancedBreps[iBrep];
+                    EBrep eBrep = enhancedBreps[iBrep];
 
                     // which edges in this brep have to be elongated
                     foreach (var iEdge in elongateGroupEdgeIds[iBrep])
                     {
-                        EEdge eEdge = brepId.EEdges[iEdge];
+                        EEdge eEdge = eBrep.EEdges[iEdge];
                         // matching the cuve
                         BrepEdge brepEdge = eEdge.Edge(doc);
                         idUnCon.standard = brepEdge;
@@ -184,7 +184,7 @@ namespace ZALVAREN.Commands
                         // The edge's existing intervals are merged with the new ones so
                         // overlapping or duplicate intervals are found together.
                         intervalsWithEdgeCurve.AddRange(otherIntervals.Select(it => (it, brepEdge)));
-                        conform.DetectOverlappingIntervals(brepId.BrepObjectId, brepEdge.EdgeCurve, intervalsWithEdgeCurve, doc);
+                        conform.DetectOverlappingIntervals(eBrep.BrepObjectId, brepEdge.EdgeCurve, intervalsWithEdgeCurve, doc);
 
                         List<EInterval> results = intervalsWithEdgeCurve.Select(i => i.Item1).ToList();
                         // The edge's interval list is replaced by the merged, overlap-checked
