@@ -41,15 +41,15 @@ namespace ZALVAREN.Commands
           .Where(mesh => mesh != null)
           .ToList();
 
-      Mesh m = new Mesh();
-      foreach (var p in meshes)
+      Mesh joinedMesh = new Mesh();
+      foreach (var mesh in meshes)
       {
-          m.Append(p);
+          joinedMesh.Append(mesh);
       }
 
       // The new evaluation grid takes effect on the next import; conduits built earlier keep their
       // old mesh.
-      GridData evalData = new GridData(doc, m);
+      GridData evalData = new GridData(doc, joinedMesh);
       plugin.Data.EvalData = evalData;
 
       Log.Info("Set evaluation mesh: " + evalData.Info(), "", RunMode.Scripted);
