@@ -68,7 +68,7 @@ namespace ZALVAREN.Commands
 
             // Success is set only if RemoveAt does not throw; any exception is logged and turned
             // into Failure instead of propagating.
-            try { plugin.Data.Dielectrics.RemoveAt(index); result = Result.Success; result = Result.Success; }
+            try { plugin.Data.Dielectrics.RemoveAt(index); result = Result.Success; }
             catch (Exception ex) { Log.Error(ex.Message); result = Result.Failure; }
 
             if (result == Result.Success)
@@ -78,15 +78,15 @@ namespace ZALVAREN.Commands
 
             // The remaining list is logged even after a failed removal, showing the user the
             // current state of the model.
-            var list1 = plugin.Data.Dielectrics.Select(obj => obj.ToString()).ToList();
-            if (list1.Count == 0)
+            var remainingDielectrics = plugin.Data.Dielectrics.Select(obj => obj.ToString()).ToList();
+            if (remainingDielectrics.Count == 0)
             {
                 Log.Info("No dielectric materials in the model");
             }
             else
             {
                 Log.Info("Dielectric materials left in the model:");
-                foreach (var item in list1)
+                foreach (var item in remainingDielectrics)
                 {
                     Log.Info("- " + item);
                 }

@@ -65,7 +65,7 @@ namespace ZALVAREN.Commands
 
         // Set before the edges and incremented after all intervals of each, so the "Slave edge"
         // line shows the edge's position within the master brep, not an index on the slave.
-        int edgeTextureIndex = 0;
+        int edgeIndex = 0;
         // First interval of each edge determines all the remaining ones
         foreach (EEdge eedge in enhancedBrep.EEdges)
         {
@@ -100,9 +100,9 @@ namespace ZALVAREN.Commands
               content.AppendLine($"Slave surface: {slaveSurface}");
               // The edge number line is written only when the curve's component index is
               // non-negative.
-              if (((GeometryBase)edgeCurve).ComponentIndex().Index >= 0)
-                content.AppendLine($"Master edge: {((GeometryBase)edgeCurve).ComponentIndex().Index}");
-              content.AppendLine($"Slave edge: {edgeTextureIndex}");
+              if (edgeCurve.ComponentIndex().Index >= 0)
+                content.AppendLine($"Master edge: {edgeCurve.ComponentIndex().Index}");
+              content.AppendLine($"Slave edge: {edgeIndex}");
               content.AppendLine($"Master edge interval: [{eint.I}]");
               content.AppendLine("Master edge interval coordinates:");
               content.AppendLine($"- start: {startPt}");
@@ -110,12 +110,11 @@ namespace ZALVAREN.Commands
               content.AppendLine($"- end:   {endPt}");
 
               string labelText = $"S{masterSurface}->S{slaveSurface}";
-              string content2 = content.ToString();
-              Marker.Add(doc, midPt, System.Drawing.Color.Cyan, labelText, content2, zalvarenLabelTextLayer);
+              Marker.Add(doc, midPt, System.Drawing.Color.Cyan, labelText, content.ToString(), zalvarenLabelTextLayer);
             }
           }
 
-          edgeTextureIndex++;
+          edgeIndex++;
         }
       }
 
