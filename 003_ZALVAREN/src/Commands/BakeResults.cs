@@ -44,7 +44,7 @@ namespace ZALVAREN.Commands
       if (plugin.Data.AnalysisTask.Status() != TaskStatus.RanToCompletion)
         return Log.Error("Analysis did not finish. No results available.");
 
-      var docNames = ResultData.DataNames();
+      var resultNames = ResultData.DataNames();
       var resultTypes = ResultData.DataTypes();
       var values = resultData.Data();
 
@@ -54,7 +54,7 @@ namespace ZALVAREN.Commands
 
       // let user choose which visible result to bake
       Result rc = CommandLine.Option("Which results do you want to bake to a colored mesh?",
-        docNames.ToArray(), resultIndex, out resultIndex);
+        resultNames.ToArray(), resultIndex, out resultIndex);
       if (!rc.ToBool()) return Log.Result(rc);
 
       // get list of colors
@@ -71,7 +71,7 @@ namespace ZALVAREN.Commands
       var resultValues = values[resultIndex];
       // The range shown by the conduit is reused so baked colours match the display.
       var range = analysisMeshConduits[resultIndex].Range;
-      Log.Info($"Bake {docNames[resultIndex]}, {range}", "", RunMode.Scripted);
+      Log.Info($"Bake {resultNames[resultIndex]}, {range}", "", RunMode.Scripted);
       if ((resultType == Post.ResultType.VOLTAGE) ||
           (resultType == Post.ResultType.CHARGEIN) ||
           (resultType == Post.ResultType.CHARGEOUT))
@@ -112,7 +112,7 @@ namespace ZALVAREN.Commands
           Guid guid = doc.Objects.Add(mesh);
           RhinoObject o = doc.Objects.FindId(guid);
           if (o == null) return Result.Failure;
-          o.Attributes.SetUserString("ZALVAREN Result", docNames[resultIndex]);
+          o.Attributes.SetUserString("ZALVAREN Result", resultNames[resultIndex]);
           o.Attributes.SetUserString("ZALVAREN Surface ID", regionId.ToString());
           o.Attributes.SetUserString("ZALVAREN Result Range Region",
             $"min: {minRegion}, max: {maxRegion}");
@@ -120,24 +120,24 @@ namespace ZALVAREN.Commands
             $"min: {minResult}, max: {maxResult}");
           o.Attributes.SetUserString("ZALVAREN Result Range Visible",
             $"min: {range.Min}, max: {range.Max}");
-          o.Attributes.Name = $"Result: {docNames[resultIndex]} Surface: {regionId}";
+          o.Attributes.Name = $"Result: {resultNames[resultIndex]} Surface: {regionId}";
 
           // Existing ZALVAREN user data is updated in place instead of being added twice.
           if(!o.UserData.HasZALVARENObject())
           {
             o.UserData.Add(new ZALVARENObject(){
                 Type=ZALVARENObject.ObjectType.RESULT,
-                Name=docNames[resultIndex]});
+                Name=resultNames[resultIndex]});
           }
           else
           {
             ZALVARENObject vObj = o.UserData.ZALVARENObject();
             vObj.Type=ZALVARENObject.ObjectType.RESULT;
-            vObj.Name=docNames[resultIndex];
+            vObj.Name=resultNames[resultIndex];
           }
 
           // add layer
-          string name = "ZALVARENResults " + docNames[resultIndex];
+          string name = "ZALVARENResults " + resultNames[resultIndex];
 
           Layer layer = doc.Layers.FindName(name);
           int layerIndex = -1;
@@ -172,12 +172,12 @@ namespace ZALVAREN.Commands
         RhinoObject o = doc.Objects.FindId(guid);
         // A failed add stops the command with a failure result, as in the surface branch above.
         if (o == null) return Result.Failure;
-        o.Attributes.SetUserString("ZALVAREN Result", docNames[resultIndex]);
+        o.Attributes.SetUserString("ZALVAREN Result", resultNames[resultIndex]);
         o.Attributes.SetUserString("ZALVAREN Evaluation", "domain");
-        o.Attributes.Name = "Result: " + docNames[resultIndex];
+        o.Attributes.Name = "Result: " + resultNames[resultIndex];
 
         // add layer
-        string name = "ZALVARENResults " + docNames[resultIndex];
+        string name = "ZALVARENResults " + resultNames[resultIndex];
 
         Layer layer = doc.Layers.FindName(name);
         int layerIndex = -1;
@@ -198,7 +198,7 @@ namespace ZALVAREN.Commands
 
         ZALVARENObject voi =new ZALVARENObject(){
           Type=ZALVARENObject.ObjectType.RESULT,
-          Name=docNames[resultIndex]
+          Name=resultNames[resultIndex]
         };
         UserData<ZALVARENObject>.Set(o, voi);
 

@@ -191,7 +191,7 @@ namespace ZALVAREN.Commands
       var markerRelValues = sets.marker;
 
       var values = resultData.Data();
-      var docNames = ResultData.DataNames();
+      var resultNames = ResultData.DataNames();
       var resultTypes = ResultData.DataTypes();
 
       ColorBar cBar = plugin.Data.Conduits[LabelType.COLORBAR] as ColorBar;
@@ -209,7 +209,7 @@ namespace ZALVAREN.Commands
 
         // The range is taken from the whole value list, with dim giving the values per item.
         Post.Range range = new(list, dim, true);
-        Log.Debug($"Result {docNames[i]} range={range}");
+        Log.Debug($"Result {resultNames[i]} range={range}");
 
         Mesh mesh = new Mesh();
 
@@ -247,7 +247,7 @@ namespace ZALVAREN.Commands
         cond.Enabled = false;
         cond.SetValues(list);
 
-        // i stays in step with the foreach over values so that resultTypes and docNames index the
+        // i stays in step with the foreach over values so that resultTypes and resultNames index the
         // same result.
         i++;
       }

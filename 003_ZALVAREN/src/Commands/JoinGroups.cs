@@ -271,14 +271,14 @@ namespace ZALVAREN.Commands
         {
             // results are assigned to elongated groups
             var eBreps = enhancedBreps.GetRange(groupStart, groupCount).Where(x => joinedBrepsIds.Contains(x.BrepObjectId));
-            var idBrep = (edgeCurveIndex: 0, edgeCurve: default(BrepEdge));
+            var idBrep = (brepIndex: 0, edgeCurve: default(BrepEdge));
             // Single annotated edge list for GetEdgeCurveEIntervals
             var iBreps = new List<int> { iBrep };
 
             foreach (var jBrep in eBreps)
             {
                 // eIntervals are assigned to elongating group
-                idBrep.edgeCurveIndex = enhancedBreps.FindIndex(x => x.BrepObjectId == jBrep.BrepObjectId);
+                idBrep.brepIndex = enhancedBreps.FindIndex(x => x.BrepObjectId == jBrep.BrepObjectId);
 
                 foreach (var jEdge in jBrep.EEdges)
                 {
