@@ -56,7 +56,6 @@ public class
         // The ID is taken after the name is confirmed, so aborting the prompt does not reserve an
         // ID.
         int nid = p.Data.NextID();
-        bool u = p.Data.UniqueName(name); // make sure the name is unique now
 
         double eps_r = 1;
         // Defaults to 1 (vacuum) when the user just accepts.

@@ -59,8 +59,6 @@ namespace ZALVAREN.Commands
 
       // get list of colors
       var colors = UI.Color.Steps(settings.colorMin, settings.colorMax, settings.colorSteps).ToList();
-      // Relative step positions, e.g. with 4 steps: 0, 0.25, 0.5, 0.75.
-      var rels = Enumerable.Range(0, settings.colorSteps).Select(i => (double)i / settings.colorSteps).ToList();
 
       var conduits = plugin.Data.Conduits;
       List<AnalysisMesh> analysisMeshConduits = new (resultTypes.Count);
@@ -102,7 +100,6 @@ namespace ZALVAREN.Commands
           // GetRange throws when a region has more faces than values remain.
           var regionValues = resultValues.GetRange(offset, mesh.Faces.Count);
           offset += mesh.Faces.Count;
-          var markerValues = Enumerable.Range(0, regionValues.Count).ToList();
 
           double minRegion, maxRegion;
           Post.Tools.MinMax(regionValues, regionValues.Count, dim, out minRegion, out maxRegion);
