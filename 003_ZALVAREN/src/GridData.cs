@@ -167,9 +167,9 @@ public class GridData
 
   public bool Read(BinaryArchiveReader archive)
   {
-    var archiveVersion = archive.ReadVersion();
-    if (archiveVersion != ClassVersion) throw new BinaryArchiveException(
-      $"ZALVAREN {GetType().Name} archive format v{archiveVersion} not compatible with v{ClassVersion}");
+    var version = archive.ReadVersion();
+    if (version != ClassVersion) throw new BinaryArchiveException(
+      $"ZALVAREN {GetType().Name} archive format v{version} not compatible with v{ClassVersion}");
 
     dimWorld = archive.ReadInt();
     numNodes = archive.ReadInt();

@@ -70,9 +70,9 @@ public class ResultData
 
   public bool Read(BinaryArchiveReader archive)
   {
-    var V = archive.ReadVersion();
-    if (V != ClassVersion) throw new BinaryArchiveException(
-      $"ZALVAREN {GetType().Name} archive format v{V} not compatible with v{ClassVersion}");
+    var version = archive.ReadVersion();
+    if (version != ClassVersion) throw new BinaryArchiveException(
+      $"ZALVAREN {GetType().Name} archive format v{version} not compatible with v{ClassVersion}");
     results = new ResultData(archive.ReadString()).results;
     return !archive.ReadErrorOccured;
   }

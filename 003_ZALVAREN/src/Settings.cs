@@ -116,12 +116,12 @@ public partial class Settings
 
   public bool Read(Rhino.FileIO.BinaryArchiveReader archive)
   {
-    var archiveVersion = archive.ReadVersion();
+    var version = archive.ReadVersion();
     
     // A mismatched version throws instead of returning false, so callers must catch
     // BinaryArchiveException.
-    if (archiveVersion != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
-      $"ZALVAREN {this.GetType().Name} archive format v{archiveVersion} not compatible with v{ClassVersion}");
+    if (version != ClassVersion) throw new Rhino.FileIO.BinaryArchiveException(
+      $"ZALVAREN {this.GetType().Name} archive format v{version} not compatible with v{ClassVersion}");
     
     var yaml = archive.ReadString();
     FromYAML(yaml);

@@ -43,9 +43,9 @@ public class Tolerance
 
   public bool Read(BinaryArchiveReader archive)
   {
-    var archiveVersion = archive.ReadVersion();
-    if (archiveVersion != ClassVersion) throw new BinaryArchiveException(
-      $"ZALVAREN {GetType().Name} archive format v{archiveVersion} not compatible with v{ClassVersion}");
+    var version = archive.ReadVersion();
+    if (version != ClassVersion) throw new BinaryArchiveException(
+      $"ZALVAREN {GetType().Name} archive format v{version} not compatible with v{ClassVersion}");
     VertexInterval = archive.ReadDouble();
     return !archive.ReadErrorOccured;
   }
